@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Finds a cheapest path over nation connections, where entering a nation costs its troop count.
+/// </summary>
+public class Dijkstra {
+    public class DijkstraNode {
+        public Nation n;
+        public DijkstraNode nodeUsedToReachThisNode;
+        public float g;
+
+        public DijkstraNode(Nation n) {
+            this.n = n;
+        }
+
+    }
+
+    List<DijkstraNode> toExploreList = new List<DijkstraNode>();
+    List<DijkstraNode> shortestPathTree = new List<DijkstraNode>();
+
+    public Dijkstra() {
+    }
+
+    /// <summary>
+    /// Returns nodes from the given end back to the search start, so the first item is the player's
+    /// nation and the last is the destination.
+    /// </summary>
+    private List<Nation> ReconstructPath(DijkstraNode endNode) {
+
+        var retList = new List<Nation>(10);
+        DijkstraNode n = endNode;
+        do {
+            retList.Add(n.n);
+            n = n.nodeUsedToReachThisNode;
+        } while (n != null);
+
+        return retList;
+    }
+
+    private DijkstraNode FindDijkstraNodeWithNation(Nation nation, List<DijkstraNode> list) {
+        foreach (DijkstraNode o in list) {
+            if (o.n == nation) {
+                return o;
+            }
+        }
+        return null;
+    }
+
+    // Calculer un path à partir du noeud destination vers n'importe quel autre noeud appartenant au player (au lieu de calculer un path pour chaque node du joueur).
+    public List<Nation> PathToNation(Nation destination, Player player) {
+        // find path
+        toExploreList.Clear();
+        shortestPathTree.Clear();
+        
+        DijkstraNode node = new DijkstraNode(destination);
+        
+        toExploreList.Add(node);
+        
+        while (toExploreList.Count > 0) {
+            // Takes the first queued node, not the lowest cost one, so the result is the earliest
+            // reached owned nation and may not be the cheapest path.
+            DijkstraNode currentNode = toExploreList[0];
+            // If the destination itself is owned, the path is just that one nation.
+            if (currentNode.n.Owner == player) {
+                // We found the destination node
+                return ReconstructPath(currentNode);
+            }
+            toExploreList.Remove(currentNode);
+            shortestPathTree.Add(currentNode);
+            
+            foreach (Nation connection in currentNode.n.connections) {
+                Nation n = connection;
+                DijkstraNode newNode = FindDijkstraNodeWithNation(n, shortestPathTree);
+                if (newNode != null) { // has been already explored
+                    continue;
+                }
+                
+                newNode = FindDijkstraNodeWithNation(n, toExploreList);
+                
+                // Cost of a step is the troops of the nation entered; e.g. 0 -> 3 troops -> 5
+                // troops sums to 8.
+                float tentativeGScore = currentNode.g + connection.Troops;
+                
+                if (newNode == null) {
+                    // new node is being discovered to be explored
+                    newNode = new DijkstraNode(n);
+                    newNode.g = tentativeGScore;
+                    newNode.nodeUsedToReachThisNode = currentNode;
+                    toExploreList.Add(newNode);
+                } else { // already existing node
+                    if (tentativeGScore < newNode.g) {
+                        newNode.nodeUsedToReachThisNode = currentNode;
+                        newNode.g = tentativeGScore;
+                    }
+                }
+            }
+            
+        }
+        // Null when no owned nation is reachable through connections.
+        return null;
+    }   
+
+}

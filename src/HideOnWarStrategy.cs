@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HideOnWarStrategy : MonoBehaviour
+{
+    /// <summary>
+    /// Start does nothing, so the GameObject stays active.
+    /// </summary>
+    void Start()
+    {
+    }
+}

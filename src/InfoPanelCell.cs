@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class InfoPanelCell : MonoBehaviour
+{
+	
+}

@@ -1,0 +1,103 @@
+using UnityEngine;
+using System.Collections;
+
+public class LobbyRoom : MonoBehaviour {
+
+	public UnityEngine.UI.Text RoomNumberText;
+	public UnityEngine.UI.Text GameTypeDescription;
+	public int roomNumber;
+	public bool isLocalOwner;
+	public bool alreadyChecked;
+	public RoomParticipant[] participants;
+	public GameObject objetiveDestructionIcon;
+	public GameObject withoutObjetiveDestructionIcon;
+	public GameObject objetiveDestructionBackground;
+	public GameObject blueRotationBackground;
+	public GameObject redRotationBackground;
+	public GameObject withoutRotationIcon;
+	public GameObject withRotationIcon;
+	public GameObject blueTurnBackground;
+	public GameObject redTurnBackground;
+	public GameObject singleTurnIcon;
+	public GameObject doubleTurnIcon;
+
+	public void UpdateMatchState(System.Collections.Hashtable data)
+	{
+		if (int.Parse (data["GameType"].ToString()) == 1) {
+			GameTypeDescription.text = Localization.Instance.Localize ("SecObj");
+			blueRotationBackground.SetActive(false);
+			blueTurnBackground.SetActive(false);
+			redRotationBackground.SetActive(true);
+			redTurnBackground.SetActive(true);
+			objetiveDestructionBackground.SetActive(true);
+			bool includeDestructionObjetives = bool.Parse (data ["IncludeDestructionObjetives"].ToString ());
+			withoutObjetiveDestructionIcon.SetActive(!includeDestructionObjetives);
+			objetiveDestructionIcon.SetActive(includeDestructionObjetives);
+		}
+		else {
+			GameTypeDescription.text = Localization.Instance.Localize ("GlobalDom");
+			blueRotationBackground.SetActive(true);
+			blueTurnBackground.SetActive(true);
+			redRotationBackground.SetActive(false);
+			redTurnBackground.SetActive(false);
+			objetiveDestructionBackground.SetActive(false);
+		}
+		withoutRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == 0);
+		withRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == 1);
+		singleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == 1);
+		doubleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == 0);
+		RoomNumberText.text = data["RoomId"].ToString().Replace("matchLobby_",string.Empty);
+		ArrayList players = data ["Slots"] as ArrayList;
+		int position = 0;
+		int occupiedSlots = 0;
+		foreach (System.Collections.Hashtable slot in players) {
+			int slotState = int.Parse (slot["SlotState"].ToString());
+			switch(slotState)
+			{
+			case 0:
+				participants[position].unsetPlayerLocal();
+				participants[position].setOpen(isLocalOwner);
+				break;
+			case 1:
+				string userName = slot["Username"].ToString();
+				participants[position].SetPlayerId(slot["UserId"].ToString());
+				if (userName == PlayerPrefs.GetString("PlayerName"))
+				{
+					participants[position].setPlayerLocal();
+				}
+				else
+				{
+					participants[position].unsetPlayerLocal();
+				}
+				occupiedSlots = occupiedSlots + 1;
+				participants[position].setHuman(userName);
+				break;
+			case 2:
+				participants[position].setCPU();
+				participants[position].unsetPlayerLocal();
+				occupiedSlots = occupiedSlots + 1;
+				break;
+			case 3:
+				participants[position].unsetPlayerLocal();
+				participants[position].setClosed();
+				break;
+			default:
+				participants[position].unsetPlayerLocal();
+				participants[position].setClosed();
+				break;
+			}
+			position = position + 1;
+		}
+		CreateRoomViewController.Instance.UpdateMatchState (data, occupiedSlots);
+	}
+
+	public void Previous()
+	{
+		CreateRoomViewController.Instance.Previous (isLocalOwner);
+	}
+
+	public void Begin()
+	{
+		CreateRoomViewController.Instance.Begin ();
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LocalMessageFactory {
+	public LocalMessageFactory ()
+	{
+		
+	}
+}
