@@ -25,7 +25,7 @@ public class AlertViewController : MonoBehaviour {
 		}
 	}
 
-	public void Show(string message, AlertClosed alertClosed, int sprite){
+	public void Show(string message, AlertClosed alertClosed = null, int sprite = 0){
 		if(optionalButton)
 			optionalButton.gameObject.SetActive(false);
 

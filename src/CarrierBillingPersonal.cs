@@ -33,7 +33,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
         return statusResponse;
     }
 
-    private JObject post(string method, string url, string data, out string statusResponse)
+    private JSONNode post(string method, string url, string data, out string statusResponse)
     {
         WebRequest request = WebRequest.Create (url);
         request.Method = method;
@@ -57,7 +57,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
         dataStream.Close ();
         response.Close ();
         gh_request_counter++;
-        JObject responseJson = JSON.Parse (responseFromServer);
+        JSONNode responseJson = JSON.Parse (responseFromServer);
         return responseJson;
     }
 
@@ -66,7 +66,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
         string url = "http://billing.example/Server/getServerTime";
         string postData = string.Empty;
 
-        JObject responseJson = post ("GET", url, postData, out statusResponse);
+        JSONNode responseJson = post ("GET", url, postData, out statusResponse);
         return responseJson ["data"]["serverTime"].AsInt;
     }
 
@@ -94,7 +94,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
 
         string postData = "{\"apkId\": \"" + apk_id + "\", \"installationId\": \"" + userId + "\", \"requestId\": " + gh_request_counter + ", \"timestamp\": " + ref_timestamp + ", \"signature\": \"" + sha + "\", \"d3bugs1gn4tur3\": true}";
 
-        JObject responseJson = post ("POST", url, postData, out statusResponse);
+        JSONNode responseJson = post ("POST", url, postData, out statusResponse);
         string ani = responseJson ["data"] ["ani"].ToString ();
         return ani;
     }
@@ -113,7 +113,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
         string url = "http://billing.example/user/suscriptionRequest";
         string postData = "{\"apkId\": \"" + apk_id + "\", \"installationId\": \"" + userId + "\", \"requestId\": " + gh_request_counter + ", \"timestamp\": " + ref_timestamp + ", \"signature\": \"" + sha + "\", \"d3bugs1gn4tur3\": true}";
 
-        JObject responseJson = post ("POST", url, postData, out statusResponse);
+        JSONNode responseJson = post ("POST", url, postData, out statusResponse);
         success = responseJson ["data"] ["success"].AsInt;
         return statusResponse;
     }
@@ -128,7 +128,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
 
         string postData = "{\"apkId\": \"" + apk_id + "\", \"installationId\": \"" + userId + "\", \"requestId\": " + gh_request_counter + ", \"timestamp\": " + ref_timestamp + ", \"validationCode\": \"" + pin + "\", \"signature\": \"" + sha + "\", \"d3bugs1gn4tur3\": true}";
 
-        JObject responseJson = post ("POST", url, postData, out statusResponse);
+        JSONNode responseJson = post ("POST", url, postData, out statusResponse);
         success = responseJson ["data"] ["success"].AsInt;
         return statusResponse;
     }
@@ -143,7 +143,7 @@ public class CarrierBillingPersonal : ICarrierBillingPersonal
 
         string postData = "{\"apkId\": \"" + apk_id + "\", \"installationId\": \"" + userId + "\", \"requestId\": " + gh_request_counter + ", \"timestamp\": " + ref_timestamp + ", \"validationCode\": \"" + pin + "\", \"signature\": \"" + sha + "\", \"d3bugs1gn4tur3\": true}";
 
-        JObject responseJson = post ("POST", url, postData, out statusResponse);
+        JSONNode responseJson = post ("POST", url, postData, out statusResponse);
 
         if (responseJson["statusPlatformCode"].AsInt == 25)
         {

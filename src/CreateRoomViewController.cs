@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using NetworkUtils;
 
 public class CreateRoomViewController : MonoBehaviour
 {
@@ -199,7 +198,7 @@ public class CreateRoomViewController : MonoBehaviour
         {
             slots[i] = new Hashtable()
             {
-                {"SlotState", (int)SlotState.AVAILABLE}
+                {"SlotState", (int)SlotState.OPEN}
             };
         }
 

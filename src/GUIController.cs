@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using wvR = FTW.ElviTia;
-using FTW;
 using UnityEngine.Events;
 
 /// <summary>

@@ -293,7 +293,7 @@ public class Game : MonoBehaviour
 					if (GameViewController.Instance.game.RotationType == RotationType.CLASSIC_ROTATION_TYPE) 
                     {
                         // Round is complete only when we have an attack turn
-                        if ((isAttackTurn && GameViewController.Instance.game.TurnType == TurnType.PHYSICAL_TURN_TYPE) || (GameViewController.Instance.game.turnType == TurnType.DIGITAL_TURN_TYPE))
+                        if ((isAttackTurn && GameViewController.Instance.game.TurnType == TurnType.CLASSIC_TURN_TYPE) || (GameViewController.Instance.game.turnType == TurnType.DIGITAL_TURN_TYPE))
                         {
 						roundNumber++;
 						turnNoAds++;
@@ -529,7 +529,7 @@ public class Game : MonoBehaviour
 	public int GetAlivePlayersHumanCount() {
 		int c = 0;
 		foreach (Player player in players) {
-			if (!player.Lost && (player.playerType == PlayerType.HUMAN)) {
+			if (!player.Lost && (player.playerType == PlayerType.HUMAN_PLAYER_TYPE)) {
 				c++;
 			}
 		}

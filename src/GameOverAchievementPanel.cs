@@ -1,5 +1,4 @@
 using UnityEngine;
-using MelleFen.Renvifen;
 
 public class GameOverAchievementPanel : MonoBehaviour
 {

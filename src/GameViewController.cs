@@ -231,14 +231,14 @@ public class GameViewController : MonoBehaviour
 
         if(online)	{
             Analytics.LevelStarted( new AnalyticsBuilder()
-                .Add(DataType.LevelName, (game.GameType == GameType.DEFAULT_GAME_TYPE? "Online Dominacion Mundial" : "Online Por Objetivos"))
+                .Add(DataType.LevelName, (game.GameType == GameType.STRATEGIC_GAME_TYPE? "Online Dominacion Mundial" : "Online Por Objetivos"))
                 .Add(DataType.Category, strCategory)
                 .Add(DataType.Action, strAction)
                 .Add(DataType.Label, strLabel)
                 .Add(DataType.Value, intValue ) );
         }	else {
             Analytics.LevelStarted( new AnalyticsBuilder()
-                .Add(DataType.LevelName, (game.GameType == GameType.DEFAULT_GAME_TYPE? "Offline Dominacion Mundial" : "Offline Por Objetivos"))
+                .Add(DataType.LevelName, (game.GameType == GameType.STRATEGIC_GAME_TYPE? "Offline Dominacion Mundial" : "Offline Por Objetivos"))
                 .Add(DataType.Category, strCategory)
                 .Add(DataType.Action, strAction)
                 .Add(DataType.Label, strLabel)
@@ -302,7 +302,7 @@ public class GameViewController : MonoBehaviour
 
                 if (playerType != PlayerType.CPU_PLAYER_TYPE)
                 {
-                    if (playerType == PlayerType.LOCAL_PLAYER_TYPE)
+                    if (playerType == PlayerType.HUMAN_PLAYER_TYPE)
                     {
                         game.humanPlayersOnGame++;
                     }
@@ -718,7 +718,7 @@ public class GameViewController : MonoBehaviour
 
     private void DisplayHumanPlayerLostPopup(Player loser)
     {
-        if (loser.LostReason == LostReason.LOST_REASON_KILLED || loser.LostReason == LostReason.LOST_REASON_DEFAULT)
+        if (loser.LostReason == LostReason.LOST_REASON_KILLED || loser.LostReason == LostReason.NO_REASON)
         {
             AlertViewController.Instance.Show(string.Format(Localization.Instance.Localize("DefeatedArmies"), ColorManager.getHexColor(loser.colorId), loser.playerName),
                     null, 2);
@@ -737,7 +737,7 @@ public class GameViewController : MonoBehaviour
 
     private void DisplayRemotePlayerLostPopup(Player loser)
     {
-        if (loser.LostReason == LostReason.LOST_REASON_DISCONNECT || loser.LostReason == LostReason.LOST_REASON_DEFAULT)
+        if (loser.LostReason == LostReason.LOST_REASON_DISCONNECT || loser.LostReason == LostReason.NO_REASON)
         {
             AlertViewController.Instance.Show(string.Format(Localization.Instance.Localize("GeneralLeft"), ColorManager.getHexColor(loser.colorId), loser.playerName),
                     null, 2);
@@ -809,7 +809,7 @@ public class GameViewController : MonoBehaviour
             switch ( game.lastPlayerThatLost.LostReason )
             {
                 case LostReason.LOST_REASON_KILLED:
-                case LostReason.LOST_REASON_DEFAULT:
+                case LostReason.NO_REASON:
                     AlertViewController.Instance.Show(Localization.Instance.Localize("EnemiesDefeated"), ShowGameOverStats, 1);
                     break;
 
@@ -840,7 +840,7 @@ public class GameViewController : MonoBehaviour
             {
 
                 case LostReason.LOST_REASON_KILLED:
-                case LostReason.LOST_REASON_DEFAULT:
+                case LostReason.NO_REASON:
                     AlertViewController.Instance.Show( String.Format( Localization.Instance.Localize("YouLostGeneralWon"), 
                         ColorManager.getHexColor(loser.colorId), loser.playerName,
                         ColorManager.getHexColor(winner.colorId), winner.playerName),
@@ -1250,7 +1250,7 @@ public class GameViewController : MonoBehaviour
         CardExchangeButton.SetActive(false);
         var player = game.GetActivePlayer();
 
-        if (!IsPlayerLocal(player) || player.playerType != PlayerType.LOCAL_PLAYER_TYPE)
+        if (!IsPlayerLocal(player) || player.playerType != PlayerType.HUMAN_PLAYER_TYPE)
         {
             return;
         }
@@ -1562,7 +1562,7 @@ public class GameViewController : MonoBehaviour
                     }
                 }
 
-                if ( game.turnNoAds >= 3 && game.GetActivePlayer(). playerType == PlayerType.LOCAL_PLAYER_TYPE && global::Game.Instance.GetActivePlayer().playerName.Equals(PlayerPrefs.GetString("PlayerName")))
+                if ( game.turnNoAds >= 3 && game.GetActivePlayer(). playerType == PlayerType.HUMAN_PLAYER_TYPE && global::Game.Instance.GetActivePlayer().playerName.Equals(PlayerPrefs.GetString("PlayerName")))
                 {
                     game.turnNoAds = 0;
                     PublicityController.Instance.ShowPublicity(PlayerPrefs.HasKey("fnaInGame"),PlacementsEnum.IN_GAME,"In-Game Ad", true);

@@ -198,7 +198,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 		if (player.Reinforcements == 0) {
 			// With nothing left to place, the next phase depends on the round type, whether
 			// continents are held and the turn type.
-			if (game.RoundType == RoundType.INITIAL_REINFORCEMENTS_ROUND || game.RoundType == RoundType.SECOND_REINFORCEMENTS_ROUND) {
+			if (game.RoundType == RoundType.FIRST_REINFORCEMENTS_ROUND || game.RoundType == RoundType.SECOND_REINFORCEMENTS_ROUND) {
 				var _action = ActionFactory.Instance.CreateSetPlayerPhaseAction (player, PlayerPhase.END_TURN);
 				player.AddActionToQueue (_action);
 				if (gameViewController.OnlineGame)

@@ -83,7 +83,7 @@ public class InGameUpsellingController : MonoBehaviour
         CloseUpsellings();
 		
         Title.text = Localization.Instance.Localize("PurchaseErrorTitle");
-        if (failEvent.Reason == PurchaseFailureReason.PurchasedAlready)
+        if (failEvent.Reason == PurchaseFailureReason.ITEM_ALREADY_OWNED)
         {
             Message.text = Localization.Instance.Localize("PurchaseErrorAlreadyOwned");
         }

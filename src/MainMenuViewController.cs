@@ -6,7 +6,6 @@ using Widow.Analytics;
 using System.IO;
 using System.Net;
 using DorvaVia;
-using TegAchievementManager;
 using System;
 using System.Collections.Generic;
 

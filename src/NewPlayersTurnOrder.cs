@@ -30,8 +30,8 @@ public class NewPlayersTurnOrder : MonoBehaviour
         playersList = new List<PlayerInBanner>();
         initialPosition = panel.transform.position;
         panel.transform.position = panelAnimationStartPosition.position;
-        // Normal rotation starts hidden; any other rotation starts with the panel shown.
-        if(GameViewController.Instance.game.RotationType == RotationType.NORMAL_ROTATION)
+        // Without rotation the panel starts hidden; any other rotation starts with the panel shown.
+        if(GameViewController.Instance.game.RotationType == RotationType.NO_ROTATION_TYPE)
             panel.SetActive(false);
         else
             panel.SetActive(true);

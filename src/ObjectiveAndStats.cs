@@ -29,7 +29,7 @@ public class ObjectiveAndStats : MonoBehaviour
 			case CardType.CANNON:
 				this.icon.sprite = this.cannon;
 				break;
-			case CardType.BOAT:
+			case CardType.SHIP:
 				this.icon.sprite = this.ship;
 				break;
 		}

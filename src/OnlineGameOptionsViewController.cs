@@ -484,9 +484,9 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 
 		Hashtable ht = new Hashtable();
 		ht.Add("Command", "CreateMatchLobby");
-		ht.Add("GameType", (int)GameType.CONQUEST);
-		ht.Add("TurnType", (int)TurnType.RANDOM);
-		ht.Add("RotationType", (int)RotationType.RANDOM);
+		ht.Add("GameType", (int)GameType.STRATEGIC_GAME_TYPE);
+		ht.Add("TurnType", (int)TurnType.CLASSIC_TURN_TYPE);
+		ht.Add("RotationType", (int)RotationType.CLASSIC_ROTATION_TYPE);
 		ht.Add("IsAttackTurn", "false");
 		ht.Add("IncludeDestructionObjetives", "true");
 		ht.Add("Slots", Slots);

@@ -91,7 +91,7 @@ public class OnlineOptionsPlayerCell : MonoBehaviour
             CreateRoomViewController crvc = CreateRoomViewController.Instance;
             // Closing is refused at the cap, 4 closed seats for the normal type or 2 for
             // objective; the seat goes back to open instead.
-            if((crvc.gameType == GameType.NORMAL_GAME_TYPE && crvc.blockedUsers == 4)
+            if((crvc.gameType == GameType.STRATEGIC_GAME_TYPE && crvc.blockedUsers == 4)
               || (crvc.gameType == GameType.OBJECTIVE_GAME_TYPE && crvc.blockedUsers == 2)){
                 this.blocked = false;
                 this.mainImg.sprite = this.PlusPr;

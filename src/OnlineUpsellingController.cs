@@ -76,7 +76,7 @@ public class OnlineUpsellingController : MonoBehaviour
 		alertTitle.text = Localization.Instance.Localize("PurchaseErrorTitle");
 
 		// An already-owned item gets its own message; other failures share a generic one.
-		if (failEvent.Reason == PurchaseFailureReason.ItemAlreadyOwned)
+		if (failEvent.Reason == PurchaseFailureReason.ITEM_ALREADY_OWNED)
 		{
 			alertContent.text = Localization.Instance.Localize("PurchaseErrorAlreadyOwned");
 		}

@@ -238,10 +238,10 @@ public class Player : MonoBehaviour {
 		}
 		// Reinforcements are reset first, and each round type then sets them or adds to them.
 		Reinforcements = 0;
-		if (game.RoundType == RoundType.PREPARATION_ROUND) {
+		if (game.RoundType == RoundType.FIRST_REINFORCEMENTS_ROUND) {
 			// The objective is shown at turn start only in local games with more than one human,
 			// where players share a device and see their objectives in turn.
-			if (game.GameType == GameType.OBJECTIVE_GAME_TYPE && !GameViewController.Instance.OnlineGame && playerType == PlayerType.USER_PLAYER_TYPE && game.humanPlayersOnGame != 1) {
+			if (game.GameType == GameType.OBJECTIVE_GAME_TYPE && !GameViewController.Instance.OnlineGame && playerType == PlayerType.HUMAN_PLAYER_TYPE && game.humanPlayersOnGame != 1) {
 				GameViewController.Instance.ShowObjective ();
 			}
 			Reinforcements = game.map.initialReinforcementCount;
@@ -252,13 +252,13 @@ public class Player : MonoBehaviour {
 		} else if (game.RoundType == RoundType.NORMAL_ROUND) {
 			// For local human players an ad is offered every third round, when roundNumber is 2,
 			// 5, 8 and so on.
-			if(playerType == PlayerType.USER_PLAYER_TYPE && (game.roundNumber+1) % 3 == 0)		{
+			if(playerType == PlayerType.HUMAN_PLAYER_TYPE && (game.roundNumber+1) % 3 == 0)		{
 				bool fnaShown = PlayerPrefs.HasKey ("fnaInGame");
 				PublicityController.Instance.ShowPublicity(fnaShown, PlacementsEnum.IN_GAME, "In-Game Ad", true);
 			}
 			// In a normal round a turn is either for attacking or for reinforcing, and the two
 			// phases never share a turn.
-			if (GameViewController.Instance.game.isAttackTurn && GameViewController.Instance.game.TurnType == TurnType.NORMAL_TURN) {
+			if (GameViewController.Instance.game.isAttackTurn && GameViewController.Instance.game.TurnType == TurnType.CLASSIC_TURN_TYPE) {
 				attackedThisTurn = false;
 				phase = PlayerPhase.ATTACK;
 				GameViewController.Instance.CardExchangeButton.SetActive (false);

@@ -1,12 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Manager.App42;
-using App42Wrapper;
 using System.Linq;
 using System.Collections;
 using JetBrains.Annotations;
-using wvR = FTW.ElviTia;
 using UnityEngine.UI;
 
 public class SingleCardViewController : MonoBehaviour
@@ -83,7 +80,7 @@ public class SingleCardViewController : MonoBehaviour
 		// name matches the stored "PlayerName"; the counter is reset then.
 		if (Game.Instance.turnNoAds >= 3)
 		{
-			if (Game.Instance.GetActivePlayer().playerType == PlayerType.HUMAN && Game.Instance.GetActivePlayer().playerName.Equals(PlayerPrefs.GetString("PlayerName")))
+			if (Game.Instance.GetActivePlayer().playerType == PlayerType.HUMAN_PLAYER_TYPE && Game.Instance.GetActivePlayer().playerName.Equals(PlayerPrefs.GetString("PlayerName")))
 			{
 				Game.Instance.turnNoAds = 0;
 				PublicityController.Instance.ShowPublicity(PlayerPrefs.HasKey("fnaInGame"), PlacementsEnum.IN_GAME, "In-Game Ad", true);

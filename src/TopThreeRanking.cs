@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using DorvaVia;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Unibill;
 
-using Widow.Utilities;
 
 public class UpsellingController : MonoBehaviour
 {
@@ -91,7 +90,7 @@ public class UpsellingController : MonoBehaviour
 		alertTitle.text = Localization.Instance.Localize("PurchaseErrorTitle");
         // Already owning the item gets its own message; every other reason shares one generic
         // error.
-        if (failEvent.Reason == PurchaseFailureReason.ItemAlreadyOwned)
+        if (failEvent.Reason == PurchaseFailureReason.ITEM_ALREADY_OWNED)
         {
             alertContent.text = Localization.Instance.Localize("PurchaseErrorAlreadyOwned");
         }else {

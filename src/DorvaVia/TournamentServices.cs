@@ -187,7 +187,7 @@ namespace DorvaVia
             StartCoroutine(SavePointsCall(BASE_URL + SAVE_POINTS_SERVICE, System.Text.Encoding.UTF8.GetBytes(postData.ToString())));
         }
 
-        public void RetrievePlayerRankingInTournament(string tournamentId, string userId, int offset)
+        public void RetrievePlayerRankingInTournament(string tournamentId, string userId, int offset = 0)
         {
             // The offset argument is sent as the "limit" query parameter. The ids are appended
             // without URL escaping, so they must already be safe for a query string.

@@ -1,0 +1,57 @@
+// Stand-in for Unity's Input and KeyCode. There is no keyboard: the host or a test calls
+// Input.PressKey, and that key then reads as GetKeyDown and GetKey during the next frame only, and
+// as GetKeyUp during the frame after.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0,
+		Tab = 9,
+		Escape = 27
+	}
+
+	public static class Input
+	{
+		static readonly HashSet<KeyCode> queued = new HashSet<KeyCode> ();
+		static HashSet<KeyCode> down = new HashSet<KeyCode> ();
+		static HashSet<KeyCode> up = new HashSet<KeyCode> ();
+
+		/// <summary>Presses the key for the next frame (the stand-in's own call, not Unity's).</summary>
+		public static void PressKey (KeyCode key)
+		{
+			queued.Add (key);
+		}
+
+		public static bool GetKeyDown (KeyCode key)
+		{
+			return down.Contains (key);
+		}
+
+		public static bool GetKey (KeyCode key)
+		{
+			return down.Contains (key);
+		}
+
+		public static bool GetKeyUp (KeyCode key)
+		{
+			return up.Contains (key);
+		}
+
+		/// <summary>At the start of a frame: last frame's keys come up, queued keys go down.</summary>
+		internal static void NextFrame ()
+		{
+			up = down;
+			down = new HashSet<KeyCode> (queued);
+			queued.Clear ();
+		}
+
+		internal static void Reset ()
+		{
+			queued.Clear ();
+			down = new HashSet<KeyCode> ();
+			up = new HashSet<KeyCode> ();
+		}
+	}
+}

@@ -1,0 +1,30 @@
+// Stands in for Unity's UnityEngine.UI.Button: a click (OnPointerClick, or the host invoking
+// onClick) calls the onClick listeners.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick
+        {
+            get { return m_OnClick; }
+            set { m_OnClick = value; }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+    }
+}
