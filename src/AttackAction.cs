@@ -110,7 +110,11 @@ public class AttackAction : PlayerAction
 		diceView.ShowOutcomeGlow(this);
 		yield return new WaitForSeconds(diceOutcomeTime);
 		diceView.Hide();
-		Resolve();
+		try {
+			Resolve();
+		} catch (System.Exception exception) {
+			Debug.LogException(exception);
+		}
 		fullyExecuted = true;
 	}
 

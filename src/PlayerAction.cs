@@ -41,11 +41,18 @@ public abstract class PlayerAction : MonoBehaviour
 
 	/// <summary>
 	/// Starts the action; an action that finishes at once sets fullyExecuted inside Execute, a
-	/// longer one (an attack showing its dice) sets it from its coroutine.
+	/// longer one (an attack showing its dice) sets it from its coroutine. An exception (from a
+	/// listener of the game's events, say) is logged and the action counts as executed, so the
+	/// player's queue does not stop behind it.
 	/// </summary>
 	public void Run() {
 		started = true;
-		Execute();
+		try {
+			Execute();
+		} catch (System.Exception exception) {
+			Debug.LogException(exception);
+			fullyExecuted = true;
+		}
 	}
 
 	protected abstract void Execute();

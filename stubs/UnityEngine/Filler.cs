@@ -4,9 +4,10 @@
 //  - FillValues (every AddComponent): a null string becomes "", a null array or List<T> an empty
 //    one, a null [Serializable] class field a new instance, as Unity never leaves them null;
 //  - FillScene (after a scene builder has run): also every null reference to a GameObject or
-//    Transform becomes a new active child object named after the field; to another component type,
-//    that scene's object of the type (for a prefab: one inside the prefab) if there is one, else a
-//    new child object named after the field carrying a new one (abstract types are skipped). New
+//    Transform becomes a new active child object named after the field; to another of the game's
+//    component types, that scene's object of the type (for a prefab: one inside the prefab) if there is one, else a
+//    new child object named after the field carrying a new one (abstract types are skipped); to an
+//    engine component (Text, Image, Button...), always a new child of its own. New
 //    components are filled in turn, to a depth of 3. [HideInInspector] fields get values only, and
 //    so do the fields named in EngineLoop.LeaveNull (a reference the inspector left at None).
 using System;
@@ -159,7 +160,7 @@ namespace UnityEngine
 				return Child (fieldName, ownerGo).transform;
 			if (!typeof(Component).IsAssignableFrom (t))
 				return null;
-			IEnumerable<GameObject> scope = ownerGo.isPrefab
+			IEnumerable<GameObject> scope = Serialized.IsEngineType (t) ? new GameObject[0] : ownerGo.isPrefab
 				? ownerGo.transform.root.gameObject.Subtree (true)
 				: built.Where (g => !g.destroyed && !g.isPrefab);
 			foreach (GameObject g in scope.ToArray ())
