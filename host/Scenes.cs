@@ -6,12 +6,14 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Register ()
 	{
 		SceneManager.RegisterBuilder ("Splash", 0, Splash);
 		SceneManager.RegisterBuilder ("Menu", 1, Menu);
+		SceneManager.RegisterBuilder ("GameOptions", 2, GameOptions);
+		SceneManager.RegisterBuilder ("Map", 3, Map);
 	}
 
 	/// <summary>A new scene object carrying the given components, the first one named after it.</summary>

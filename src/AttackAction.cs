@@ -118,6 +118,9 @@ public class AttackAction : PlayerAction
 		fullyExecuted = true;
 	}
 
+	/// <summary>
+	/// The rules first (losses, conquest, elimination, objective), the effects on screen after.
+	/// </summary>
 	private void Resolve() {
 		GameViewController gvc = GameViewController.Instance;
 		Player defender = defendingNation.Owner;
@@ -140,16 +143,21 @@ public class AttackAction : PlayerAction
 			+ ": dice " + string.Join(",", attackingDice) + " vs " + string.Join(",", defendingDice)
 			+ ", losses " + attackingLosses + " / " + defendingLosses);
 
-		// The explosion (with the attack sound) marks every attack on the defending nation.
-		gvc.createExplosionForNation(defendingNation);
-
 		if (defendingNation.Troops <= 0) {
-			Conquer(defender, gvc);
+			Conquer(defender);
 		}
-
 		UpdateTroopLabel(attackingNation);
 		UpdateTroopLabel(defendingNation);
 
+		if (conqueredNation) {
+			CheckElimination(defender);
+		}
+
+		// The explosion (with the attack sound) marks every attack on the defending nation.
+		gvc.createExplosionForNation(defendingNation);
+		if (conqueredNation && gvc.IsPlayerLocal(actionOrigin)) {
+			gvc.ShowConquistedCountryBanner();
+		}
 		// The local attacker's panel comes back with the new troop counts, ready to attack again;
 		// after a conquest GameViewController hands over to the move troop tool instead.
 		if (!conqueredNation && gvc.IsPlayerLocal(actionOrigin) && gvc.playerTool is AttackNationTool && gvc.playerTool.enabled) {
@@ -157,8 +165,7 @@ public class AttackAction : PlayerAction
 		}
 	}
 
-	private void Conquer(Player defender, GameViewController gvc) {
-		Game game = actionOrigin.game;
+	private void Conquer(Player defender) {
 		conqueredNation = true;
 
 		if (defender != null) {
@@ -177,13 +184,15 @@ public class AttackAction : PlayerAction
 		actionOrigin.LastConqueredNation = defendingNation;
 		actionOrigin.LastAttackingNation = attackingNation;
 		Debug.Log(actionOrigin.playerName + " conquered nation " + defendingNation.nationId);
+	}
 
-		if (gvc.IsPlayerLocal(actionOrigin)) {
-			gvc.ShowConquistedCountryBanner();
-		}
-
-		// A player left with no nations is out; the killer is recorded for the destroy objectives
-		// and the loser's cards go back to the deck.
+	/// <summary>
+	/// A defender left with no nations is out; the killer is recorded for the destroy objectives
+	/// and the loser's cards go back to the deck. Then, in objective games, the attacker's objective
+	/// is checked.
+	/// </summary>
+	private void CheckElimination(Player defender) {
+		Game game = actionOrigin.game;
 		if (defender != null && defender.NationsOwned.Count == 0 && !defender.Lost) {
 			defender.killer = actionOrigin;
 			foreach (Card card in defender.Cards) {

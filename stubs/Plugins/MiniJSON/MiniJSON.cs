@@ -1,5 +1,6 @@
 // Stand-in for the MiniJSON plugin (global class MiniJSON, jsonEncode/jsonDecode): a real JSON
-// parser and printer. Objects decode to Hashtable, arrays to ArrayList, numbers to double.
+// parser and printer. Objects decode to Hashtable, arrays to ArrayList, whole numbers to long (the game's
+// `foreach (long id in ...)` reads them so), other numbers to double.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,6 +44,7 @@ public static class MiniJSON
                 foreach (object item in items) array.Add(FromTree(item));
                 return array;
             }
+            case double d when d == Math.Floor(d) && Math.Abs(d) < 9e18: return (long)d;
             default: return v;
         }
     }
