@@ -1,6 +1,6 @@
 // The start: stands in for the Unity player. It registers the scene builders, opens the first
 // scene (the splash), then reads one command a line from standard input until it ends, running
-// frames on virtual time after each command.
+// frames on virtual time, paced to real time, after each command.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,6 +13,7 @@ public static class Program
 	public static int Main (string[] args)
 	{
 		Scenes.Register ();
+		EngineLoop.Paced = true;
 		SceneManager.LoadScene ("Splash");
 		EngineLoop.RunFor (Moment);
 		string line;

@@ -84,6 +84,7 @@ public static partial class Scenes
 	static void Menu ()
 	{
 		Add<FocusController> ();
+		Add<Online> ();
 		Add<PublicityController> ();
 		Add<NativeAdManager> ().popUpPrefab = EngineLoop.MakePrefab (NativeAdPopUp ());
 		Add<PushNotificationManager> ();

@@ -104,18 +104,33 @@ public class AttackAction : PlayerAction
 		}
 	}
 
+	/// <summary>
+	/// A failing dice view (logged) does not keep the attack from resolving, since the other
+	/// clients resolve it too.
+	/// </summary>
 	private IEnumerator ShowDiceAndResolve(DiceDeckViewController diceView) {
-		diceView.ShowDice(this);
-		yield return new WaitForSeconds(diceRollTime);
-		diceView.ShowOutcomeGlow(this);
-		yield return new WaitForSeconds(diceOutcomeTime);
-		diceView.Hide();
+		if (DiceViewStep(() => diceView.ShowDice(this))) {
+			yield return new WaitForSeconds(diceRollTime);
+			DiceViewStep(() => diceView.ShowOutcomeGlow(this));
+			yield return new WaitForSeconds(diceOutcomeTime);
+			DiceViewStep(() => diceView.Hide());
+		}
 		try {
 			Resolve();
 		} catch (System.Exception exception) {
 			Debug.LogException(exception);
 		}
 		fullyExecuted = true;
+	}
+
+	private static bool DiceViewStep(System.Action step) {
+		try {
+			step();
+			return true;
+		} catch (System.Exception exception) {
+			Debug.LogException(exception);
+			return false;
+		}
 	}
 
 	/// <summary>

@@ -291,8 +291,27 @@ namespace UnityEngine
 			return b.started && b.enableCalled && b.gameObject.activeInHierarchy;
 		}
 
+		/// <summary>When set (the host sets it), frames wait for real time to catch up with game
+		/// time, so network answers arrive in the game time they take.</summary>
+		public static bool Paced;
+		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew ();
+		static double lag = double.NaN;
+
+		static void Pace ()
+		{
+			if (double.IsNaN (lag))
+				lag = clock.Elapsed.TotalSeconds - Time.unscaledTimeD;
+			double ahead = Time.unscaledTimeD + lag - clock.Elapsed.TotalSeconds;
+			if (ahead > 0)
+				System.Threading.Thread.Sleep ((int)(ahead * 1000));
+			else
+				lag -= ahead;
+		}
+
 		public static void Frame ()
 		{
+			if (Paced)
+				Pace ();
 			if (inFrame)
 				throw new InvalidOperationException ("EngineLoop.Frame called during a frame");
 			inFrame = true;
