@@ -446,8 +446,8 @@ public static partial class Scenes
 		gvc.newPlayersTurnOrder = order;
 
 		GameObject topGo = Node (canvas, "InGameTopBanner");
-		topGo.AddComponent<Animator> ();
 		var top = topGo.AddComponent<InGameTopBanner> ();
+		top.animator = topGo.AddComponent<Animator> ();
 		top.pinchZoom = pinchZoom;
 		top.playerOrder = order;
 		top.hideButton = Press (topGo, "HideBanner", () => top.ShowHideBanner (false)).gameObject;
@@ -490,6 +490,7 @@ public static partial class Scenes
 		CardsViewController cards = Child<CardsViewController> (canvas, "CardsViewController");
 		cards.cardsPanel = Node (cards.gameObject, "CardsPanel", false);
 		cards.NoCards = Node (cards.cardsPanel, "NoCards", false);
+		Localized (cards.NoCards, "NoCardsText", "NoCards");
 		cards.cardsContainer = Node (cards.cardsPanel, "CardsContainer");
 		cards.ExchangeButton = Press (cards.cardsPanel, "ExchangeButton", cards.UseCard);
 		cards.infoText = Label (cards.cardsPanel, "InfoText").gameObject;

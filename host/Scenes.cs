@@ -14,6 +14,7 @@ public static partial class Scenes
 		SceneManager.RegisterBuilder ("Menu", 1, Menu);
 		SceneManager.RegisterBuilder ("GameOptions", 2, GameOptions);
 		SceneManager.RegisterBuilder ("Map", 3, Map);
+		SceneManager.RegisterBuilder ("Profile", 4, Profile);
 	}
 
 	/// <summary>A new scene object carrying the given components, the first one named after it.</summary>
@@ -88,15 +89,16 @@ public static partial class Scenes
 		Add<PublicityController> ();
 		Add<NativeAdManager> ().popUpPrefab = EngineLoop.MakePrefab (NativeAdPopUp ());
 		Add<PushNotificationManager> ();
+		Add<AnalyticsTracker> ("Analytics");
 		Add<StoreController> ();
 		Add<UnibillInitializer> ();
 		Add<AlertViewController> ();
 		Add<MiniAlertViewController> ();
-		Add<AchievementManager> ("AchievementManager");
+		Achievements (Add<AchievementManager> ("AchievementManager"));
 		Add<AudioManager> ("SoundManager");
 		Add<WhatsNewButton> ();
 		Add ("Version", typeof(Text), typeof(VersionDisplay));
-		Hidden (Add<NewsPopUp> (), "BannerPopUp", "FullPopUp", "DarkBackGround", "UiLayout");
+		News (Add<NewsPopUp> ());
 		var alert = AlertViewController.Instance;
 		Hidden (alert, "alertObject", "darkBG", "updatePopUp");
 		Inside (alert.alertObject, alert, "label", "icon", "victory", "optionalButton");
@@ -105,19 +107,8 @@ public static partial class Scenes
 		var login = Add<LoginMethodViewController> ();
 		Hidden (login, "loginMethodPanel", "registerPanel", "successfullRegisterPanel", "resetPasswordPanel", "errorPanel", "successPanel", "rejoinMatchPanel");
 
-		Inside (login.loginMethodPanel, login, "mailInput", "passInput");
-		Inside (login.registerPanel, login, "RegMailInput", "RegPassInput", "RegRePassinput", "registerButton");
-		Inside (login.resetPasswordPanel, login, "resetPasswordInput");
-		Inside (login.errorPanel, login, "errorPanelTitle", "errorText");
-
 		var rankings = Add<Rankings> ();
 		rankings.gameObject.SetActive (false);
-		rankings.RankingPanels = new GameObject[6];
-		for (int i = 0; i < rankings.RankingPanels.Length; i++) {
-			var panel = i == 2 || i == 4 ? Add ("RankingPanel" + i, typeof(PlayerRankingBanner)) : new GameObject ("RankingPanel" + i);
-			panel.transform.SetParent (rankings.transform);
-			rankings.RankingPanels [i] = panel;
-		}
 
 		var menu = Add<MainMenuViewController> ();
 		menu.Ranking = rankings.gameObject;
@@ -129,16 +120,33 @@ public static partial class Scenes
 		menu.NativeAdPopInGameSelection.background.SetActive (false);
 		GameObject main = new GameObject ("MainButtons");
 		Button (main, "Play", menu.Play);
-		Button (main, "Profile", menu.Profile);
 		Button (main, "Ranking", menu.ShowRankingPanel);
 		Button (main, "Sound", menu.ShowSoundPanel);
 		Button (menu.popUp, "PlayOffline", menu.PlayOffline);
 		Button (menu.popUp, "PlayOnline", menu.PlayOnline);
 		Button (menu.soundPanel, "CloseSound", menu.HideSoundPanel);
-		Button (login.errorPanel, "CloseError", menu.CloseDarkPanel);
+		Account (login, menu, main);
+		RankingPanels (rankings, menu);
 		var upselling = Add<MainMenuUpsellingController> ();
 		menu.PremiumButton = Button (main, "Premium", upselling.ShowUpselling).gameObject;
 		menu.restorePurchasesButton = Button (main, "RestorePurchases", menu.RestorePurchases).gameObject;
+		// The upsell popups: premium (with a way on to the subscriptions) and the three subscriptions.
+		Hidden (upselling, "upselling", "subscriptionUpselling");
+		upselling.subscriptionPanel = menu.subscriptionPanel;
+		upselling.premiumPanel = new GameObject ("premiumPanel");
+		upselling.premiumPanel.transform.SetParent (upselling.upselling.transform);
+		Button (upselling.premiumPanel, "BuyPremium", () => upselling.purchase ("premium"));
+		Button (upselling.upselling, "Subscriptions", upselling.ShowSubscriptionUpselling);
+		Button (upselling.upselling, "CloseUpselling", () => upselling.upselling.SetActive (false));
+		Button (upselling.subscriptionUpselling, "BuyMonthly", () => upselling.purchase ("subscription_mensual"));
+		Button (upselling.subscriptionUpselling, "BuyQuarterly", () => upselling.purchase ("subscription_trimestrial"));
+		Button (upselling.subscriptionUpselling, "BuyAnnual", () => upselling.purchase ("subscription_annual"));
+		Button (upselling.subscriptionUpselling, "CloseSubscriptions", () => upselling.subscriptionUpselling.SetActive (false));
+		// The requests for the build's ads configuration and the remote ad switches; they wake after
+		// the menu, whose first start after installing wipes PlayerPrefs.
+		Add<WebConnector> ();
+		Add<GetElvitroValues> ();
+		Add<FNAService> ();
 		menu.PopUPsToClose = new[] { menu.popUp, menu.soundPanel, menu.RankingPopUPPanel, login.errorPanel, login.loginMethodPanel, login.registerPanel, login.resetPasswordPanel, login.successfullRegisterPanel, login.successPanel, menu.subscriptionPanel, menu.Ad };
 	}
 }

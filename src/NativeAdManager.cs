@@ -550,6 +550,9 @@ public class NativeAdManager : MonoBehaviour
 
     protected void OnNativeAdDidFailWithErrorInternalEvent(PlacementsEnum placementEnum, string error)
     {
+        // A failed ad will never be shown, so nothing waits to show it (AdWasShow).
+        UnshowedPlacements.Remove(placementEnum);
+
         // Fire event.
         if (nativeAds.ContainsKey(placementEnum) && onNativeAdDidFailWithErrorAction != null)
         {

@@ -38,6 +38,7 @@ public class UserData : Singleton<UserData>
     public void ClearUser()
     {
         user = null;
+        achievements = null;
 
         //Clear Playerprefs
         PlayerPrefs.DeleteKey("UserDataPrefs");

@@ -12,13 +12,16 @@ namespace ServerStandIn
         /// <summary>The configured news item (NEWS_TEXT / NEWS_IMAGE override it; empty leaves a field out).</summary>
         static string NewsText => Environment.GetEnvironmentVariable("NEWS_TEXT") ?? "Nuevas mesas en línea: invitá a tus amigos a jugar.";
         static string NewsImage => Environment.GetEnvironmentVariable("NEWS_IMAGE") ?? "http://api.example/api/News/image/2.png";
-        const string PortalUrl = "http://portal.example/teg";
 
         /// <summary>The ad placements switched on (all of them).</summary>
         static readonly string[] AdFlags = { "fnaInGame", "fnaTutorial", "fnaPerfil", "fnaOffline", "fnaOnline", "fnaMenu", "fnaRanking", "fnaLoading", "fnaScroll", "fnaPlay" };
 
-        /// <summary>Client versions: below the required one must update, below the latest may.</summary>
-        const string RequiredVersion = "1.9", LatestVersion = "1.9";
+        /// <summary>Client versions (CLIENT_VERSION_REQUIRED / CLIENT_VERSION_LATEST, default 1.9): below the required one must update, below the latest may.</summary>
+        static string RequiredVersion => Setting("CLIENT_VERSION_REQUIRED", "1.9");
+        static string LatestVersion => Setting("CLIENT_VERSION_LATEST", "1.9");
+
+        static string Setting(string name, string fallback) =>
+            string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(name)) ? fallback : Environment.GetEnvironmentVariable(name).Trim();
 
         public static void Map(WebApplication app)
         {
@@ -50,7 +53,7 @@ namespace ServerStandIn
                 if (!string.IsNullOrEmpty(NewsText)) news["textContent"] = NewsText;
                 if (!string.IsNullOrEmpty(NewsImage)) news["imageContent"] = NewsImage;
             }
-            return Http.Json(new JsonObject { ["ServerResponse"] = new JsonObject { ["news"] = news, ["talbetixUrl"] = PortalUrl } });
+            return Http.Json(new JsonObject { ["ServerResponse"] = new JsonObject { ["news"] = news, ["talbetixUrl"] = "http://portal.example/game/" + gameId } });
         }
 
         static IResult AdsFlags(string gameId)

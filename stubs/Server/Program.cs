@@ -6,28 +6,37 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using ServerStandIn;
 
-var builder = WebApplication.CreateBuilder(args);
-if (!args.Any(a => a.StartsWith("--urls")) && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ASPNETCORE_URLS")))
-{
-    string port = Environment.GetEnvironmentVariable("SERVER_PORT");
-    builder.WebHost.UseUrls("http://127.0.0.1:" + (string.IsNullOrWhiteSpace(port) ? "5080" : port.Trim()));
-}
-builder.Logging.SetMinimumLevel(LogLevel.Warning);
-
-var app = builder.Build();
-app.UseWebSockets();
-
-UserService.Map(app.MapGroup("/").RequireHost("users.service.example"));
-TournamentService.Map(app.MapGroup("/").RequireHost("tournaments.example"));
-OtherHosts.Map(app);
-Realtime.Map(app.MapGroup("/").RequireHost("127.0.0.1", "localhost"));
-app.MapFallback("{*path}", OtherHosts.Fallback);
-
-app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Server stand-in listening on " + string.Join(", ", app.Urls)));
-app.Run();
+Server.Build(args).Run();
 
 namespace ServerStandIn
 {
+    public static class Server
+    {
+        /// <summary>The app, on SERVER_PORT unless --urls or ASPNETCORE_URLS name the address (the tests host it in their own process).</summary>
+        public static WebApplication Build(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            if (!args.Any(a => a.StartsWith("--urls")) && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ASPNETCORE_URLS")))
+            {
+                string port = Environment.GetEnvironmentVariable("SERVER_PORT");
+                builder.WebHost.UseUrls("http://127.0.0.1:" + (string.IsNullOrWhiteSpace(port) ? "5080" : port.Trim()));
+            }
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+
+            var app = builder.Build();
+            app.UseWebSockets();
+
+            UserService.Map(app.MapGroup("/").RequireHost("users.service.example"));
+            TournamentService.Map(app.MapGroup("/").RequireHost("tournaments.example"));
+            OtherHosts.Map(app);
+            Realtime.Map(app.MapGroup("/").RequireHost("127.0.0.1", "localhost"));
+            app.MapFallback("{*path}", OtherHosts.Fallback);
+
+            app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Server stand-in listening on " + string.Join(", ", app.Urls)));
+            return app;
+        }
+    }
+
     /// <summary>JSON helpers shared by the host areas.</summary>
     public static class Http
     {

@@ -18,6 +18,7 @@ namespace ServerStandIn
         static readonly object Gate = new object();
         static readonly Dictionary<string, UserRecord> Users = new Dictionary<string, UserRecord>();
         static readonly Dictionary<string, (string userId, DateTime expires)> Tokens = new Dictionary<string, (string, DateTime)>();
+        static readonly Dictionary<string, string> Renewed = new Dictionary<string, string>();
         static readonly List<JsonObject> Subscriptions = new List<JsonObject>();
         static readonly HashSet<(string user, string achievement)> UserAchievements = new HashSet<(string, string)>();
 
@@ -56,7 +57,7 @@ namespace ServerStandIn
 
         /// <summary>
         /// Checks the Bearer token. No token: (null, null) unless required (then 401). Unknown token:
-        /// 401. Expired: a new token replaces it and the answer is 498 {"token": new}.
+        /// 401. Expired: the answer is 498 {"token": the new token that replaces it}.
         /// </summary>
         public static (UserRecord user, IResult error) Authenticate(HttpRequest request, bool required)
         {
@@ -70,8 +71,9 @@ namespace ServerStandIn
                     return (null, Http.Code(401, "401"));
                 if (entry.expires <= DateTime.UtcNow)
                 {
-                    Tokens.Remove(token);
-                    return (null, Http.Json(new JsonObject { ["token"] = IssueToken(user.Id) }, 498));
+                    // Every call still sending it (several may be under way) gets the same new token.
+                    if (!Renewed.TryGetValue(token, out string renewed)) Renewed[token] = renewed = IssueToken(user.Id);
+                    return (null, Http.Json(new JsonObject { ["token"] = renewed }, 498));
                 }
                 return (user, null);
             }
@@ -305,10 +307,9 @@ namespace ServerStandIn
 
         // ---- achievements ----
 
-        static IResult GetAchievements(string game, HttpRequest request)
+        /// <summary>The game's list, the same for everyone: the token is not looked at.</summary>
+        static IResult GetAchievements(string game)
         {
-            var (_, error) = Authenticate(request, false);
-            if (error != null) return error;
             var list = new JsonArray();
             if (game == "2")
                 foreach (var a in Achievements) list.Add(new JsonObject { ["id"] = a.id, ["name"] = a.name });

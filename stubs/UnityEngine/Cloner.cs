@@ -2,9 +2,10 @@
 // GameObject (or a component's GameObject) is copied with its whole tree: names (the root gets
 // "(Clone)"), tags, active flags, transform values and every component. A script's serialized
 // fields are copied (see Serialized), an engine component's fields all; references to objects
-// inside the tree point to the copies, others stay; arrays, lists and serializable classes are
-// copied deep. The copy is placed at the original's world position with no parent, then its
-// scripts get Awake/OnEnable (Start next frame). Any other Object is copied field by field.
+// inside the tree, and listeners wired to its scripts, point to the copies, others stay; arrays,
+// lists and serializable classes are copied deep. The copy is placed at the original's world
+// position with no parent, then its scripts get Awake/OnEnable (Start next frame). Any other
+// Object is copied field by field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,6 +111,9 @@ namespace UnityEngine
 			if (value is Object o)
 				return map.TryGetValue (o, out mapped) ? mapped : o;
 			Type t = value.GetType ();
+			// A listener wired to a script inside the tree (a prefab's button) calls the copy's script.
+			if (value is Delegate d && d.Target is Object target && map.TryGetValue (target, out mapped))
+				return Delegate.CreateDelegate (t, mapped, d.Method);
 			if (t.IsValueType || value is string || value is Delegate || value is Type)
 				return value;
 			if (map.TryGetValue (value, out mapped))

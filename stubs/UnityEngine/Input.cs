@@ -1,6 +1,6 @@
 // Stand-in for Unity's Input and KeyCode. There is no keyboard: the host or a test calls
-// Input.PressKey, and that key then reads as GetKeyDown and GetKey during the next frame only, and
-// as GetKeyUp during the frame after.
+// Input.PressKey, and that key then reads as GetKeyDown, GetKey and GetKeyUp during the next frame
+// only: pressed and released within one frame, as a phone's back button is.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -39,11 +39,11 @@ namespace UnityEngine
 			return up.Contains (key);
 		}
 
-		/// <summary>At the start of a frame: last frame's keys come up, queued keys go down.</summary>
+		/// <summary>At the start of a frame: the queued keys go down and up.</summary>
 		internal static void NextFrame ()
 		{
-			up = down;
 			down = new HashSet<KeyCode> (queued);
+			up = down;
 			queued.Clear ();
 		}
 

@@ -41,11 +41,11 @@ namespace Widow.Ads
             // object is built, so nothing is written to PlayerPrefs.
             if (sessionReset)
             {
-                lastTimeShow = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME + this.placementId);
+                lastTimeShow = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME);
                 actualRequests = 0;
             }else if (!PlayerPrefs.HasKey(LAST_TIME_SHOW_PREFS_KEY + this.placementId) && !PlayerPrefs.HasKey(ACTUAL_REQUESTS_PREFS_KEY + this.placementId))
             {
-                PlayerPrefs.SetFloat(LAST_TIME_SHOW_PREFS_KEY + this.placementId, PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME + this.placementId));
+                PlayerPrefs.SetFloat(LAST_TIME_SHOW_PREFS_KEY + this.placementId, PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME));
                 PlayerPrefs.SetInt(ACTUAL_REQUESTS_PREFS_KEY + this.placementId, 0);
             }
         }
@@ -88,15 +88,14 @@ namespace Widow.Ads
                     // time reaches 130 s.
                     if (PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= (!sessionReset ? PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) : lastTimeShow) + GetSeconds()) 
                     {
-                        // The new last-show time is read from the per-placement played-time key,
-                        // while the check above reads the global one.
+                        // The new last-show time is the total played time the check above reads.
                         if (sessionReset)
                         {
-                            lastTimeShow = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME + placementId);
+                            lastTimeShow = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME);
                         }
                         else
                         {
-                            PlayerPrefs.SetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId, PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME + placementId));
+                            PlayerPrefs.SetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId, PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME));
                         }
                         
                         return true;

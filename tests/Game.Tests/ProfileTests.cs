@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using DorvaVia;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The profile scene and the achievements.</summary>
+public class ProfileTests : IDisposable
+{
+	public ProfileTests ()
+	{
+		ServerFixture.Up ();
+	}
+
+	public void Dispose ()
+	{
+		ServerFixture.Down ();
+	}
+
+	static AchievementIcon[] OpenProfile ()
+	{
+		Play.Run ("call MainMenuViewController.Profile");
+		Assert.True (ServerFixture.Until (() => ProfileViewController.Instance?.grid.transform.childCount == 30));
+		return ProfileViewController.Instance.grid.GetComponentsInChildren<AchievementIcon> ();
+	}
+
+	[Fact]
+	public void ProfileShowsThePlayerHisMonthlyPointsAndTheAchievements ()
+	{
+		AccountTests.Menu ();
+		string email = AccountTests.Register ();
+		AccountTests.LogIn (email);
+		AccountTests.SavePoints (9);
+		AchievementIcon[] icons = OpenProfile ();
+		ProfileViewController profile = ProfileViewController.Instance;
+		Assert.True (ServerFixture.Until (() => profile.points.text == "9"));
+		Assert.StartsWith ("# ", profile.position.text);
+		Assert.Equal (email, profile.email.text);
+		Assert.Equal (email.Substring (0, email.IndexOf ('@')), profile.userName.text);
+		Assert.NotNull (profile.profileImg.sprite);
+		Assert.Equal (Enumerable.Range (0, 30).Select (i => "Achiv" + i), icons.Select (icon => icon.achievementTag));
+		Assert.Equal (icons [0].description, profile.achievementDescription.text);
+
+		// A touch on an icon shows its description.
+		icons [14].GetComponent<Button> ().onClick.Invoke ();
+		Assert.Equal (Localization.Instance.Localize ("AchivDesc14"), profile.achievementDescription.text);
+		Assert.Equal (Localization.Instance.Localize ("AchivName14"), profile.achievementName.text);
+	}
+
+	[Fact]
+	public void AnAchievementIsSentOnceAndFoundAtTheNextLogin ()
+	{
+		AccountTests.Menu ();
+		string email = AccountTests.Register ();
+		AccountTests.LogIn (email);
+		int sent = 0;
+		ElvitroManager.achievementServices.onAchievementCreated += achievement => sent++;
+		Player player = new GameObject ("Player").AddComponent<Player> ();
+		AchievementManager.Instance.setAchievement (5, player);
+		AchievementManager.Instance.setAchievement (5, player);
+		Assert.True (ServerFixture.Until (() => sent == 1));
+		Play.Run ("wait 1");
+		Assert.Equal (1, sent);
+		Assert.Equal (new[] { 5 }, player.achievementsThisGame);
+
+		Play.Run ("call MainMenuViewController.CloseSession");
+		AccountTests.LogIn (email);
+		Assert.True (ServerFixture.Until (() => Singleton<UserData>.instance.GetAchievements ()?.Count == 1));
+		AchievementIcon[] icons = OpenProfile ();
+		Assert.Equal (new[] { "Achiv5" }, icons.Where (icon => icon.GetComponent<Image> ().color.Equals (Color.white)).Select (icon => icon.achievementTag));
+	}
+}

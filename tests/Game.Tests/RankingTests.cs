@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The rankings: the month's and the all-time top three and full lists, and the player's own rank.</summary>
+public class RankingTests : IDisposable
+{
+	public RankingTests ()
+	{
+		ServerFixture.Up ();
+	}
+
+	public void Dispose ()
+	{
+		ServerFixture.Down ();
+	}
+
+	static string Nick (string email)
+	{
+		return email.Substring (0, email.IndexOf ('@'));
+	}
+
+	[Fact]
+	public void RecordedPointsAppearInOrder ()
+	{
+		AccountTests.Menu ();
+		// Far more points than the other tests record, so these three lead both rankings.
+		int[] points = { 300000, 100000, 200000 };
+		string[] emails = points.Select (p => {
+			string email = AccountTests.Register ();
+			AccountTests.LogIn (email);
+			AccountTests.SavePoints (p);
+			Play.Run ("call MainMenuViewController.CloseSession");
+			return email;
+		}).ToArray ();
+		string[] leaders = { Nick (emails [0]), Nick (emails [2]), Nick (emails [1]) };
+
+		MainMenuViewController menu = AccountTests.LogIn (emails [2]);
+		Play.Run ("call MainMenuViewController.ShowRankingPanel");
+		var top = menu.rankings.RankingPanels [1].GetComponentInChildren<TopThreeRanking> ();
+		Assert.True (ServerFixture.Until (() => top.TopPlayersName.All (name => name.text != "")));
+		Assert.Equal (leaders, top.TopPlayersName.Select (name => name.text));
+		Assert.Equal (new[] { "300000", "200000", "100000" }, top.TopPlayersPoints.Select (text => text.text));
+		PlayerRank own = menu.PlayerRankPrefabs [0];
+		Assert.True (ServerFixture.Until (() => own.PlayerRanking.text == "# 2"));
+		Assert.Equal ("200000", own.PlayerPoints.text);
+
+		Play.Run ("call MainMenuViewController.ShowMonthlyFullRank");
+		AssertList (menu.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> (), leaders);
+		Play.Run ("call Rankings.ShowAllTimeRanking", "call MainMenuViewController.ShowAllTimeFullRanking");
+		AssertList (menu.rankings.RankingPanels [4].GetComponent<PlayerRankingBanner> (), leaders);
+
+		Play.Run ("call Rankings.ShowPreviousMonthRanking");
+		var previous = menu.rankings.RankingPanels [5].GetComponentInChildren<TopThreeRanking> ();
+		Assert.Contains (PlayerPrefs.GetString ("PreviousMonth").ToUpper (), previous.rankingTitle.text);
+	}
+
+	static void AssertList (PlayerRankingBanner list, string[] leaders)
+	{
+		Assert.True (ServerFixture.Until (() => list.playersList.Count >= 3 && list.playersList.Take (3).All (row => row.Name.text != "")));
+		Assert.Equal (new[] { "# 1", "# 2", "# 3" }, list.playersList.Take (3).Select (row => row.Ranking.text));
+		Assert.Equal (leaders, list.playersList.Take (3).Select (row => row.Name.text));
+	}
+}
