@@ -147,6 +147,6 @@ public static partial class Scenes
 		Add<WebConnector> ();
 		Add<GetElvitroValues> ();
 		Add<FNAService> ();
-		menu.PopUPsToClose = new[] { menu.popUp, menu.soundPanel, menu.RankingPopUPPanel, login.errorPanel, login.loginMethodPanel, login.registerPanel, login.resetPasswordPanel, login.successfullRegisterPanel, login.successPanel, menu.subscriptionPanel, menu.Ad };
+		menu.PopUPsToClose = new[] { menu.popUp, menu.soundPanel, menu.RankingPopUPPanel, login.errorPanel, login.loginMethodPanel, login.registerPanel, login.resetPasswordPanel, login.successfullRegisterPanel, login.successPanel, menu.subscriptionPanel, menu.Ad, upselling.upselling, upselling.subscriptionUpselling };
 	}
 }

@@ -207,7 +207,7 @@ namespace UnityEngine
 			c.destroyed = true;
 		}
 
-		static void ProcessDestroys ()
+		internal static void ProcessDestroys ()
 		{
 			var due = pendingDestroys.Where (p => p.due <= Time.timeD + 1e-6).ToList ();
 			pendingDestroys.RemoveAll (p => p.due <= Time.timeD + 1e-6);

@@ -121,6 +121,8 @@ namespace UnityEngine.SceneManagement
 				active = new Scene (e.name, e.index);
 				EngineLoop.Build (e.build);
 				EngineLoop.Broadcast ("OnLevelWasLoaded", e.index);
+				// What the new scene's scripts destroyed in Awake is gone before their first frame.
+				EngineLoop.ProcessDestroys ();
 			} finally {
 				loading = false;
 			}
