@@ -31,16 +31,25 @@ public static class Commands
 		}
 	}
 
-	/// <summary>Finds the scene's component of the named type, an active one first.</summary>
+	/// <summary>Finds the scene's component of the named type, an active one first; "Slot2/RoomParticipant"
+	/// takes one on an object named Slot2 or below one (each name before the type must match).</summary>
 	public static Component Find (string typeName)
 	{
+		string[] path = typeName.Split ('/');
+		typeName = path [path.Length - 1];
 		Type type = typeof(Game).Assembly.GetType (typeName) ?? typeof(Text).Assembly.GetType ("UnityEngine.UI." + typeName);
 		if (type == null)
 			throw new ArgumentException ("no component type " + typeName);
-		var found = EngineLoop.AllObjects ().SelectMany (o => o.GetComponents (type)).OrderByDescending (c => c.gameObject.activeInHierarchy).FirstOrDefault ();
+		var found = EngineLoop.AllObjects ().SelectMany (o => o.GetComponents (type)).Where (c => path.Take (path.Length - 1).All (n => Above (c.transform).Any (t => t.name == n))).OrderByDescending (c => c.gameObject.activeInHierarchy).FirstOrDefault ();
 		if (found == null)
 			throw new ArgumentException ("no " + typeName + " in the scene");
 		return found;
+	}
+
+	static System.Collections.Generic.IEnumerable<Transform> Above (Transform t)
+	{
+		for (; t != null; t = t.parent)
+			yield return t;
 	}
 
 	static void Call (string rest)

@@ -556,6 +556,7 @@ public static partial class Scenes
 		over.disableIfNoAchievements = new[] { over.AchievementContainer };
 		over.mapa = map;
 		Press (over.mainPanel, "Continue", () => over.Close (false));
+		Press (over.mainPanel, "BackToLobby", () => over.Close (true));
 		Press (over.mainPanel, "ShowMap", over.HideGameOverController);
 		over.ShowMapButton = Press (canvas, "ShowGameOver", over.ShowGameOverController, false).gameObject;
 

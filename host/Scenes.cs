@@ -15,6 +15,7 @@ public static partial class Scenes
 		SceneManager.RegisterBuilder ("GameOptions", 2, GameOptions);
 		SceneManager.RegisterBuilder ("Map", 3, Map);
 		SceneManager.RegisterBuilder ("Profile", 4, Profile);
+		SceneManager.RegisterBuilder ("OnlineOptions", 5, OnlineOptions);
 	}
 
 	/// <summary>A new scene object carrying the given components, the first one named after it.</summary>
@@ -106,6 +107,8 @@ public static partial class Scenes
 
 		var login = Add<LoginMethodViewController> ();
 		Hidden (login, "loginMethodPanel", "registerPanel", "successfullRegisterPanel", "resetPasswordPanel", "errorPanel", "successPanel", "rejoinMatchPanel");
+		Button (login.rejoinMatchPanel, "RejoinMatch", login.RejoinMatch);
+		Button (login.rejoinMatchPanel, "QuitMatch", login.QuitMatch);
 
 		var rankings = Add<Rankings> ();
 		rankings.gameObject.SetActive (false);

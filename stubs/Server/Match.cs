@@ -2,7 +2,8 @@
 // starting state in the form the game's Game.UpdateState reads (nations dealt at random, one troop
 // each, the card deck, secret objectives in an objective game, the turn order), keeps the match's
 // action messages for a rejoin, and keeps a ledger of owners and troops from the numbers those
-// messages carry, to tell when a match is over. It does not play the rules: the clients do.
+// messages carry, to tell when a match is over, and follows the turn order the way the game's
+// Game.EndTurn does, to know whose turn it is. It does not play the rules: the clients do.
 using System.Text.Json.Nodes;
 
 namespace ServerStandIn
@@ -29,12 +30,16 @@ namespace ServerStandIn
         public Dictionary<int, string> Owner = new Dictionary<int, string>();
         public Dictionary<int, int> Troops = new Dictionary<int, int>();
         public bool Finished;
-        public DateTime StartedAt = DateTime.UtcNow, TurnStartedAt = DateTime.UtcNow, NextProbeAt = DateTime.UtcNow.AddSeconds(6);
+        public DateTime StartedAt = DateTime.UtcNow, TurnStartedAt = DateTime.UtcNow;
         public DateTime? ReenableBotAt;
-        public bool ActionSinceTurnStart;
-        public Seat EnabledBot, LastLoser;
-        public string LastAttacker, LastDefender;
-        int lostCount;
+        public Seat LastLoser;
+        public string LastAttacker, LastDefender, Controller;   // Controller: the user running the CPU seat on turn
+        public int NextActionId;   // the ActionId the clients expect next
+        int lostCount, turn, roundStart, roundType, turnType, rotationType;
+        bool attackTurn;
+
+        /// <summary>The seat whose turn it is.</summary>
+        public Seat Active => Seats[turn];
 
         public Seat SeatOf(string playerId) => Seats.FirstOrDefault(s => s.PlayerId == playerId);
         public IEnumerable<Seat> Humans => Seats.Where(s => !s.Cpu);
@@ -51,7 +56,7 @@ namespace ServerStandIn
         {
             var rng = Random.Shared;
             var map = MapData.Load();
-            var m = new Match { Id = id, AdminId = adminId, GameType = gameType };
+            var m = new Match { Id = id, AdminId = adminId, GameType = gameType, turnType = turnType, rotationType = rotationType, attackTurn = isAttackTurn };
 
             foreach (var s in seats.OrderBy(_ => rng.Next()))
                 m.Seats.Add(new Seat
@@ -209,16 +214,30 @@ namespace ServerStandIn
             LastLoser = s;
         }
 
-        /// <summary>The seat that plays after `playerId`, skipping lost ones.</summary>
-        public Seat NextAfter(string playerId)
+        /// <summary>
+        /// Ends the turn as Game.EndTurn does and returns the seat that plays next: the next seat
+        /// that has not lost; back at the round's first seat the round type moves on (two rounds of
+        /// placing, a first attack round, then normal rounds); at the end of a normal round of
+        /// classic rotation that completes it (its attack turn, or any with full turns), with more
+        /// than two left, the first seat is passed over; every normal round flips the attack turn.
+        /// </summary>
+        public Seat EndTurn()
         {
-            int i = Seats.FindIndex(s => s.PlayerId == playerId);
-            for (int k = 1; k <= Seats.Count; k++)
+            if (!Alive.Any()) return Active;
+            do
             {
-                Seat s = Seats[(i + k + Seats.Count) % Seats.Count];
-                if (!s.Lost) return s;
-            }
-            return null;
+                turn = (turn + 1) % Seats.Count;
+                if (turn != roundStart) continue;
+                if (roundType < 3) roundType++;
+                else
+                {
+                    if (rotationType == 1 && (attackTurn && turnType == 0 || turnType == 1) && Alive.Count() > 2)
+                        do turn = (turn + 1) % Seats.Count; while (Seats[turn].Lost);
+                    attackTurn = !attackTurn;
+                }
+                roundStart = turn;
+            } while (Seats[turn].Lost);
+            return Active;
         }
 
         /// <summary>

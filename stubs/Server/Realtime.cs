@@ -17,7 +17,6 @@ namespace ServerStandIn
         const string MatchPrefix = "match_";
         static readonly TimeSpan PingEvery = TimeSpan.FromSeconds(5);
         static readonly TimeSpan QuitGrace = TimeSpan.FromSeconds(30);
-        static readonly TimeSpan ProbeEvery = TimeSpan.FromSeconds(6);
         static readonly TimeSpan Silence = TimeSpan.FromSeconds(10);
 
         class Conn
@@ -149,7 +148,9 @@ namespace ServerStandIn
                 if (Rooms.ContainsKey(conn.Room)) LeaveRoom(conn);
                 // A seat in a live match waits a while for its player to come back.
                 Match m = LiveMatchOf(conn.UserId);
-                if (m != null) m.Seats.First(s => s.UserId == conn.UserId).DisconnectedAt = DateTime.UtcNow;
+                if (m == null) return;
+                m.Seats.First(s => s.UserId == conn.UserId).DisconnectedAt = DateTime.UtcNow;
+                if (m.Active.Cpu && m.Controller == conn.UserId) HandBot(m);
             }
         }
 
@@ -375,56 +376,65 @@ namespace ServerStandIn
                 start["Game"] = m.Start.DeepClone();
                 c.Send(start);
             }
-            TurnStarted(m, m.Seats[0]);
+            TurnStarted(m);
         }
 
-        /// <summary>A new turn: the timer restarts, and a CPU seat expected to play is handed to a client.</summary>
-        static void TurnStarted(Match m, Seat expected)
+        /// <summary>A new turn: the timer restarts, and a CPU seat on turn is handed to a client.</summary>
+        static void TurnStarted(Match m)
         {
             m.TurnStartedAt = DateTime.UtcNow;
-            m.ActionSinceTurnStart = false;
-            m.NextProbeAt = DateTime.UtcNow + ProbeEvery;
             var tick = Msg("TimerTick");
             tick["Seconds"] = Match.TurnSeconds;
             foreach (Conn c in InMatch(m)) c.Send((JsonObject)tick.DeepClone());
-            if (expected != null && expected.Cpu) HandBot(m, expected);
+            if (m.Active.Cpu) HandBot(m);
         }
 
         /// <summary>
-        /// HandleBot: the admin (or else another seated, connected human) runs the CPU seat; every
-        /// client of the match is told, since each runs at most the one CPU seat named last.
+        /// HandleBot: the admin (or else another seated, connected human, not `avoid` if there is
+        /// another) runs the CPU seat on turn; every client of the match is told, since each runs
+        /// at most the one CPU seat named last. When none can, the seat waits for one.
         /// </summary>
-        static void HandBot(Match m, Seat bot)
+        static void HandBot(Match m, Conn avoid = null)
         {
-            Seat controller = m.Humans.FirstOrDefault(s => s.UserId == m.AdminId && !s.Quit && Connected.ContainsKey(s.UserId) && Connected[s.UserId].Room == m.Id)
-                ?? m.Humans.FirstOrDefault(s => !s.Quit && Connected.ContainsKey(s.UserId) && Connected[s.UserId].Room == m.Id);
-            if (controller == null) return;
-            m.EnabledBot = bot;
+            var able = InMatch(m).OrderBy(c => c == avoid).ThenBy(c => c.UserId != m.AdminId).ToList();
+            if (able.Count == 0) { m.Controller = null; return; }
+            m.Controller = able[0].UserId;
             var msg = Msg("HandleBot");
-            msg["ControllerId"] = controller.UserId;
-            msg["BotId"] = bot.PlayerId;
-            foreach (Conn c in InMatch(m)) c.Send((JsonObject)msg.DeepClone());
+            msg["ControllerId"] = m.Controller;
+            msg["BotId"] = m.Active.PlayerId;
+            foreach (Conn c in able) c.Send((JsonObject)msg.DeepClone());
+        }
+
+        /// <summary>Relays an action as the clients send it, and books it.</summary>
+        static void Relay(Match m, JsonObject data, Conn from = null)
+        {
+            var msg = Msg("GameMessage");
+            msg["MatchId"] = m.Id;
+            msg["SenderId"] = from?.UserId ?? "";
+            msg["ActionData"] = data;
+            Relayed(m, Http.Text(msg), data, from);
         }
 
         static void GameMessage(Conn conn, JsonNode msg, string text)
         {
             string id = Http.Str(msg, "MatchId") ?? conn.Room;
             if (!Matches.TryGetValue(id, out Match m) || m.Finished || !m.Seats.Any(s => s.UserId == conn.UserId && !s.Quit)) return;
-            JsonNode data = msg["ActionData"];
-            if (data is not JsonObject) return;
-            m.Actions.Add(text);
-            foreach (Conn c in InMatch(m).Where(c => c != conn)) c.SendText(text);
+            if (msg["ActionData"] is JsonObject data) Relayed(m, text, data, conn);
+        }
 
-            string type = m.Apply(data);
-            Seat from = m.SeatOf(Http.Str(data, "FromUserId"));
-            if (type == "END_TURN_ACTION")
-                TurnStarted(m, from == null ? null : m.NextAfter(from.PlayerId));
-            else
-            {
-                m.ActionSinceTurnStart = true;
-                if (from != null && from.Cpu) m.EnabledBot = from;
-            }
+        static void Relayed(Match m, string text, JsonNode data, Conn from)
+        {
+            m.Actions.Add(text);
+            foreach (Conn c in InMatch(m).Where(c => c != from)) c.SendText(text);
+            m.NextActionId = (Http.Int(data, "ActionId") ?? m.NextActionId) + 1;
+            // An end of turn counts for the seat on turn only, as the clients' EndTurnAction.
+            bool ended = m.Apply(data) == "END_TURN_ACTION" && Http.Str(data, "FromUserId") == m.Active.PlayerId;
             CheckEnd(m);
+            if (ended && !m.Finished)
+            {
+                m.EndTurn();
+                TurnStarted(m);
+            }
         }
 
         static void CheckEnd(Match m)
@@ -457,8 +467,12 @@ namespace ServerStandIn
             var msg = Msg("PlayerQuit");
             msg["Player"] = seat.PlayerId;
             foreach (Conn c in InMatch(m).Where(c => c.UserId != seat.UserId)) c.Send((JsonObject)msg.DeepClone());
-            if (m.EnabledBot != null && !m.Finished) HandBot(m, m.EnabledBot);
             CheckEnd(m);
+            if (m.Finished) return;
+            // A seat that quits on its turn ends it: the others' games go on to the next seat.
+            if (m.Active == seat)
+                Relay(m, new JsonObject { ["ActionId"] = m.NextActionId, ["FromUserId"] = seat.PlayerId, ["ActionType"] = "END_TURN_ACTION" });
+            else if (m.Active.Cpu && m.Controller == seat.UserId) HandBot(m);
         }
 
         /// <summary>
@@ -474,20 +488,24 @@ namespace ServerStandIn
             }
             conn.Room = m.Id;
             m.Seats.First(s => s.UserId == conn.UserId).DisconnectedAt = null;
-            var stop = Msg("HandleBot");
-            stop["ControllerId"] = "";
-            stop["BotId"] = "";
-            conn.Send(stop);
             var answer = Msg("Resynch");
             answer["MatchId"] = m.Id;
             answer["Game"] = m.Start.DeepClone();
             conn.Send(answer);
+            // After the answer, which the client waits for alone: its CPU seats stop for the replay.
+            var stop = Msg("HandleBot");
+            stop["ControllerId"] = "";
+            stop["BotId"] = "";
+            conn.Send(stop);
             foreach (string action in m.Actions) conn.SendText(action);
             var tick = Msg("TimerTick");
             tick["Seconds"] = Math.Max(0, Match.TurnSeconds - (int)(DateTime.UtcNow - m.TurnStartedAt).TotalSeconds);
             conn.Send(tick);
-            if (m.EnabledBot != null)
-                m.ReenableBotAt = DateTime.UtcNow + TimeSpan.FromSeconds(Math.Min(30, 2 + 0.2 * m.Actions.Count));
+            if (m.Active.Cpu && (m.Controller == null || m.Controller == conn.UserId))
+            {
+                if (InMatch(m).Any(c => c != conn)) HandBot(m, conn);
+                else m.ReenableBotAt = DateTime.UtcNow + TimeSpan.FromSeconds(Math.Min(30, 2 + 0.2 * m.Actions.Count));
+            }
         }
 
         // ---- every second ----
@@ -510,18 +528,11 @@ namespace ServerStandIn
                             Quit(m, s);
                         if (m.Finished) continue;
 
-                        if (m.ReenableBotAt != null && now >= m.ReenableBotAt)
+                        // A CPU seat on turn whose runner replayed a rejoin, or had none, is handed again.
+                        if (m.Active.Cpu && (m.ReenableBotAt != null ? now >= m.ReenableBotAt : m.Controller == null))
                         {
                             m.ReenableBotAt = null;
-                            if (m.EnabledBot != null) HandBot(m, m.EnabledBot);
-                        }
-                        // Nobody has played since the turn began: maybe a CPU seat is due; try the next one.
-                        var bots = m.Seats.Where(s => s.Cpu && !s.Lost).ToList();
-                        if (!m.ActionSinceTurnStart && bots.Count > 0 && now >= m.NextProbeAt && !(bots.Count == 1 && m.EnabledBot == bots[0]))
-                        {
-                            m.NextProbeAt = now + ProbeEvery;
-                            int at = m.EnabledBot == null ? -1 : bots.IndexOf(m.EnabledBot);
-                            HandBot(m, bots[(at + 1) % bots.Count]);
+                            HandBot(m);
                         }
                         // Every seated client that was pinging has gone quiet while still connected:
                         // their game has ended (an objective met), won by the last attack's author.

@@ -296,6 +296,7 @@ namespace UnityEngine
 		public static bool Paced;
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew ();
 		static double lag = double.NaN;
+		static bool wasPaced;
 
 		static void Pace ()
 		{
@@ -310,6 +311,10 @@ namespace UnityEngine
 
 		public static void Frame ()
 		{
+			// Pacing that resumes after unpaced frames paces from then on.
+			if (Paced && !wasPaced)
+				lag = double.NaN;
+			wasPaced = Paced;
 			if (Paced)
 				Pace ();
 			if (inFrame)

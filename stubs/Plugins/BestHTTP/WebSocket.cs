@@ -106,6 +106,7 @@ namespace BestHTTP.WebSocket
             try
             {
                 var (target, host) = ProxyRouting.Rewrite(uri);
+                socket.Options.Proxy = null;   // the route is chosen here, not by the system proxy
                 if (host != null) socket.Options.SetRequestHeader("Host", host);
                 if (!string.IsNullOrEmpty(origin)) socket.Options.SetRequestHeader("Origin", origin);
                 if (!string.IsNullOrEmpty(protocol)) socket.Options.SetRequestHeader("Sec-WebSocket-Protocol", protocol);
