@@ -117,7 +117,7 @@ public static partial class Scenes
 			slot.localPlayerBackground = Node (slot.gameObject, "LocalPlayerBackground", false);
 			slot.open = Node (slot.gameObject, "Open", false);
 			slot.available = Node (slot.gameObject, "Available", false);
-			Press (slot.gameObject, "Button", slot.click);
+			Press (slot.gameObject, "SlotButton", slot.click);
 			return slot;
 		}).ToArray ();
 		return row;

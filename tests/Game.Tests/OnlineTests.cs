@@ -122,7 +122,6 @@ sealed class Peer : IDisposable
 	public void Dispose ()
 	{
 		try {
-			lock (lines) File.WriteAllLines ("/tmp/peer.log", lines); // DEBUG
 			ticker.Dispose ();
 			lock (process)
 				process.StandardInput.Close ();
@@ -152,16 +151,12 @@ public class OnlineTests : IDisposable
 	}
 
 	/// <summary>Runs frames on real time until cond holds, or fails after that many seconds.</summary>
-	static System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew ();
-	internal static void T (string what) { File.AppendAllText ("/tmp/timing.log", sw.Elapsed.TotalSeconds.ToString ("F1") + " " + what + "\n"); }
-	internal static void Until (Func<bool> cond, float seconds = 20, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+	internal static void Until (Func<bool> cond, float seconds = 20)
 	{
-		T ("until from line " + line);
 		bool paced = EngineLoop.Paced;
 		EngineLoop.Paced = true;
 		bool held = EngineLoop.RunUntil (cond, seconds);
 		EngineLoop.Paced = paced;
-		T ("  done " + held);
 		Assert.True (held);
 	}
 
@@ -187,12 +182,20 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void PlayOnlineReachesTheLobbyWhereBothSeeTheNewTable ()
 	{
-		OnlineGameOptionsViewController lobby = Lobby ();
+		OnlineGameOptionsViewController lobby = null;
+		string printed = ServerFixture.Printed (() => lobby = Lobby ());
+		// The balancer's address, the version check, the socket, then out of any room.
+		Assert.Matches ("(?s)serverIP=127\\.0\\.0\\.1:\\d+\\s+WEBSOCKET OPEN\\s+>>>>>> {\"Command\":\"Connected\",\"RoomId\":\"nomansland\"}\\s+{[^\\n]*\"JoinRoom\""
+			+ ".*>>>>>> {\"Command\":\"JoinRoomSuccess\",\"RoomId\":\"nomansland\"}.*\"GetMatchLobbyList\".*\"Command\":\"MatchLobbyList\"", printed);
 		using Peer peer = Peer.InLobby ();
+		// No table yet: without premium the quick match offers a table of four.
 		Commands.Run ("call OnlineGameOptionsViewController.QuickMatch");
 		Until (() => lobby.quickMatchPopUp.activeSelf);
 		Press ("CreateTable");
-		peer.Expect ("RoomNumber: text", "wait 2", "call OnlineGameOptionsViewController.SeeRooms", "show");
+		Until (() => lobby.lobbyRooms.activeSelf && lobby.roomsContainer.GetComponentsInChildren<LobbyRoom> ().Length == 1);
+		peer.Expect ("RoomNumber: text \"" + Play.Find<LobbyRoom> ().roomNumber + "\"", "call OnlineGameOptionsViewController.SeeRooms", "wait 1", "show");
+		Until (() => peer.Saw ("PlayerName: text \"" + PlayerPrefs.GetString ("PlayerName") + "\"") && peer.Saw ("PlayerName: text \"Cerrado\""));
+		Assert.Equal (new[] { "HUMAN", "OPEN", "OPEN", "OPEN", "CLOSED", "CLOSED" }, Play.Find<LobbyRoom> ().participants.Select (p => p.ss.ToString ()));
 	}
 
 	/// <summary>This client's nation lines, as the peer's show prints them.</summary>
@@ -218,17 +221,6 @@ public class OnlineTests : IDisposable
 		return peer;
 	}
 
-	[Fact]
-	public void StartMatchLoadsTheSameStartingStateOnBoth ()
-	{
-		OnlineGameOptionsViewController lobby = Lobby ();
-		using Peer peer = Table (lobby);
-		Until (() => Play.Find<CreateRoomViewController> ().beginButton.interactable);
-		Commands.Run ("call CreateRoomViewController.Begin");
-		Until (() => GameViewController.Instance != null && Game.Instance.Players != null);
-		Same (peer);
-	}
-
 	/// <summary>This client's table with the peer seated, started: both in the Map.</summary>
 	static Peer Match ()
 	{
@@ -239,6 +231,17 @@ public class OnlineTests : IDisposable
 		Commands.Run ("call CreateRoomViewController.Begin");
 		Until (() => GameViewController.Instance != null && Game.Instance.Players != null && peer.Saw ("initOnline"));
 		return peer;
+	}
+
+	[Fact]
+	public void StartMatchLoadsTheSameStartingStateOnBoth ()
+	{
+		using Peer peer = Match ();
+		Assert.Equal (2, Game.humanPlayersOnGame);
+		Assert.Equal (RoundType.FIRST_REINFORCEMENTS_ROUND, Game.RoundType);
+		Assert.Equal (5, Game.GetActivePlayer ().Reinforcements);
+		Same (peer);
+		peer.Expect ("active player: " + Game.GetActivePlayer ().playerName + ", phase REINFORCEMENTS", "show");
 	}
 
 	static Game Game => global::Game.Instance;
@@ -319,13 +322,9 @@ public class OnlineTests : IDisposable
 		Nation from = Me.NationsOwned.First (n => n.connections.Any (c => c.Owner != Me));
 		Nation to = from.connections.First (c => c.Owner != Me);
 		Nation theirs = Game.Players.First (p => p != Me).NationsOwned.First (n => n != to);
-		string[] place = { "tap " + from.nationId, "call GameViewController.AddTroop", "call GameViewController.AddTroop", "call GameViewController.AddTroop",
-			"call GameViewController.AddTroop", "call GameViewController.AddTroop", "call GameViewController.EndPhase" };
-		string[] theirPlace = { "tap " + theirs.nationId, "call GameViewController.OnPointerOnPlus true", "wait 0.5",
-			"call GameViewController.OnPointerOnPlus false", "call GameViewController.EndPhase" };
 		// Two rounds of placing, then the first attack round, where the peer ends its turn at once.
 		for (int turn = 0; turn < 4; turn++)
-			Turn (peer, Game.GetActivePlayer () == Me ? place : theirPlace);
+			PlaceAll (peer, Game.GetActivePlayer () == Me ? from : theirs);
 		if (Game.GetActivePlayer () != Me)
 			Turn (peer, Enumerable.Repeat ("call GameViewController.EndPhase", 4).ToArray ());
 		Assert.Equal (9, from.Troops);
@@ -357,12 +356,15 @@ public class OnlineTests : IDisposable
 		Until (() => mine.All (line => peer.Saw (line, true)));
 		Same (peer);
 		Assert.Matches ("^0:[0-5][0-9]$", GameViewController.Instance.timerText.text);
+		// Each Ping was answered by a Pong all along, else the game would have started reconnecting.
+		Assert.False (GameViewController.Instance.reconnectPanel.activeSelf);
 	}
 
 	/// <summary>Clicks the slot of this client's room row; returns the mini alert it showed ("" for none), once gone.</summary>
 	static string Click (int slot, string method = "click")
 	{
 		var mini = Play.Find<MiniAlertViewController> ();
+		mini.duration = 0.1f;
 		mini.msg.text = "";
 		Commands.Run ("call Slot" + slot + "/RoomParticipant." + method);
 		string shown = mini.msg.text;
@@ -415,7 +417,7 @@ public class OnlineTests : IDisposable
 		Assert.Equal (LostReason.LOST_REASON_DISCONNECT, other.LostReason);
 		Assert.Equal (Me, Game.winner);
 		Assert.Equal (6, Me.points);
-		Until (() => peer.Saw ("Menu") || MainMenuViewController.Instance == null && peer.Saw ("LevelStarted") && peer.Saw ("JoinRoomSuccess\",\"RoomId\":\"nomansland"));
+		peer.Expect ("Play: button", "show");
 		// The alert's close shows the game over screen; from it, back to the lobby.
 		Commands.Run ("call AlertViewController.Close");
 		var over = GameViewController.Instance.gameOverViewController;
