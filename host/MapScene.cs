@@ -554,6 +554,10 @@ public static partial class Scenes
 		over.playerPointBox = Node (over.mainPanel, "PlayerPointBox");
 		over.AchievementContainer = Node (over.mainPanel, "AchievementContainer");
 		over.disableIfNoAchievements = new[] { over.AchievementContainer };
+		var earned = over.AchievementContainer.AddComponent<GameOverAchievementPanel> ();
+		earned.container = Node (over.AchievementContainer, "Icons");
+		earned.AchievementIconDescription = EngineLoop.MakePrefab (Prefab ("AchievementIconDescription", typeof(AchievementDescription)));
+		Press (over.AchievementContainer, "Achievements", earned.Init);
 		over.mapa = map;
 		Press (over.mainPanel, "Continue", () => over.Close (false));
 		Press (over.mainPanel, "BackToLobby", () => over.Close (true));

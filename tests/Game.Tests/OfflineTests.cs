@@ -291,6 +291,7 @@ public class OfflineTests
 			human.NationsOwned.Add (n);
 		}
 		PlayerPrefs.SetInt ("showDice", 0);
+		human.achievementsThisGame.Add (1);
 		Play.Run ("tap " + from.nationId, "tap " + to.nationId);
 		for (int i = 0; i < 10 && !game.Finished; i++)
 			Play.Run ("call GameViewController.doAction");
@@ -306,6 +307,10 @@ public class OfflineTests
 		Assert.True (over.gameObject.activeInHierarchy);
 		GameOverCell[] cells = over.Content.GetComponentsInChildren<GameOverCell> ();
 		Assert.Equal (new[] { human.playerName, cpu.playerName }, cells.Select (c => c.playerNameLabel.text));
+		Play.Run ("call GameOverAchievementPanel.Init");
+		var earned = Play.Find<GameOverAchievementPanel> ();
+		Assert.Equal (human.achievementsThisGame.Count, earned.container.transform.childCount);
+		Assert.Equal (AchievementManager.Instance.getAchievementName (1), earned.container.GetComponentInChildren<AchievementDescription> ().achievementName.text);
 		Play.Run ("call GameOverCell.ShowObjectiveAndStats");
 		Assert.True (over.oas.gameObject.activeInHierarchy);
 		Assert.Equal (human.NumberOfConqueredNationsInGame.ToString (), over.oas.NationsWon.text);

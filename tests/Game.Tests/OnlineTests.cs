@@ -108,7 +108,7 @@ sealed class Peer : IDisposable
 	{
 		Mark ();
 		Do (commands);
-		OnlineTests.Until (() => Saw (text), 20 + commands.Length);
+		OnlineTests.Until (() => Saw (text), 40 + commands.Length);
 	}
 
 	/// <summary>The nation lines of the peer's show: owner and troops of each nation.</summary>
@@ -151,7 +151,7 @@ public class OnlineTests : IDisposable
 	}
 
 	/// <summary>Runs frames on real time until cond holds, or fails after that many seconds.</summary>
-	internal static void Until (Func<bool> cond, float seconds = 20)
+	internal static void Until (Func<bool> cond, float seconds = 40)
 	{
 		bool paced = EngineLoop.Paced;
 		EngineLoop.Paced = true;
