@@ -96,37 +96,12 @@ public static partial class Scenes
 		return Enumerable.Range (0, count).Select (i => Child<Image> (parent, name + i)).ToArray ();
 	}
 
-	/// <summary>A prefab asset: a root object carrying the components, not in the scene.</summary>
-	static GameObject Prefab (string name, params Type[] components)
-	{
-		var go = new GameObject (name);
-		foreach (Type type in components)
-			go.AddComponent (type);
-		return go;
-	}
-
-	/// <summary>The native ad popup prefab the NativeAdManager instantiates per placement.</summary>
-	static GameObject AdPopUpPrefab ()
-	{
-		GameObject root = Prefab ("NativeAdPopUp", typeof(NativeAdGui));
-		var gui = root.GetComponent<NativeAdGui> ();
-		gui.background = Node (root, "background");
-		gui.title = Label (gui.background, "title");
-		gui.socialContext = Label (gui.background, "socialContext");
-		gui.coverImage = Child<Image> (gui.background, "coverImage");
-		gui.iconImage = Child<Image> (gui.background, "iconImage");
-		gui.callToAction = Label (gui.background, "callToAction");
-		gui.callToActionButton = Child<Button> (gui.background, "callToActionButton");
-		gui.closeButton = Child<Button> (gui.background, "closeButton");
-		return EngineLoop.MakePrefab (root);
-	}
-
 	/// <summary>The managers every scene carries; each keeps a single copy across scene loads.</summary>
 	static void Managers ()
 	{
 		Add<FocusController> ();
 		Add<PublicityController> ();
-		Add<NativeAdManager> ().popUpPrefab = AdPopUpPrefab ();
+		Add<NativeAdManager> ().popUpPrefab = EngineLoop.MakePrefab (NativeAdPopUp ());
 		Add<StoreController> ();
 	}
 
@@ -176,9 +151,9 @@ public static partial class Scenes
 		Add<ObjectiveManager> ();
 
 		ActionFactory factory = Add<ActionFactory> ();
-		factory.placeTroopActionPrefab = EngineLoop.MakePrefab (Prefab ("PlaceTroopAction", typeof(PlaceTroopAction)));
-		factory.attackActionPrefab = EngineLoop.MakePrefab (Prefab ("AttackAction", typeof(AttackAction)));
-		factory.moveTroopActionPrefab = EngineLoop.MakePrefab (Prefab ("MoveTroopAction", typeof(MoveTroopAction)));
+		factory.placeTroopActionPrefab = EngineLoop.MakePrefab (Add ("PlaceTroopAction", typeof(PlaceTroopAction)));
+		factory.attackActionPrefab = EngineLoop.MakePrefab (Add ("AttackAction", typeof(AttackAction)));
+		factory.moveTroopActionPrefab = EngineLoop.MakePrefab (Add ("MoveTroopAction", typeof(MoveTroopAction)));
 
 		// The player tools, disabled until GameViewController activates the one of the phase.
 		GameObject tools = Add ("PlayerTools");
@@ -192,7 +167,7 @@ public static partial class Scenes
 		gvc.mapParent = map.transform;
 		gvc.troopsAddedPerSecond = 5;
 		gvc.troopsSubtractedPerSecond = 5;
-		gvc.explosion = EngineLoop.MakePrefab (Prefab ("Explosion", typeof(Explosion)));
+		gvc.explosion = EngineLoop.MakePrefab (Add ("Explosion", typeof(Explosion)));
 
 		GameObject canvas = Add ("Canvas");
 		BuildStatusBar (canvas, gvc);
@@ -274,7 +249,7 @@ public static partial class Scenes
 		gvc.timerText = Label (gvc.timerObj, "TimerText");
 		gvc.timerImg = Child<Image> (gvc.timerObj, "TimerImage");
 		gvc.SlideBannerContainer = Node (canvas, "SlideBannerContainer");
-		GameObject slide = Prefab ("SlideBannerPlayerChange", typeof(SlideBannerPlayerChange));
+		GameObject slide = Add ("SlideBannerPlayerChange", typeof(SlideBannerPlayerChange));
 		var banner = slide.GetComponent<SlideBannerPlayerChange> ();
 		banner.circle = Child<Image> (slide, "circle");
 		banner.name = Label (slide, "name");
@@ -502,7 +477,7 @@ public static partial class Scenes
 		cards.secondExchange = 7;
 		cards.thirdExchange = 10;
 		cards.exchangesAfter3 = 5;
-		GameObject card = Prefab ("UI_Card", typeof(Image), typeof(UI_Card));
+		GameObject card = Add ("UI_Card", typeof(Image), typeof(UI_Card));
 		var ui = card.GetComponent<UI_Card> ();
 		ui.countryName = Label (card, "CountryName");
 		ui.icon = Child<Image> (card, "Icon");
@@ -532,7 +507,7 @@ public static partial class Scenes
 		dice.defNationTroops = Label (dice.gameObject, "DefNationTroops");
 		dice.defTintImages = Images (dice.gameObject, "DefTint");
 		dice.defendingDiceContainer = Node (dice.gameObject, "DefendingDice");
-		GameObject[] faces = Enumerable.Range (1, 6).Select (i => EngineLoop.MakePrefab (Prefab ("Dice" + i, typeof(Image)))).ToArray ();
+		GameObject[] faces = Enumerable.Range (1, 6).Select (i => EngineLoop.MakePrefab (Add ("Dice" + i, typeof(Image)))).ToArray ();
 		dice.dice1 = faces [0];
 		dice.dice2 = faces [1];
 		dice.dice3 = faces [2];
@@ -556,7 +531,7 @@ public static partial class Scenes
 		over.disableIfNoAchievements = new[] { over.AchievementContainer };
 		var earned = over.AchievementContainer.AddComponent<GameOverAchievementPanel> ();
 		earned.container = Node (over.AchievementContainer, "Icons");
-		earned.AchievementIconDescription = EngineLoop.MakePrefab (Prefab ("AchievementIconDescription", typeof(AchievementDescription)));
+		earned.AchievementIconDescription = EngineLoop.MakePrefab (Add ("AchievementIconDescription", typeof(AchievementDescription)));
 		Press (over.AchievementContainer, "Achievements", earned.Init);
 		over.mapa = map;
 		Press (over.mainPanel, "Continue", () => over.Close (false));
@@ -564,7 +539,7 @@ public static partial class Scenes
 		Press (over.mainPanel, "ShowMap", over.HideGameOverController);
 		over.ShowMapButton = Press (canvas, "ShowGameOver", over.ShowGameOverController, false).gameObject;
 
-		GameObject cell = Prefab ("GameOverCell", typeof(GameOverCell), typeof(Button));
+		GameObject cell = Add ("GameOverCell", typeof(GameOverCell), typeof(Button));
 		var goc = cell.GetComponent<GameOverCell> ();
 		goc.position = Label (cell, "Position");
 		goc.playerNameLabel = Label (cell, "PlayerName");

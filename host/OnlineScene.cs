@@ -104,7 +104,7 @@ public static partial class Scenes
 	/// <summary>A room of the list: its number, game type and rule icons, and six slots Slot0..Slot5.</summary>
 	static GameObject LobbyRoomRow ()
 	{
-		GameObject row = Prefab ("LobbyRoom", typeof(LobbyRoom));
+		GameObject row = Add ("LobbyRoom", typeof(LobbyRoom));
 		var room = row.GetComponent<LobbyRoom> ();
 		room.RoomNumberText = Label (row, "RoomNumber");
 		room.GameTypeDescription = Label (row, "GameType");

@@ -38,12 +38,8 @@ public static partial class Scenes
 	/// <summary>Sets each named GameObject field of the component to a new child that starts hidden.</summary>
 	public static void Hidden (Component owner, params string[] fields)
 	{
-		foreach (string field in fields) {
-			var go = new GameObject (field);
-			go.transform.SetParent (owner.transform);
-			go.SetActive (false);
-			owner.GetType ().GetField (field).SetValue (owner, go);
-		}
+		foreach (string field in fields)
+			owner.GetType ().GetField (field).SetValue (owner, Node (owner.gameObject, field, false));
 	}
 
 	/// <summary>Sets each named component field of the owner to a new one on a child of the given panel.</summary>
@@ -51,20 +47,14 @@ public static partial class Scenes
 	{
 		foreach (string field in fields) {
 			var info = owner.GetType ().GetField (field);
-			var go = new GameObject (field);
-			go.transform.SetParent (panel.transform);
-			info.SetValue (owner, go.AddComponent (info.FieldType));
+			info.SetValue (owner, Node (panel, field).AddComponent (info.FieldType));
 		}
 	}
 
 	/// <summary>A button whose onClick the inspector wired to the given method.</summary>
 	public static Button Button (GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
 	{
-		var go = new GameObject (name);
-		go.transform.SetParent (parent.transform);
-		var button = go.AddComponent<Button> ();
-		button.onClick.AddListener (onClick);
-		return button;
+		return Press (parent, name, onClick);
 	}
 
 	/// <summary>The native ad popup: everything but the component sits on its background.</summary>
@@ -72,8 +62,7 @@ public static partial class Scenes
 	{
 		GameObject go = Add ("NativeAdPopUp", typeof(NativeAdGui));
 		var gui = go.GetComponent<NativeAdGui> ();
-		gui.background = new GameObject ("background");
-		gui.background.transform.SetParent (go.transform);
+		gui.background = Node (go, "background");
 		Inside (gui.background, gui, "title", "socialContext", "coverImage", "iconImage", "callToAction", "callToActionButton", "closeButton");
 		return go;
 	}
