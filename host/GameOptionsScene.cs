@@ -75,6 +75,7 @@ public static partial class Scenes
 		// Turn type: divided (classic) or full (digital); rotation: rotative or fixed.
 		GameObject turn = Node (canvas, "TurnType");
 		options.classicMode = Child<Scrollbar> (turn, "TurnTypeSelector");
+		options.classicMode.value = 1;   // full turns, the type free play is locked to
 		Press (turn, "ChangeTurnType", options.OnChangeTurnTypeClick);
 		options.dividedText = Localized (turn, "DividedText", "TurnDivided");
 		options.dividedImage = Child<Image> (turn, "DividedImage");

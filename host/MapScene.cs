@@ -81,6 +81,16 @@ public static partial class Scenes
 		return label;
 	}
 
+	/// <summary>The VolumeManager with its music and effects sliders on the panel.</summary>
+	static void Volumes (GameObject panel)
+	{
+		VolumeManager volume = Add<VolumeManager> ();
+		volume.BgSlider = Child<Slider> (panel, "MusicVolume");
+		volume.EffectsSlider = Child<Slider> (panel, "EffectsVolume");
+		volume.BgSlider.onValueChanged.AddListener (v => volume.ChangeBGVolume ());
+		volume.EffectsSlider.onValueChanged.AddListener (v => volume.ChangeEffectsVolume ());
+	}
+
 	/// <summary>A button under parent whose onClick the inspector wired to onClick.</summary>
 	static Button Press (GameObject parent, string name, UnityAction onClick, bool active = true)
 	{
@@ -296,7 +306,7 @@ public static partial class Scenes
 		gvc.cancelButton = Press (canvas, "CancelButton", gvc.onCancel, false);
 
 		gvc.ataquePopUp = Node (canvas, "AtaquePopUp", false);
-		Press (gvc.ataquePopUp, "EndAttackAnyway", gvc.EndPhase);
+		Press (gvc.ataquePopUp, "EndAttackAnyway", gvc.EndPhase).onClick.AddListener (() => gvc.ataquePopUp.SetActive (false));
 		Press (gvc.ataquePopUp, "KeepAttacking", gvc.AttackPopUpCancelled);
 
 		gvc.reagrupe = Node (canvas, "Reagrupe", false);
@@ -477,8 +487,9 @@ public static partial class Scenes
 		cards.secondExchange = 7;
 		cards.thirdExchange = 10;
 		cards.exchangesAfter3 = 5;
-		GameObject card = Add ("UI_Card", typeof(Image), typeof(UI_Card));
+		GameObject card = Add ("UI_Card", typeof(Image), typeof(UI_Card), typeof(Button));
 		var ui = card.GetComponent<UI_Card> ();
+		card.GetComponent<Button> ().onClick.AddListener (ui.OnClick);
 		ui.countryName = Label (card, "CountryName");
 		ui.icon = Child<Image> (card, "Icon");
 		ui.upperFill = Child<LayoutElement> (card, "UpperFill");
@@ -541,6 +552,7 @@ public static partial class Scenes
 
 		GameObject cell = Add ("GameOverCell", typeof(GameOverCell), typeof(Button));
 		var goc = cell.GetComponent<GameOverCell> ();
+		cell.GetComponent<Button> ().onClick.AddListener (goc.ShowObjectiveAndStats);
 		goc.position = Label (cell, "Position");
 		goc.playerNameLabel = Label (cell, "PlayerName");
 		goc.Ranking = Label (cell, "Ranking");
@@ -589,11 +601,7 @@ public static partial class Scenes
 		Press (gvc.ExitSavePanel, "QuitSaving", gvc.QuitSaving);
 		Press (gvc.ExitSavePanel, "QuitWithoutSaving", gvc.QuitWithoutSaving);
 
-		VolumeManager volume = Add<VolumeManager> ();
-		volume.BgSlider = Child<Slider> (options, "MusicVolume");
-		volume.EffectsSlider = Child<Slider> (options, "EffectsVolume");
-		volume.BgSlider.onValueChanged.AddListener (v => volume.ChangeBGVolume ());
-		volume.EffectsSlider.onValueChanged.AddListener (v => volume.ChangeEffectsVolume ());
+		Volumes (options);
 		gvc.showDiceToggle = Child<Toggle> (options, "ShowDice");
 		gvc.showDiceToggle.isOn = true;
 		gvc.showDiceToggle.onValueChanged.AddListener (on => gvc.ChangeDiceAnimation ());

@@ -107,6 +107,7 @@ public static partial class Scenes
 		Hidden (menu, "darkBG", "popUp", "soundPanel", "RankingPopUPPanel", "spinner", "logged", "subscriptionPanel", "VIPRibbon", "PremiumLogo", "Ad", "RankingDarkBG");
 		Inside (menu.RankingPopUPPanel, menu, "DontShowRankingPopUPAgain");
 		Inside (menu.soundPanel, menu, "showDiceToggle");
+		Volumes (menu.soundPanel);
 		menu.NativeAdPopInGameSelection = NativeAdPopUp ().GetComponent<NativeAdGui> ();
 		menu.NativeAdPopInGameSelection.transform.SetParent (menu.popUp.transform);
 		menu.NativeAdPopInGameSelection.background.SetActive (false);

@@ -273,6 +273,7 @@ public class LoginMethodViewController : MonoBehaviour {
 	void RegisterEmailFailCallback(string error)
 	{
 		MainMenuViewController.Instance.spinner.SetActive (false);
+		MainMenuViewController.Instance.userWantsToRegister = false;
 		LoginMethodViewController view = Instance;
 		view.registerPanel.SetActive (false);
 		view.errorPanel.SetActive (true);

@@ -536,12 +536,14 @@ namespace ServerStandIn
                         }
                         // Every seated client that was pinging has gone quiet while still connected:
                         // their game has ended (an objective met), won by the last attack's author.
-                        var players = m.Humans.Where(s => !s.Lost && Connected.ContainsKey(s.UserId) && Connected[s.UserId].Room == m.Id)
-                            .Select(s => Connected[s.UserId]).ToList();
+                        var present = m.Humans.Where(s => !s.Lost && Connected.ContainsKey(s.UserId) && Connected[s.UserId].Room == m.Id).ToList();
+                        var players = present.Select(s => Connected[s.UserId]).ToList();
                         if (m.Actions.Count > 0 && players.Count > 0 && players.All(c =>
                                 c.LastClientPing != null && c.LastClientPing > m.StartedAt && now - c.LastClientPing > Silence && now - c.LastSeen < Silence))
                         {
-                            Seat winner = m.SeatOf(m.LastAttacker) ?? m.Alive.First();
+                            // Never a seat that has quit or is away.
+                            Seat winner = m.SeatOf(m.LastAttacker);
+                            if (winner == null || winner.Lost || !winner.Cpu && !present.Contains(winner)) winner = present[0];
                             Seat loser = m.SeatOf(m.LastDefender);
                             Finish(m, winner, loser != winner ? loser : null, 3);
                         }

@@ -34,12 +34,18 @@ public class AccountTests : IDisposable
 	internal static string Register (string password = "secreto1")
 	{
 		string email = "u" + Guid.NewGuid ().ToString ("N").Substring (0, 12) + "@example.com";
-		Play.Run ("call MainMenuViewController.Profile", "call LoginMethodViewController.OpenRegisterPanel",
-			"type LoginMethodViewController.RegMailInput " + email, "type LoginMethodViewController.RegPassInput " + password,
-			"type LoginMethodViewController.RegRePassinput " + password, "call LoginMethodViewController.RegisterWithEmail");
+		RegisterForm (email, password);
 		Assert.True (ServerFixture.Until (() => Play.Find<LoginMethodViewController> ().successfullRegisterPanel.activeSelf));
 		Play.Run ("key Escape");
 		return email;
+	}
+
+	/// <summary>Fills in and sends the register panel.</summary>
+	static void RegisterForm (string email, string password)
+	{
+		Play.Run ("call MainMenuViewController.Profile", "call LoginMethodViewController.OpenRegisterPanel",
+			"type LoginMethodViewController.RegMailInput " + email, "type LoginMethodViewController.RegPassInput " + password,
+			"type LoginMethodViewController.RegRePassinput " + password, "call LoginMethodViewController.RegisterWithEmail");
 	}
 
 	/// <summary>Logs in from the profile button: the menu loads again, logged in, with the avatar.</summary>
@@ -226,9 +232,7 @@ public class AccountTests : IDisposable
 		Play.Run ("call MainMenuViewController.CloseSession");
 
 		string email = id + "@facebook.test";
-		Play.Run ("call MainMenuViewController.Profile", "call LoginMethodViewController.OpenRegisterPanel",
-			"type LoginMethodViewController.RegMailInput " + email, "type LoginMethodViewController.RegPassInput secreto1",
-			"type LoginMethodViewController.RegRePassinput secreto1", "call LoginMethodViewController.RegisterWithEmail");
+		RegisterForm (email, "secreto1");
 		var login = LoginError ();
 		Assert.Equal ("Ese e-mail ya está registrado", login.errorText.text);
 
@@ -239,5 +243,19 @@ public class AccountTests : IDisposable
 		Assert.Equal ("Cambiamos nuestras políticas: por favor restablecé tu contraseña", login.errorText.text);
 		Play.Run ("call LoginMethodViewController.RestorePasswordButtonAction");
 		Assert.True (ServerFixture.Until (() => login.errorText.text == "Te enviamos una nueva contraseña por e-mail"));
+	}
+
+	[Fact]
+	public void ARefusedRegistrationIsNotSentAgainByTheNextLogin ()
+	{
+		Menu ();
+		string email = Register ();
+		RegisterForm (email, "secreto1");
+		LoginError ();
+		Play.Run ("key Escape");
+		LogIn (email);
+		Play.Run ("wait 2");
+		Assert.False (Play.Find<LoginMethodViewController> ().errorPanel.activeSelf);
+		Assert.False (MainMenuViewController.Instance.userWantsToRegister);
 	}
 }

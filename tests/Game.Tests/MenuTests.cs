@@ -23,4 +23,16 @@ public class MenuTests
 		Play.Run ("key Escape");
 		Assert.True (Application.quitRequested);
 	}
+
+	[Fact]
+	public void SoundPanelVolumesHoldInTheNextGame ()
+	{
+		Play.Start ();
+		Play.Run ("call LoadMainMenuAfterSplash.load", "press Sound", "call MusicVolume/Slider.set_value 0.3", "call EffectsVolume/Slider.set_value 0.6",
+			"press CloseSound", "press Play", "press PlayOffline", "call OfflineGameOptionsViewController.StartGame");
+		var volume = Play.Find<VolumeManager> ();
+		Assert.Equal ("Map", UnityEngine.SceneManagement.SceneManager.GetActiveScene ().name);
+		Assert.Equal ((0.3f, 0.6f), (volume.BgSlider.value, volume.EffectsSlider.value));
+		Assert.Equal ((0.3f, 0.6f), (AudioManager.instance.bgmVolume, AudioManager.instance.sfxVolume));
+	}
 }

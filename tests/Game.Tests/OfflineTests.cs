@@ -118,7 +118,7 @@ public class OfflineTests
 			Assert.True (EngineLoop.RunUntil (() => game.Finished || game.GetActivePlayer () == human && human.ActionQueue.Count == 0 && human.phase != PlayerPhase.NOTHING, 120f));
 			if (human.phase == phase)
 				return human;
-			Play.Run ("call GameViewController.EndPhase");
+			Play.Run (Gvc.ataquePopUp.activeSelf ? "press EndAttackAnyway" : "call GameViewController.EndPhase");
 		}
 		throw new Xunit.Sdk.XunitException ("never reached " + phase);
 	}
@@ -178,6 +178,7 @@ public class OfflineTests
 	{
 		Game game = NewGame ();
 		Player human = PlayUntil (game, PlayerPhase.FORTIFY);
+		Assert.False (Gvc.ataquePopUp.activeSelf);
 		Nation from = human.NationsOwned.First (n => n.HasFriendlyConnection ());
 		Nation to = from.connections.First (n => n.Owner == human);
 		from.Troops = 5;
@@ -206,6 +207,8 @@ public class OfflineTests
 		Play.Run ("wait 1");
 		Assert.NotEqual (human, game.GetActivePlayer ());
 	}
+
+	static string[] Stats (Player p) => new[] { p.NumberOfConqueredNationsInGame, p.NumberOfNationsLostInGame, p.NumberOfTroopsKilledInGame, p.NumberOfTroopsLostInGame }.Select (n => n.ToString ()).ToArray ();
 
 	static string Snapshot (Game game)
 	{
@@ -264,10 +267,9 @@ public class OfflineTests
 		Assert.True (cards.cardsPanel.activeSelf);
 		UI_Card[] shown = cards.cardsContainer.GetComponentsInChildren<UI_Card> ();
 		Assert.Equal (three.Select (c => Localization.Instance.Localize (c.Nation.localizationKey).ToUpper ()), shown.Select (u => u.countryName.text));
-		shown [0].OnClick ();
-		shown [1].OnClick ();
+		Play.Run ("press UI_Card(Clone)#1", "press UI_Card(Clone)#3");
 		Assert.False (cards.ExchangeButton.interactable);
-		shown [2].OnClick ();
+		Play.Run ("press UI_Card(Clone)#2");
 		Assert.True (cards.ExchangeButton.interactable);
 		Play.Run ("call CardsViewController.UseCard");
 		Assert.False (cards.cardsPanel.activeSelf);
@@ -311,10 +313,13 @@ public class OfflineTests
 		var earned = Play.Find<GameOverAchievementPanel> ();
 		Assert.Equal (human.achievementsThisGame.Count, earned.container.transform.childCount);
 		Assert.Equal (AchievementManager.Instance.getAchievementName (1), earned.container.GetComponentInChildren<AchievementDescription> ().achievementName.text);
-		Play.Run ("call GameOverCell.ShowObjectiveAndStats");
+		Play.Run ("press GameOverCell(Clone)#1");
 		Assert.True (over.oas.gameObject.activeInHierarchy);
 		Assert.Equal (human.NumberOfConqueredNationsInGame.ToString (), over.oas.NationsWon.text);
 		Assert.Equal (human.NumberOfTroopsKilledInGame.ToString (), over.oas.TroopsKilled.text);
+		Play.Run ("press CloseObjectiveAndStats", "press GameOverCell(Clone)#2");
+		Assert.Equal (Stats (cpu), new[] { over.oas.NationsWon.text, over.oas.NationsLost.text, over.oas.TroopsKilled.text, over.oas.TroopsLost.text });
+		Assert.NotEqual (Stats (human), Stats (cpu));
 
 		// Continue goes back to the menu.
 		Play.Run ("call GameOverViewController.Close false");
@@ -347,14 +352,6 @@ public class OfflineTests
 		Assert.Equal (1, Gvc.SlideBannerContainer.transform.childCount);
 	}
 
-	static void Press (string path)
-	{
-		Button button = EngineLoop.AllObjects ().Where (o => o.activeInHierarchy).Select (o => o.GetComponent<Button> ())
-			.First (b => b != null && (b.transform.parent.name + "/" + b.name) == path);
-		button.onClick.Invoke ();
-		EngineLoop.RunFor (1f);
-	}
-
 	[Fact]
 	public void InGameMenuOpensClosesAndItsSettingsChangeDiceLayoutNamesRulesAndVolumes ()
 	{
@@ -365,11 +362,11 @@ public class OfflineTests
 		Assert.True (menu.gameObject.activeSelf);
 		Play.Run ("call InGameMenuViewController.BackToMenu");
 		Assert.True (menu.menuPanel.activeSelf);
-		Press ("MenuPanel/Resume");
+		Play.Run ("press MenuPanel/Resume");
 		Assert.False (menu.gameObject.activeSelf);
 
 		Play.Run ("key Escape", "call InGameMenuViewController.BackToMenu");
-		Press ("MenuPanel/Options");
+		Play.Run ("press MenuPanel/Options");
 		Gvc.showDiceToggle.isOn = false;
 		Assert.Equal (0, PlayerPrefs.GetInt ("showDice"));
 		var volume = Play.Find<VolumeManager> ();
@@ -381,17 +378,17 @@ public class OfflineTests
 		var gui = Play.Find<GUIController> ();
 		Gvc.showNewGUIToggle.isOn = false;
 		Assert.Same (gui.incorporacionOld, Gvc.incorporacion);
-		Press ("OptionsPanel/BackFromOptions");
-		Press ("MenuPanel/Rules");
-		Press ("Main/Cards");
+		Play.Run ("press OptionsPanel/BackFromOptions");
+		Play.Run ("press MenuPanel/Rules");
+		Play.Run ("press Main/Cards");
 		Assert.True (GameObject.Find ("RulesCards").activeInHierarchy);
-		Press ("RulesPanel/Back");
+		Play.Run ("press RulesPanel/Back");
 		Assert.True (GameObject.Find ("Main").activeInHierarchy);
 		Play.Run ("call InGameMenuViewController.BackToMenu");
-		Press ("MenuPanel/Tutorial");
-		Press ("TutorialPage1/Next");
+		Play.Run ("press MenuPanel/Tutorial");
+		Play.Run ("press TutorialPage1/Next");
 		Assert.True (GameObject.Find ("TutorialPage2").activeInHierarchy);
-		Press ("Tutorial/CloseTutorial");
+		Play.Run ("press Tutorial/CloseTutorial");
 		Play.Run ("call InGameMenuViewController.Close");
 		Assert.False (menu.gameObject.activeSelf);
 
@@ -440,9 +437,9 @@ public class OfflineTests
 			Assert.Equal (last, Gvc.StatusButton.gameObject.activeSelf);
 			Play.Run (last ? "call GameViewController.EndPhase" : "call GameViewController.Ok");
 		}
-		// The options left the classic (divided) turn: this reinforcement turn ends here.
-		Assert.Equal (TurnType.CLASSIC_TURN_TYPE, game.TurnType);
-		Assert.NotEqual (human, game.GetActivePlayer ());
+		// Free play is locked to full turns, as the options' selector shows: the attack follows.
+		Assert.Equal (TurnType.DIGITAL_TURN_TYPE, game.TurnType);
+		Assert.Equal (PlayerPhase.ATTACK, human.phase);
 		Assert.All (owned, c => Assert.True (c.nations [0].Troops > c.value));
 	}
 }

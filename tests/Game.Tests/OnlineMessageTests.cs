@@ -152,7 +152,7 @@ public class OnlineMessageTests : IDisposable
 
 	[Theory]
 	[InlineData ("me", "you", 2, "¡Derrotaste a todos tus enemigos!")]
-	[InlineData ("you", "me", 2, "Perdiste. Ganó el general")]
+	[InlineData ("you", "me", 2, "Perdiste. Ganó el general <color=#FFFFFF>You</color>")]
 	[InlineData ("you", "me", 1, "Fuiste expulsado por inactividad")]
 	[InlineData ("you", "cpu_2", 3, "El general <color=#FFFFFF>You</color> cumplió su objetivo secreto")]
 	public void GameOverSetsThePointsAndTellsHowItEnded (string winner, string loser, int reason, string told)

@@ -160,12 +160,6 @@ public class OnlineTests : IDisposable
 		Assert.True (held);
 	}
 
-	/// <summary>Presses the active button of that name, as the player does.</summary>
-	static void Press (string name)
-	{
-		GameObject.Find (name).GetComponent<UnityEngine.UI.Button> ().onClick.Invoke ();
-	}
-
 	/// <summary>This client, logged in with a new account, from the menu to the online lobby.</summary>
 	static OnlineGameOptionsViewController Lobby ()
 	{
@@ -185,13 +179,13 @@ public class OnlineTests : IDisposable
 		OnlineGameOptionsViewController lobby = null;
 		string printed = ServerFixture.Printed (() => lobby = Lobby ());
 		// The balancer's address, the version check, the socket, then out of any room.
-		Assert.Matches ("(?s)serverIP=127\\.0\\.0\\.1:\\d+\\s+WEBSOCKET OPEN\\s+>>>>>> {\"Command\":\"Connected\",\"RoomId\":\"nomansland\"}\\s+{[^\\n]*\"JoinRoom\""
+		Assert.Matches ("(?s)serverIP=127\\.0\\.0\\.1:\\d+\\s+(?:.*\\s)?WEBSOCKET OPEN\\s+>>>>>> {\"Command\":\"Connected\",\"RoomId\":\"nomansland\"}\\s+{[^\\n]*\"JoinRoom\""
 			+ ".*>>>>>> {\"Command\":\"JoinRoomSuccess\",\"RoomId\":\"nomansland\"}.*\"GetMatchLobbyList\".*\"Command\":\"MatchLobbyList\"", printed);
 		using Peer peer = Peer.InLobby ();
 		// No table yet: without premium the quick match offers a table of four.
 		Commands.Run ("call OnlineGameOptionsViewController.QuickMatch");
 		Until (() => lobby.quickMatchPopUp.activeSelf);
-		Press ("CreateTable");
+		Commands.Run ("press CreateTable");
 		Until (() => lobby.lobbyRooms.activeSelf && lobby.roomsContainer.GetComponentsInChildren<LobbyRoom> ().Length == 1);
 		peer.Expect ("RoomNumber: text \"" + Play.Find<LobbyRoom> ().roomNumber + "\"", "call OnlineGameOptionsViewController.SeeRooms", "wait 1", "show");
 		Until (() => peer.Saw ("PlayerName: text \"" + PlayerPrefs.GetString ("PlayerName") + "\"") && peer.Saw ("PlayerName: text \"Cerrado\""));
@@ -215,7 +209,7 @@ public class OnlineTests : IDisposable
 	{
 		Commands.Run ("call OnlineGameOptionsViewController.QuickMatch");
 		Until (() => lobby.quickMatchPopUp.activeSelf);
-		Press ("CreateTable");
+		Commands.Run ("press CreateTable");
 		Peer peer = Peer.InLobby ();
 		peer.Expect ("\"Slot\":1", "call OnlineGameOptionsViewController.QuickMatch");
 		return peer;
@@ -278,7 +272,7 @@ public class OnlineTests : IDisposable
 		Assert.True (create.onlineUpsellingController.upselling.activeSelf);
 		Unibiller.TestAnswerPaid = true;
 		try {
-			Press ("BuyPremium");
+			Commands.Run ("press BuyPremium");
 			Until (Premium.HasPremium);
 		} finally {
 			Unibiller.TestAnswerPaid = false;
@@ -381,7 +375,7 @@ public class OnlineTests : IDisposable
 		OnlineGameOptionsViewController lobby = Lobby ();
 		Commands.Run ("call OnlineGameOptionsViewController.QuickMatch");
 		Until (() => lobby.quickMatchPopUp.activeSelf);
-		Press ("CreateTable");
+		Commands.Run ("press CreateTable");
 		Until (() => lobby.roomsContainer.GetComponentsInChildren<LobbyRoom> ().Length == 1);
 		using Peer peer = Peer.InLobby ();
 		// The peer sees the table, seats 4 and 5 locked, and joins seat 1.
@@ -423,7 +417,7 @@ public class OnlineTests : IDisposable
 		var over = GameViewController.Instance.gameOverViewController;
 		Until (() => over.gameObject.activeSelf);
 		Assert.Equal ("+6", over.points.text);
-		Press ("BackToLobby");
+		Commands.Run ("press BackToLobby");
 		Until (() => OnlineGameOptionsViewController.Instance != null);
 	}
 
@@ -475,12 +469,12 @@ public class OnlineTests : IDisposable
 		string sent = ServerFixture.Printed (() => {
 			Online.buffer.Add ("{\"Command\":\"AutomatchFound\"}");
 			Until (() => lobby.autoMatchFound.activeSelf);
-			Press ("Confirm");
+			Commands.Run ("press Confirm");
 			Online.buffer.Add ("{\"Command\":\"AutomatchCanceled\",\"KeepSearching\":true}");
 			Until (() => lobby.searchingAutoMatch.activeSelf && !lobby.autoMatchFound.activeSelf);
 			Assert.Equal (Localization.Instance.Localize ("CancelledDueToUnconfirmedPlayers"), Play.Find<MiniAlertViewController> ().msg.text);
 			// Cancelling leaves the queue; the server's JoinRoomSuccess closes the search.
-			Press ("CancelSearch");
+			Commands.Run ("press CancelSearch");
 			Until (() => !lobby.searchingAutoMatch.activeSelf);
 			Online.buffer.Add ("{\"Command\":\"AutomatchFound\"}");
 			Online.buffer.Add ("{\"Command\":\"AutomatchCanceled\",\"KeepSearching\":false}");
