@@ -37,8 +37,9 @@ public static class Commands
 	/// them with a purchase's result, which no tap can give.</summary>
 	static readonly string[] StoreAnswers = { "SuccessCallback", "FailCallback" };
 
-	/// <summary>Finds the scene's component of the named type, an active one first; "Slot2/RoomParticipant"
-	/// takes one on an object named Slot2 or below one (each name before the type must match).</summary>
+	/// <summary>Finds the scene's component of the named type, an active one first ("UI_Card#2": the
+	/// second); "Slot2/RoomParticipant" takes one on an object named Slot2 or below one (each name
+	/// before the type must match).</summary>
 	public static Component Find (string typeName)
 	{
 		string[] path = typeName.Split ('/');
