@@ -48,14 +48,12 @@ public class Rules : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Expects a panel to be open, since `current` is used without a null check.
-	/// </summary>
 	public void Accept()
 	{
 		Scrollbar.SetActive (false);
 		main.SetActive (true);
-		current.SetActive (false);
+		if (current != null)
+			current.SetActive (false);
 		current = null;
 		acceptButton.SetActive (true);
 		backButton.SetActive (false);

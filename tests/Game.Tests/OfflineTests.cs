@@ -352,6 +352,16 @@ public class OfflineTests
 	}
 
 	[Fact]
+	public void AcceptOnTheRulesListReturnsToTheMenuList ()
+	{
+		NewGame ();
+		var menu = Play.Find<InGameMenuViewController> ();
+		Play.Run ("key Escape", "press BackToMenu", "press Rules", "press Cards", "press RulesPanel/Back", "press RulesPanel/Accept");
+		Assert.True (menu.menuPanel.activeSelf);
+		Assert.False (Play.Find<Rules> ().gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void InGameMenuOpensClosesAndItsSettingsChangeDiceLayoutNamesRulesAndVolumes ()
 	{
 		Game game = NewGame ();
