@@ -26,7 +26,7 @@ public class GetElvitroValues : MonoBehaviour
 	/// <summary>
 	/// Default values, used until a response replaces them.
 	/// </summary>
-	public static string FS_URL  = "http://portal.example/mobile/fsintegrator/signin";	
+	public static string FS_URL  = "https://portal.example/mobile/fsintegrator/signin";	
 	public static bool ACESSO_AO_CLUBE = true;
 
     private void Awake()
