@@ -46,9 +46,8 @@ namespace DorvaVia
             newTournamentJson.AddField("description", description);
             newTournamentJson.AddField("game", game);
             newTournamentJson.AddField("type", type);
-            // Auto is written as the text "True" or "False" rather than a JSON boolean; bool.Parse
-            // on read accepts either casing.
-            newTournamentJson.AddField("auto", auto.ToString());
+            // Auto is written as a JSON boolean, the unquoted text that bool.Parse reads back.
+            newTournamentJson.AddField("auto", auto);
             newTournamentJson.AddField("fromDate", fromDate);
             newTournamentJson.AddField("toDate", toDate);
             newTournamentJson.AddField("createdAt", createdAt);
