@@ -231,10 +231,14 @@ namespace DorvaVia
         {
             if (!string.IsNullOrEmpty(request.error))
             {
+                // A request that got no response (offline, DNS failure) has no STATUS header;
+                // request.error stands in for it.
+                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+
                 // On an expired token the new token from the response body replaces the stored one
                 // and the same call is reissued with the same URL and body, so the caller sees no
                 // event for this attempt. Only the retry's outcome fires an event.
-                if (ElvitroManager.CheckExpiredToken(request.responseHeaders["STATUS"]))
+                if (ElvitroManager.CheckExpiredToken(status))
                 {
                     PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(new JSONObject(request.text)["token"].ToString()));
 
@@ -247,13 +251,14 @@ namespace DorvaVia
                 }
                 else
                 {
-                    Debug.LogError(errorMessage + request.responseHeaders["STATUS"]);
+                    Debug.LogError(errorMessage + status);
 
-                    ElvitroManager.instance.CheckUnauthorized(request.responseHeaders["STATUS"]);
+                    ElvitroManager.instance.CheckUnauthorized(status);
 
-                    // The fail event receives the STATUS header value rather than request.error.
+                    // The fail event receives the STATUS header value rather than request.error,
+                    // unless no response came.
                     // Every call kind needs an entry here too, or the lookup throws.
-                    errorCallbacks[tournamentServicesCall](request.responseHeaders["STATUS"]);
+                    errorCallbacks[tournamentServicesCall](status);
                 }
 
                 return true;

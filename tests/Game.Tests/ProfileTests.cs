@@ -49,6 +49,19 @@ public class ProfileTests : IDisposable
 	}
 
 	[Fact]
+	public void ProfileOpenedAsTheNetworkDropsShowsNoPoints ()
+	{
+		AccountTests.Menu ();
+		AccountTests.LogIn (AccountTests.Register ());
+		Commands.Run ("call MainMenuViewController.Profile");
+		ServerFixture.Down ();
+		Assert.True (ServerFixture.Until (() => ProfileViewController.Instance?.grid.transform.childCount == 30));
+		ProfileViewController profile = ProfileViewController.Instance;
+		Assert.True (ServerFixture.Until (() => profile.points.text == "-"));
+		Assert.False (profile.pointsSpinner.activeSelf);
+	}
+
+	[Fact]
 	public void AnAchievementIsSentOnceAndFoundAtTheNextLogin ()
 	{
 		AccountTests.Menu ();
