@@ -203,11 +203,14 @@ namespace DorvaVia
             }
             else
             {
+                // A request that got no response (offline, DNS failure) has no STATUS header;
+                // request.error stands in for it.
+                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
                 // An expired-token response still carries a fresh token in its body. The token is
                 // stored first, then the same call is reissued with the original url and postData,
                 // so the retry sends the new token through GetHeaders. No fail event fires in this
                 // case, so listeners only ever see the outcome of the retry.
-                if (ElvitroManager.CheckExpiredToken(request.responseHeaders["STATUS"]))
+                if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
                     PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
@@ -217,11 +220,11 @@ namespace DorvaVia
                     autoCalls[userServiceCall](url, postData);
                 }
                 else {
-                    Debug.LogError(errorMessage + request.responseHeaders["STATUS"]);
-                    ElvitroManager.instance.CheckUnauthorized(request.responseHeaders["STATUS"]);
-                    // Listeners get the raw STATUS header line as the error string, not a message
-                    // taken from the body.
-                    errorCallbacks[userServiceCall](request.responseHeaders["STATUS"]);
+                    Debug.LogError(errorMessage + status);
+                    ElvitroManager.instance.CheckUnauthorized(status);
+                    // Listeners get the raw STATUS header line (request.error when no response came)
+                    // as the error string, not a message taken from the body.
+                    errorCallbacks[userServiceCall](status);
                 }
                 // True means the caller must not parse the response, whether the request was
                 // retried or reported as failed.

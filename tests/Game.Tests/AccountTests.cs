@@ -222,6 +222,17 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
+	public void ALoginSentAsTheNetworkDropsShowsTheError ()
+	{
+		Menu ();
+		Play.Run ("call MainMenuViewController.Profile", "type LoginMethodViewController.mailInput ana@example.com", "type LoginMethodViewController.passInput secreto1");
+		ServerFixture.Down ();
+		Play.Run ("call LoginMethodViewController.LoginWithEmail");
+		Assert.Equal ("Ocurrió un error, probá más tarde", LoginError ().errorText.text);
+		Assert.False (MainMenuViewController.Instance.spinner.activeSelf);
+	}
+
+	[Fact]
 	public void ATakenEmailOrAFacebookAccountWithoutPasswordIsAConflict ()
 	{
 		string id = Guid.NewGuid ().ToString ("N").Substring (0, 12);
