@@ -77,8 +77,9 @@ public class GetElvitroValues : MonoBehaviour
     }
       
       if(jsonDictionary["showAcessoAoClubeButton"]!=null){
-        // Any value other than "true", in any letter case, turns the button off.
-        if (jsonDictionary["showAcessoAoClubeButton"].ToString().ToLower() == "true") {
+        // Any value other than true (a JSON boolean or string), in any letter case, turns the
+        // button off.
+        if (jsonDictionary["showAcessoAoClubeButton"].ToStringUnquoted().ToLower() == "true") {
           ACESSO_AO_CLUBE = true;
         }else {
           ACESSO_AO_CLUBE = false;
