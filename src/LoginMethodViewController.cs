@@ -592,6 +592,7 @@ public class LoginMethodViewController : MonoBehaviour {
 			SendGoogleAnalyticsServerEvent ("LoadBalancer not reached");
 			Debug.Log(request.Exception);
 			mmvc.spinner.SetActive (false);
+			mmvc.userWantsToRegister = false;
 			AlertViewController.Instance.Show (Localization.Instance.Localize("ConnectionFailed"), null, 0);
 		}
 	}
@@ -610,6 +611,7 @@ public class LoginMethodViewController : MonoBehaviour {
 		if (response == null) {
 			SendGoogleAnalyticsServerEvent ("Gameserver not reached");
 			mmvc.spinner.SetActive (false);
+			mmvc.userWantsToRegister = false;
 			Debug.Log(request.Exception);
 			AlertViewController.Instance.Show (Localization.Instance.Localize("ConnectionFailed"), null, 0);
 		} else if (response != null && response.StatusCode == 200) {
@@ -636,6 +638,7 @@ public class LoginMethodViewController : MonoBehaviour {
 			BugsBunnyManager.instance.GetNewData ();
 		} else {
 			mmvc.spinner.SetActive(false);
+			mmvc.userWantsToRegister = false;
 			AlertViewController.Instance.Show (Localization.Instance.Localize("ConnectionFailed"), null, 0);
 		}
 	}

@@ -268,5 +268,17 @@ public class AccountTests : IDisposable
 		Play.Run ("wait 2");
 		Assert.False (Play.Find<LoginMethodViewController> ().errorPanel.activeSelf);
 		Assert.False (MainMenuViewController.Instance.userWantsToRegister);
+
+		// Nor one that could not reach the server.
+		Play.Run ("call MainMenuViewController.CloseSession", "call MainMenuViewController.Profile", "call LoginMethodViewController.OpenRegisterPanel",
+			"type LoginMethodViewController.RegMailInput otra" + email, "type LoginMethodViewController.RegPassInput secreto1",
+			"type LoginMethodViewController.RegRePassinput secreto1");
+		ServerFixture.Down ();
+		Play.Run ("call LoginMethodViewController.RegisterWithEmail");
+		Assert.True (ServerFixture.Until (() => AlertViewController.Instance.alertObject.activeSelf));
+		ServerFixture.Up ();
+		Play.Run ("call AlertViewController.Close", "key Escape");
+		LogIn (email);
+		Assert.False (MainMenuViewController.Instance.userWantsToRegister);
 	}
 }
