@@ -354,10 +354,12 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 			// Lookup for matches with those settings
 			int mostPlayers = 0;
 			// Counts seats taken by other players, occupied or locked, and keeps every table tied
-			// for the highest count. With counts 2, 3, 3 the last two are kept.
+			// for the highest count among those with a waiting seat. With counts 2, 3, 3 the last
+			// two are kept.
 			foreach (Hashtable ht in roomList)
 			{
 				int openSlots = 0;
+				bool waitingSlot = false;
 
 				foreach (Hashtable slot in ht["Slots"] as ArrayList)
 				{
@@ -372,7 +374,12 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 							openSlots++;
 						}
 					}
+					else if (int.Parse(slot["SlotState"].ToString()) == (int)SlotStates.Waiting)
+						waitingSlot = true;
 				}
+
+				if (!waitingSlot)
+					continue;
 
 				if (mostPlayers < openSlots)
 				{

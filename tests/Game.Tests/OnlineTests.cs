@@ -192,6 +192,23 @@ public class OnlineTests : IDisposable
 		Assert.Equal (new[] { "HUMAN", "OPEN", "OPEN", "OPEN", "CLOSED", "CLOSED" }, Play.Find<LobbyRoom> ().participants.Select (p => p.ss.ToString ()));
 	}
 
+	[Fact]
+	public void QuickMatchPassesOverAFullTableForOneWithASeatFree ()
+	{
+		OnlineGameOptionsViewController lobby = Lobby ();
+		string seat = "{\"SlotState\":1,\"UserId\":\"u\",\"Username\":\"u\"}", open = "{\"SlotState\":0}", locked = "{\"SlotState\":3}";
+		Func<int, string[], string> table = (n, slots) => "{\"RoomId\":\"matchLobby_" + n + "\",\"TurnType\":0,\"RotationType\":1,\"Slots\":[" + string.Join (",", slots) + "]}";
+		string sent = ServerFixture.Printed (() => {
+			Online.buffer.Add ("{\"Command\":\"MatchLobbyList\",\"OpenMatchesCount\":7,\"List\":[" + table (901, new[] { seat, seat, seat, seat, locked, locked })
+				+ "," + table (902, new[] { seat, open, open, open, locked, locked }) + "]}");
+			Until (() => lobby.gamesInProgress.text == "7");
+			Commands.Run ("call OnlineGameOptionsViewController.QuickMatch");
+		});
+		Assert.Matches ("\"RoomId\":\"matchLobby_902\".*\"Command\":\"JoinRoom\"|\"Command\":\"JoinRoom\".*\"RoomId\":\"matchLobby_902\"", sent);
+		Assert.Contains ("\"Slot\":1", sent);
+		Assert.False (lobby.quickMatchPopUp.activeSelf);
+	}
+
 	/// <summary>This client's nation lines, as the peer's show prints them.</summary>
 	static string[] Map ()
 	{
