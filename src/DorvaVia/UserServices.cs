@@ -318,15 +318,16 @@ namespace DorvaVia
             // report which user lookup failed.
             if (!string.IsNullOrEmpty(request.error))
             {
-                if (ElvitroManager.CheckExpiredToken(request.responseHeaders["STATUS"]))
+                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
                     PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     StartCoroutine(FindCall(id, url, postData));
                 }
                 else {
-                    Debug.LogError("User Service - Find fail. Error: " + request.responseHeaders["STATUS"]);
-                    if (onFindFail != null) onFindFail(request.responseHeaders["STATUS"], id);
+                    Debug.LogError("User Service - Find fail. Error: " + status);
+                    if (onFindFail != null) onFindFail(status, id);
                 }
             }
             else
@@ -348,17 +349,18 @@ namespace DorvaVia
             JSONObject json = new JSONObject(request.text);
             if (!string.IsNullOrEmpty(request.error))
             {
-                if (ElvitroManager.CheckExpiredToken(request.responseHeaders["STATUS"]))
+                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
                     PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     StartCoroutine(ResetPasswordCall(url, postData));
                 }
                 else {
-                    Debug.LogError("User Service - Reset password fail. Error: " + request.responseHeaders["STATUS"]);
+                    Debug.LogError("User Service - Reset password fail. Error: " + status);
                     // Unlike the other fail events, this one reports the body's "code" value
-                    // instead of the STATUS header.
-                    if (onResetPasswordFail != null) onResetPasswordFail(ElvitroManager.FixJsonString(json["code"].ToString()));
+                    // instead of the STATUS header, which stands in only when the body has none.
+                    if (onResetPasswordFail != null) onResetPasswordFail(json["code"] != null ? ElvitroManager.FixJsonString(json["code"].ToString()) : status);
                 }
             }
             else

@@ -222,12 +222,20 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void ALoginSentAsTheNetworkDropsShowsTheError ()
+	public void ALoginOrAResetSentAsTheNetworkDropsShowsTheError ()
 	{
 		Menu ();
 		Play.Run ("call MainMenuViewController.Profile", "type LoginMethodViewController.mailInput ana@example.com", "type LoginMethodViewController.passInput secreto1");
 		ServerFixture.Down ();
 		Play.Run ("call LoginMethodViewController.LoginWithEmail");
+		Assert.Equal ("Ocurrió un error, probá más tarde", LoginError ().errorText.text);
+		Assert.False (MainMenuViewController.Instance.spinner.activeSelf);
+
+		ServerFixture.Up ();
+		Play.Run ("key Escape", "call MainMenuViewController.Profile", "call LoginMethodViewController.OpenResetPasswordPanel",
+			"type LoginMethodViewController.resetPasswordInput ana@example.com");
+		ServerFixture.Down ();
+		Play.Run ("call LoginMethodViewController.SendResetPassEmail");
 		Assert.Equal ("Ocurrió un error, probá más tarde", LoginError ().errorText.text);
 		Assert.False (MainMenuViewController.Instance.spinner.activeSelf);
 	}
