@@ -430,6 +430,11 @@ public class LoginMethodViewController : MonoBehaviour {
 	void SubscriptionsFailCallback(string error)
 	{
 		Debug.LogWarning("Error while fetching suscriptions for expiration date: " + error);
+		MainMenuViewController.Instance.spinner.SetActive (false);
+		Instance.loginMethodPanel.SetActive(false);
+		Instance.errorPanel.SetActive(true);
+		Instance.errorPanelTitle.text = Localization.Instance.Localize ("Error");
+		Instance.errorText.text = Localization.Instance.Localize ("ErrorTryAgainLater");
 	}
 
 	public void RegisterEmailCallback(User user, string code)

@@ -241,6 +241,23 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
+	public void TheNetworkDroppingRightAfterTheLoginAnswerShowsTheError ()
+	{
+		Menu ();
+		string email = Register ();
+		bool drop = false;
+		ElvitroManager.userServices.onAuthSuccessfull += (user, code) => { if (drop) ServerFixture.Down (); drop = false; };
+		// The menu loads again: its login view hears the login answer after the handler above.
+		LogIn (email);
+		Play.Run ("call MainMenuViewController.CloseSession", "call MainMenuViewController.Profile", "type LoginMethodViewController.mailInput " + email,
+			"type LoginMethodViewController.passInput secreto1");
+		drop = true;
+		Play.Run ("call LoginMethodViewController.LoginWithEmail");
+		Assert.Equal ("Ocurrió un error, probá más tarde", LoginError ().errorText.text);
+		Assert.False (MainMenuViewController.Instance.spinner.activeSelf);
+	}
+
+	[Fact]
 	public void ATakenEmailOrAFacebookAccountWithoutPasswordIsAConflict ()
 	{
 		string id = Guid.NewGuid ().ToString ("N").Substring (0, 12);
