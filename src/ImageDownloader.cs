@@ -65,7 +65,7 @@ public class ImageDownloader : MonoBehaviour {
 
     IEnumerator DownloadImage(string url, Image ImageCallBack, bool saveImage = false, string path = "")
     {
-        Texture2D texture = new Texture2D(1, 1);
+        Texture2D texture = null;
         WWW www = new WWW(url);
         yield return www;
         // A null or empty error counts as success.
@@ -96,8 +96,8 @@ public class ImageDownloader : MonoBehaviour {
         OnDownloadFinished();
 
         // Still runs after OnDownloadFinished, because Destroy waits until the end of the frame.
-        // After a failed download the texture saved is the blank 1x1 one.
-        if (saveImage)
+        // A failed download saves nothing, so a good image already at the path stays.
+        if (saveImage && texture != null)
         {
             SaveImage(path, ImageCallBack, texture);
         }
