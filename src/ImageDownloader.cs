@@ -91,6 +91,7 @@ public class ImageDownloader : MonoBehaviour {
             Debug.LogError("Error is empty: " + (www.error == string.Empty));
             Debug.LogError("Error is null: " + (www.error == null));
         }
+        www.Dispose();
 
         // Fires on failure too, so listeners cannot tell success from failure.
         OnDownloadFinished();
@@ -107,6 +108,7 @@ public class ImageDownloader : MonoBehaviour {
         WWW www = new WWW(url);
         yield return www;
         CallBack(www.texture);
+        www.Dispose();
         OnDownloadFinished();
     }
 }
