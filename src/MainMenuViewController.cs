@@ -82,7 +82,7 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 
 		Analytics.Init();
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
-		// Removed again in OnDestroy; the Talbetix URL handler is not.
+		// Both removed again in OnDestroy.
 		ElvitroManager.instance.onUnauthorized += OnUnauthorized;
 		BugsBunnyManager.instance.OnTalbetixURLRetrieveSuccess += UpdateTalbetixURL;
 	}
@@ -114,6 +114,9 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 
 	void OnDestroy(){
 		ElvitroManager.instance.onUnauthorized -= OnUnauthorized;
+		BugsBunnyManager.instance.OnTalbetixURLRetrieveSuccess -= UpdateTalbetixURL;
+		ElvitroManager.tournamentServices.onGetActiveTournamentsSuccessfull -= GetTournamentCallBack;
+		ElvitroManager.tournamentServices.onGetActiveTournamentsSuccessfull -= rankings.GetTournamentCallBack;
 		FocusController.Instance.Remove(this);
 	}
 
@@ -609,8 +612,8 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 			// differs from the current one in the chosen language.
 			if (!PlayerPrefs.HasKey("MonthlyTournament") || PlayerPrefs.GetString("MonthlyFromToDate") != UppercaseFirst(info.GetMonthName(DateTime.Now.Month)))
 			{
-				// Handlers are added on each fetch and never removed here, so repeated fetches
-				// stack callbacks.
+				// Handlers are added on each fetch and removed again in OnDestroy, so menu loads
+				// do not stack callbacks.
 				ElvitroManager.tournamentServices.onGetActiveTournamentsSuccessfull += GetTournamentCallBack;
 				ElvitroManager.tournamentServices.onGetActiveTournamentsSuccessfull += rankings.GetTournamentCallBack;
 				ElvitroManager.tournamentServices.GetActiveTournaments();
