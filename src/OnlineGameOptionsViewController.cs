@@ -252,6 +252,12 @@ public class OnlineGameOptionsViewController : MonoBehaviour
     {
     }
 
+    void OnDestroy()
+    {
+        if (Online.online.websocket != null)
+            Online.online.websocket.OnError -= HandleDisconnect;
+    }
+
     private void OnApplicationQuit()
     {
 
