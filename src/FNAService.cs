@@ -52,7 +52,7 @@ public class FNAService : Singleton<FNAService> {
         WWW www = new WWW(fnaURL);
 
         yield return www;
-        if (www.isDone) {
+        if (www.isDone && string.IsNullOrEmpty(www.error)) {
             // Only the first entry of ServerResponse.ads is read.
             var fnaJSONResponse = JSONNode.Parse(www.text)["ServerResponse"]["ads"][0];
 
