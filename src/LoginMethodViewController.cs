@@ -277,6 +277,7 @@ public class LoginMethodViewController : MonoBehaviour {
 		LoginMethodViewController view = Instance;
 		view.registerPanel.SetActive (false);
 		view.errorPanel.SetActive (true);
+		view.errorPanelTitle.text = Localization.Instance.Localize ("Error");
 		if (error.Contains ("409")) {
 			view.errorText.text = Localization.Instance.Localize ("EmailAlreadyUsed");
 		} else {
