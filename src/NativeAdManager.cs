@@ -295,7 +295,7 @@ public class NativeAdManager : MonoBehaviour
     public void HoldPlayerShow(PlacementsEnum placementEnum, string name)
     {
         // The spinner stays visible while this flag is true. AutoShow clears it when the ad is
-        // shown.
+        // shown or when no ad waits to be shown.
         shouldHoldPlayer[placementEnum] = true;
 
         StartCoroutine(AutoShow(placementEnum, name));
@@ -489,11 +489,12 @@ public class NativeAdManager : MonoBehaviour
     /// <param name="placementEnum">The GUI placement.</param>
     protected IEnumerator AutoShow(PlacementsEnum placementEnum, string name)
     {
-        // Polls every 0.5 seconds by starting a new coroutine each time. It stops only once the ad
-        // has been shown.
+        // Polls every 0.5 seconds by starting a new coroutine each time. It stops once the ad has
+        // loaded and is shown, or once no ad waits to be shown (it failed or was shown, or none was
+        // preloaded); either way the player is let go.
         yield return new WaitForSeconds(0.5f);
 
-        if (IsAvailable(placementEnum) && UnshowedPlacements.Contains(placementEnum))
+        if (IsAvailable(placementEnum) || !UnshowedPlacements.Contains(placementEnum))
         {
             shouldHoldPlayer[placementEnum] = false;
             Show(placementEnum, name);

@@ -36,6 +36,17 @@ public class AdsTests
 	}
 
 	[Fact]
+	public void BackBeforeTheOfflineAdAnswersHoldsThePlayerOnlyUntilItFails ()
+	{
+		Menu ();
+		Play.Run ("call MainMenuViewController.Play");
+		// Back is pressed as the options open, before the Audience Network stand-in answers no fill.
+		Commands.Run ("call MainMenuViewController.PlayOffline");
+		Play.Run ("call OfflineGameOptionsViewController.Back");
+		Assert.False (NativeAdManager.instance.spinner.activeSelf);
+	}
+
+	[Fact]
 	public void NativeAdsNeedTheirSwitchAndNoPremium ()
 	{
 		const string offline = "YOUR_OFFLINE_PLACEMENT_ID";
