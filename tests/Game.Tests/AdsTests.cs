@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Widow.Ads;
@@ -158,6 +159,26 @@ public class AdsTests
 		Assert.Contains ("Facebook app event: fb_mobile_initiated_checkout value=0 {\"ItemName\":\"" + id + "\"", printed);
 		Assert.Contains ("ZENVOBEX - PurchaseStart: ItemName=" + id + ", ItemID=" + id + ", Currency=USD, ItemAmount=0", printed);
 		Assert.Contains ("GameAnalytics - PurchaseStart: ItemName=" + id, printed);
+	}
+
+	[Fact]
+	public void AnEventSentAsAnalyticsIsCreatedReachesTheOneInstance ()
+	{
+		int created = 0;
+		// Without the instance in place the handler would build another one and so on; the count stops it.
+		Widow.Analytics.Analytics.OnAnalyticsInstanceCreatedAction launch = () => {
+			if (created++ == 0)
+				Widow.Analytics.Analytics.AppLaunch ();
+		};
+		// A fresh start of the app, whose splash creates the instance.
+		typeof(Widow.Analytics.Analytics).GetField ("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
+		Widow.Analytics.Analytics.onAnalyticsInstanceCreated += launch;
+		try {
+			Play.Start ();
+		} finally {
+			Widow.Analytics.Analytics.onAnalyticsInstanceCreated -= launch;
+		}
+		Assert.Equal (1, created);
 	}
 
 	[Fact]

@@ -64,8 +64,9 @@ namespace Widow.Analytics
             AnaliticsTypes.Add(gameAnalytics);
 
             // Fires only from the constructor, so only once per run; handlers added after the
-            // first Get or Init never see it. The instance field is assigned only after this
-            // constructor returns, so a handler that calls Get here starts a second construction.
+            // first Get or Init never see it. The instance field is assigned first, so a handler
+            // that sends an event or calls Get here gets this instance.
+            instance = this;
             OnAnalyticsInstanceCreatedInternalEvent();
 
         }
