@@ -21,15 +21,26 @@ namespace AudienceNetwork
 
         public void executeOnMainThread(Action action)
         {
-            executeOnMainThreadQueue.Enqueue(action);
+            lock (executeOnMainThreadQueue)
+            {
+                executeOnMainThreadQueue.Enqueue(action);
+            }
         }
 
         void Update()
         {
             // Actions queued while this loop runs are also run in the same frame.
+            // SDK callbacks enqueue from other threads, so Enqueue and Dequeue take the queue's
+            // lock; only this loop on the main thread removes entries, and each action runs after
+            // the lock is released.
             while (executeOnMainThreadQueue.Count > 0)
             {
-                executeOnMainThreadQueue.Dequeue().Invoke();
+                Action action;
+                lock (executeOnMainThreadQueue)
+                {
+                    action = executeOnMainThreadQueue.Dequeue();
+                }
+                action.Invoke();
             }
         }
 
