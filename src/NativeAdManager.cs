@@ -490,8 +490,8 @@ public class NativeAdManager : MonoBehaviour
     protected IEnumerator AutoShow(PlacementsEnum placementEnum, string name)
     {
         // Polls every 0.5 seconds by starting a new coroutine each time. It stops once the ad has
-        // loaded and is shown, or once no ad waits to be shown (it failed or was shown, or none was
-        // preloaded); either way the player is let go.
+        // loaded and is shown, or once no ad waits to be shown (it failed, was closed or shown, or
+        // none was preloaded); either way the player is let go.
         yield return new WaitForSeconds(0.5f);
 
         if (IsAvailable(placementEnum) || !UnshowedPlacements.Contains(placementEnum))
@@ -522,6 +522,8 @@ public class NativeAdManager : MonoBehaviour
             nativeAds[placementEnum].Dispose();
             nativeAds[placementEnum] = null;
             nativeAds.Remove(placementEnum);
+            // A closed ad will never be shown, so nothing waits to show it (AdWasShow).
+            UnshowedPlacements.Remove(placementEnum);
 
             OnNativeAdDidCloseInternalEvent(placementEnum);
         }

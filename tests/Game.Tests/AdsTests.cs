@@ -34,6 +34,13 @@ public class AdsTests
 		Play.Run ("wait 16");
 		Assert.True (ads.Preload (PlacementsEnum.DEFAULT));
 		Assert.False (ads.Preload (PlacementsEnum.DEFAULT));
+
+		// Closed before the stand-in answers, that ad waits no more; the next one is not filled, so none waits.
+		ads.popUps [PlacementsEnum.DEFAULT].closeButton.onClick.Invoke ();
+		Play.Run ("wait 16");
+		Assert.True (ads.Preload (PlacementsEnum.DEFAULT));
+		Play.Run ("wait 1");
+		Assert.True (ads.AdWasShow (PlacementsEnum.DEFAULT));
 	}
 
 	[Fact]
