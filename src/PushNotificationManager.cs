@@ -74,7 +74,7 @@ public class PushNotificationManager : MonoBehaviour {
         }
 
         if(Application.internetReachability != NetworkReachability.NotReachable) {
-            CheckServerPushNotifications();
+            StartCoroutine(CheckServerPushNotifications());
         }
     }
 

@@ -195,6 +195,8 @@ public class AdsTests
 		Assert.Equal (new long[] { 259200, 604800, 1296000, 2592000 }, LocalNotification.Scheduled.Select (n => n.DelaySeconds));
 		Assert.Equal ("Tus ejércitos te esperan", LocalNotification.Scheduled [0].Message);
 		Assert.Equal (4, first.Split ("LocalNotification:").Length - 1);
+		// The manager also asks its push server (a placeholder address that no request can reach here).
+		Assert.Contains ("Couldn't check for new pushes: <url> malformed", first);
 
 		string again = ServerFixture.Printed (() => Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline", "call OfflineGameOptionsViewController.Back"));
 		Assert.Equal ("Menu", SceneManager.GetActiveScene ().name);
