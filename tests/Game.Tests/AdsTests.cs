@@ -135,7 +135,7 @@ public class AdsTests
 	[InlineData (0, "F t10 T")]
 	[InlineData (1, "F T")]
 	[InlineData (2, "F F s T")]
-	[InlineData (3, "F t10 T")]
+	[InlineData (3, "F t10 F s T")]
 	[InlineData (4, "F T")]
 	[InlineData (5, "F s T")]
 	[InlineData (6, "F s T")]

@@ -98,11 +98,10 @@ namespace Widow.Ads
                 case VideoInitialAdMode.EveryXSessions:
                     result = PlayerPrefs.GetInt(ACTUAL_SESSIONS_PREFS_KEY + placementId) >= GetSessions();
                     break;
-                // This mode checks requests, not sessions, despite its name.
                 case VideoInitialAdMode.EveryXSecondsAndSessions:
-                    result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() && PlayerPrefs.GetInt(ACTUAL_REQUESTS_PREFS_KEY + placementId) >= GetRequests();
+                    result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() && PlayerPrefs.GetInt(ACTUAL_SESSIONS_PREFS_KEY + placementId) >= GetSessions();
                     break;
-                // Like the previous mode, the second condition here uses the request count.
+                // This mode checks requests, not sessions, despite its name.
                 case VideoInitialAdMode.EveryXSecondsOrSessions:
                     result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() || PlayerPrefs.GetInt(ACTUAL_REQUESTS_PREFS_KEY + placementId) >= GetRequests();
                     break;
