@@ -136,7 +136,7 @@ public class AdsTests
 	[InlineData (1, "F T")]
 	[InlineData (2, "F F s T")]
 	[InlineData (3, "F t10 F s T")]
-	[InlineData (4, "F T")]
+	[InlineData (4, "F F s T")]
 	[InlineData (5, "F s T")]
 	[InlineData (6, "F s T")]
 	public void VideoInitialAdModes (int mode, string script)

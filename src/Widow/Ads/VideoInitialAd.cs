@@ -101,9 +101,8 @@ namespace Widow.Ads
                 case VideoInitialAdMode.EveryXSecondsAndSessions:
                     result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() && PlayerPrefs.GetInt(ACTUAL_SESSIONS_PREFS_KEY + placementId) >= GetSessions();
                     break;
-                // This mode checks requests, not sessions, despite its name.
                 case VideoInitialAdMode.EveryXSecondsOrSessions:
-                    result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() || PlayerPrefs.GetInt(ACTUAL_REQUESTS_PREFS_KEY + placementId) >= GetRequests();
+                    result = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME) >= PlayerPrefs.GetFloat(LAST_TIME_SHOW_PREFS_KEY + placementId) + GetSeconds() || PlayerPrefs.GetInt(ACTUAL_SESSIONS_PREFS_KEY + placementId) >= GetSessions();
                     break;
                 case VideoInitialAdMode.EveryXRequestsAndSessions:
                     result = PlayerPrefs.GetInt(ACTUAL_SESSIONS_PREFS_KEY + placementId) >= GetSessions() && PlayerPrefs.GetInt(ACTUAL_REQUESTS_PREFS_KEY + placementId) >= GetRequests();
