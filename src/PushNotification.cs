@@ -31,8 +31,8 @@ public class PushNotification {
 
     public static PushNotification CreatePushFromJson(JSONObject json) {
         PushNotification push = new PushNotification();
-        push.title = json["title"].ToString();
-        push.content = json["content"].ToString();
+        push.title = json["title"].ToStringUnquoted();
+        push.content = json["content"].ToStringUnquoted();
         // secondsToPush must hold a whole number, or long.Parse throws.
         push.secondsToPush = long.Parse(json["secondsToPush"].ToString());
         return push;

@@ -201,5 +201,10 @@ public class AdsTests
 		string again = ServerFixture.Printed (() => Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline", "call OfflineGameOptionsViewController.Back"));
 		Assert.Equal ("Menu", SceneManager.GetActiveScene ().name);
 		Assert.DoesNotContain ("LocalNotification:", again);
+
+		// A batch in the push server's answer is scheduled with its own text.
+		var answer = new JSONObject ("{\"version\":2,\"pushNotifications\":[{\"title\":\"T.E.G. Movil\",\"content\":\"Nuevo torneo\",\"secondsToPush\":3600}]}");
+		PushNotificationManager.instance.ScheduleNotifications (PushNotification.CreatePushListFromJson (answer ["pushNotifications"]));
+		Assert.Equal ("T.E.G. Movil - Nuevo torneo", LocalNotification.Scheduled.Last ().Title + " - " + LocalNotification.Scheduled.Last ().Message);
 	}
 }
