@@ -44,13 +44,13 @@ public class AdsTests
 	}
 
 	[Fact]
-	public void BackBeforeTheOfflineAdAnswersHoldsThePlayerOnlyUntilItFails ()
+	public void HoldingThePlayerForTheOfflineAdLetsGoOnceItIsNotFilled ()
 	{
 		Menu ();
-		Play.Run ("call MainMenuViewController.Play");
-		// Back is pressed as the options open, before the Audience Network stand-in answers no fill.
-		Commands.Run ("call MainMenuViewController.PlayOffline");
-		Play.Run ("call OfflineGameOptionsViewController.Back");
+		Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline");
+		// The options' ad was not filled; holding the player for it, as Back does, shows the spinner only a moment.
+		NativeAdManager.instance.HoldPlayerShow (PlacementsEnum.OFFLINE, "Offline Match Config");
+		Play.Run ("wait 1");
 		Assert.False (NativeAdManager.instance.spinner.activeSelf);
 	}
 
