@@ -37,6 +37,12 @@ public class NativeAdGui : MonoBehaviour
         closeButton.onClick.AddListener(Close);
     }
 
+    void OnDisable()
+    {
+        // Each enable adds the listener again, so each disable takes it off.
+        closeButton.onClick.RemoveListener(Close);
+    }
+
     void OnDestroy()
     {
         // Destroying the popup also reports a close, so its ad gets disposed.
