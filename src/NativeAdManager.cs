@@ -264,14 +264,17 @@ public class NativeAdManager : MonoBehaviour
             if (requestNext)
             {
                 // When this placement is closed, a new ad is requested once the running delay
-                // finishes.
-                onNativeAdDidCloseAction += delegate (PlacementsEnum placementEnumClosed)
+                // finishes; the handler then takes itself off, so each show requests once.
+                OnNativeAdDidCloseAction requestNextOnClose = null;
+                requestNextOnClose = delegate (PlacementsEnum placementEnumClosed)
                 {
                     if (placementEnumClosed.Equals(placementEnum))
                     {
+                        onNativeAdDidCloseAction -= requestNextOnClose;
                         StartCoroutine(RequestNextDelayed(placementEnum, name));
                     }
                 };
+                onNativeAdDidCloseAction += requestNextOnClose;
             }
         }
     }
