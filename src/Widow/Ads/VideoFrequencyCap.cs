@@ -148,7 +148,7 @@ namespace Widow.Ads
                         {
                             if (sessionReset)
                             {
-                                // Unlike EveryXSeconds, these modes store the global played time
+                                // Like EveryXSeconds, these modes store the global played time
                                 // as the last-show time.
                                 lastTimeShow = PlayerPrefs.GetFloat(Ads.TOTAL_PLAYED_TIME);
                                 actualRequests = 0;
