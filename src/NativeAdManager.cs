@@ -264,14 +264,17 @@ public class NativeAdManager : MonoBehaviour
             if (requestNext)
             {
                 // When this placement is closed, a new ad is requested once the running delay
-                // finishes.
-                onNativeAdDidCloseAction += delegate (PlacementsEnum placementEnumClosed)
+                // finishes; the handler then takes itself off, so each show requests once.
+                OnNativeAdDidCloseAction requestNextOnClose = null;
+                requestNextOnClose = delegate (PlacementsEnum placementEnumClosed)
                 {
                     if (placementEnumClosed.Equals(placementEnum))
                     {
+                        onNativeAdDidCloseAction -= requestNextOnClose;
                         StartCoroutine(RequestNextDelayed(placementEnum, name));
                     }
                 };
+                onNativeAdDidCloseAction += requestNextOnClose;
             }
         }
     }
@@ -295,7 +298,7 @@ public class NativeAdManager : MonoBehaviour
     public void HoldPlayerShow(PlacementsEnum placementEnum, string name)
     {
         // The spinner stays visible while this flag is true. AutoShow clears it when the ad is
-        // shown.
+        // shown or when no ad waits to be shown.
         shouldHoldPlayer[placementEnum] = true;
 
         StartCoroutine(AutoShow(placementEnum, name));
@@ -489,11 +492,12 @@ public class NativeAdManager : MonoBehaviour
     /// <param name="placementEnum">The GUI placement.</param>
     protected IEnumerator AutoShow(PlacementsEnum placementEnum, string name)
     {
-        // Polls every 0.5 seconds by starting a new coroutine each time. It stops only once the ad
-        // has been shown.
+        // Polls every 0.5 seconds by starting a new coroutine each time. It stops once the ad has
+        // loaded and is shown, or once no ad waits to be shown (it failed, was closed or shown, or
+        // none was preloaded); either way the player is let go.
         yield return new WaitForSeconds(0.5f);
 
-        if (IsAvailable(placementEnum) && UnshowedPlacements.Contains(placementEnum))
+        if (IsAvailable(placementEnum) || !UnshowedPlacements.Contains(placementEnum))
         {
             shouldHoldPlayer[placementEnum] = false;
             Show(placementEnum, name);
@@ -521,6 +525,8 @@ public class NativeAdManager : MonoBehaviour
             nativeAds[placementEnum].Dispose();
             nativeAds[placementEnum] = null;
             nativeAds.Remove(placementEnum);
+            // A closed ad will never be shown, so nothing waits to show it (AdWasShow).
+            UnshowedPlacements.Remove(placementEnum);
 
             OnNativeAdDidCloseInternalEvent(placementEnum);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Widow.Ads;
@@ -33,6 +34,24 @@ public class AdsTests
 		Play.Run ("wait 16");
 		Assert.True (ads.Preload (PlacementsEnum.DEFAULT));
 		Assert.False (ads.Preload (PlacementsEnum.DEFAULT));
+
+		// Closed before the stand-in answers, that ad waits no more; the next one is not filled, so none waits.
+		ads.popUps [PlacementsEnum.DEFAULT].closeButton.onClick.Invoke ();
+		Play.Run ("wait 16");
+		Assert.True (ads.Preload (PlacementsEnum.DEFAULT));
+		Play.Run ("wait 1");
+		Assert.True (ads.AdWasShow (PlacementsEnum.DEFAULT));
+	}
+
+	[Fact]
+	public void HoldingThePlayerForTheOfflineAdLetsGoOnceItIsNotFilled ()
+	{
+		Menu ();
+		Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline");
+		// The options' ad was not filled; holding the player for it, as Back does, shows the spinner only a moment.
+		NativeAdManager.instance.HoldPlayerShow (PlacementsEnum.OFFLINE, "Offline Match Config");
+		Play.Run ("wait 1");
+		Assert.False (NativeAdManager.instance.spinner.activeSelf);
 	}
 
 	[Fact]
@@ -116,8 +135,8 @@ public class AdsTests
 	[InlineData (0, "F t10 T")]
 	[InlineData (1, "F T")]
 	[InlineData (2, "F F s T")]
-	[InlineData (3, "F t10 T")]
-	[InlineData (4, "F T")]
+	[InlineData (3, "F t10 F s T")]
+	[InlineData (4, "F F s T")]
 	[InlineData (5, "F s T")]
 	[InlineData (6, "F s T")]
 	public void VideoInitialAdModes (int mode, string script)
@@ -150,15 +169,42 @@ public class AdsTests
 	}
 
 	[Fact]
+	public void AnEventSentAsAnalyticsIsCreatedReachesTheOneInstance ()
+	{
+		int created = 0;
+		// Without the instance in place the handler would build another one and so on; the count stops it.
+		Widow.Analytics.Analytics.OnAnalyticsInstanceCreatedAction launch = () => {
+			if (created++ == 0)
+				Widow.Analytics.Analytics.AppLaunch ();
+		};
+		// A fresh start of the app, whose splash creates the instance.
+		typeof(Widow.Analytics.Analytics).GetField ("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue (null, null);
+		Widow.Analytics.Analytics.onAnalyticsInstanceCreated += launch;
+		try {
+			Play.Start ();
+		} finally {
+			Widow.Analytics.Analytics.onAnalyticsInstanceCreated -= launch;
+		}
+		Assert.Equal (1, created);
+	}
+
+	[Fact]
 	public void MenuSchedulesThePushRemindersOnce ()
 	{
 		string first = ServerFixture.Printed (Menu);
 		Assert.Equal (new long[] { 259200, 604800, 1296000, 2592000 }, LocalNotification.Scheduled.Select (n => n.DelaySeconds));
 		Assert.Equal ("Tus ejércitos te esperan", LocalNotification.Scheduled [0].Message);
 		Assert.Equal (4, first.Split ("LocalNotification:").Length - 1);
+		// The manager also asks its push server (a placeholder address that no request can reach here).
+		Assert.Contains ("Couldn't check for new pushes: <url> malformed", first);
 
 		string again = ServerFixture.Printed (() => Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline", "call OfflineGameOptionsViewController.Back"));
 		Assert.Equal ("Menu", SceneManager.GetActiveScene ().name);
 		Assert.DoesNotContain ("LocalNotification:", again);
+
+		// A batch in the push server's answer is scheduled with its own text.
+		var answer = new JSONObject ("{\"version\":2,\"pushNotifications\":[{\"title\":\"T.E.G. Movil\",\"content\":\"Nuevo torneo\",\"secondsToPush\":3600}]}");
+		PushNotificationManager.instance.ScheduleNotifications (PushNotification.CreatePushListFromJson (answer ["pushNotifications"]));
+		Assert.Equal ("T.E.G. Movil - Nuevo torneo", LocalNotification.Scheduled.Last ().Title + " - " + LocalNotification.Scheduled.Last ().Message);
 	}
 }
