@@ -31,6 +31,8 @@ public class EffectManager : MonoBehaviour
 
     private int startIterationIndex;
 
+    private int keyCount;
+
 	private void Awake()
 	{
         if (_instance == null)
@@ -85,8 +87,9 @@ public class EffectManager : MonoBehaviour
 
     public Effect AddEffect(Effect effect)
     {
-        // Key is the current count plus the type name, e.g. "2-FadeEffect".
-        effect.key = _effects.Count + "-" + effect.GetType();
+        // Key is a running number plus the type name, e.g. "2-FadeEffect", so no two added effects
+        // share a key.
+        effect.key = keyCount++ + "-" + effect.GetType();
         return AddEffect(effect.key, effect);
     }
 

@@ -451,4 +451,31 @@ public class OfflineTests
 		Assert.Equal (PlayerPhase.ATTACK, human.phase);
 		Assert.All (owned, c => Assert.True (c.nations [0].Troops > c.value));
 	}
+
+	[Fact]
+	public void ContinentBonusPlacedQuicklyLightsTheNextContinentAndDimsTheRest ()
+	{
+		Game game = NewGame ();
+		Player human = PlayUntil (game, PlayerPhase.ATTACK);
+		while (game.GetActivePlayer () == human)
+			Play.Run ("call GameViewController.EndPhase");
+		human = PlayUntil (game, PlayerPhase.REINFORCEMENTS);
+		foreach (Nation n in game.map.continents.OrderBy (c => c.nations.Count).Take (2).SelectMany (c => c.nations).Where (n => n.Owner != human)) {
+			n.Owner.NationsOwned.Remove (n);
+			n.Owner = human;
+			human.NationsOwned.Add (n);
+		}
+		System.Collections.Generic.List<Continent> owned = human.GetOwnedContinents ();
+		// The first continent's bonus placed and Ok pressed within a second, while the map still dims.
+		var quick = new[] { "call GameViewController.EndPhase", "tap " + owned [0].nations [0].nationId }
+			.Concat (Enumerable.Repeat ("call GameViewController.AddTroop", owned [0].value)).Append ("call GameViewController.Ok");
+		foreach (string command in quick) {
+			Commands.Run (command);
+			EngineLoop.RunFor (0.1f);
+		}
+		Play.Run ("wait 4");
+		Assert.Equal (PlayerPhase.CONTINENT_REINFORCEMENTS, human.phase);
+		Assert.All (game.map.nations, n => Assert.Equal (n.continent == owned [1] ? ColorManager.getColor (human.colorId) : ColorManager.GetDarkenColor (n.Owner.colorId),
+			n.GetComponent<SpriteRenderer> ().color));
+	}
 }
