@@ -72,12 +72,21 @@ public class GameOverViewController : MonoBehaviour {
 			// Order is winner first, then objective eliminations, then other eliminations.
 			List<Player> players = OrderByPosition(Game.Instance.Players);
 			
-			int position = 1;
-			int oldNationCount = 0;
+			int position = 0;
+			int oldNationCount = -1;
 
 			foreach (Player player in players) {
 				
 				if(this.PlayerCellPrefab != null) {
+
+					// Position rises only when the troop total differs from the previous player's,
+					// before this cell gets its number. Totals 10, 10, 5 give positions 1, 1, 2.
+					int currentNationCount = player.GetTotalNumberOfTroops();
+
+					if(oldNationCount != currentNationCount)
+						position += 1;
+
+					oldNationCount = currentNationCount;
 
 					GameObject playerCell = Instantiate(this.PlayerCellPrefab) as GameObject;
 					
@@ -90,16 +99,6 @@ public class GameOverViewController : MonoBehaviour {
 					playerCell.transform.localScale = new Vector3(1.15f, 1.15f, 1.15f);
 					if(playerCells != null)
 						playerCells.Add(playerCell);
-					
-					// Position rises only when the troop total differs from the previous player's,
-					// after this cell got its number. Totals 10, 10, 5 give positions 1, 2, 2, so
-					// a tie shares a number with the next player.
-					int currentNationCount = player.GetTotalNumberOfTroops();
-
-					if(oldNationCount != currentNationCount)
-						position += 1;
-
-					oldNationCount = currentNationCount;
 
 				}
 				

@@ -326,6 +326,38 @@ public class OfflineTests
 	}
 
 	[Fact]
+	public void PlayersWithEqualTroopTotalsShareTheirGameOverPosition ()
+	{
+		Game game = NewGame ("call Player3/OptionsPlayerCell.click");
+		Player human = PlayUntil (game, PlayerPhase.ATTACK);
+		// Each CPU keeps one nation, apart from the other's; the human takes both.
+		Player[] cpus = game.Players.Where (p => p != human).ToArray ();
+		Nation first = cpus [0].NationsOwned [0];
+		Nation second = cpus [1].NationsOwned.First (n => !n.connections.Contains (first));
+		foreach (Nation n in game.map.nations.Where (n => n.Owner != human && n != first && n != second)) {
+			n.Owner.NationsOwned.Remove (n);
+			n.Owner = human;
+			human.NationsOwned.Add (n);
+		}
+		PlayerPrefs.SetInt ("showDice", 0);
+		foreach (Nation to in new[] { first, second }) {
+			Nation from = to.connections.First (n => n.Owner == human);
+			from.Troops = 30;
+			to.Troops = 1;
+			Play.Run ("tap " + from.nationId, "tap " + to.nationId);
+			for (int i = 0; i < 10 && to.Owner != human; i++)
+				Play.Run ("call GameViewController.doAction");
+			Play.Run ("call GameViewController.Ok");
+		}
+		Assert.True (game.Finished);
+
+		// Both CPUs end with no troops: they share the second place.
+		Play.Run ("call AlertViewController.Close");
+		GameOverCell[] cells = Play.Find<GameOverViewController> ().Content.GetComponentsInChildren<GameOverCell> ();
+		Assert.Equal (new[] { "1", "2", "2" }, cells.Select (c => c.position.text));
+	}
+
+	[Fact]
 	public void CpuPlayersPlayWholeTurnsAsRoundsGoFromReinforcementsToAttacks ()
 	{
 		Game game = NewGame ("call Player3/OptionsPlayerCell.click");
