@@ -1934,7 +1934,8 @@ public class GameViewController : MonoBehaviour
 
     void OnApplicationQuit()
     {
-        if (!online)
+        // A finished offline match had its save erased and is not written back.
+        if (!online && !game.Finished)
         {
             SaveGame();    
         }
@@ -1943,7 +1944,7 @@ public class GameViewController : MonoBehaviour
     void OnApplicationPause(bool pause)
     {
         Debug.Log("PAUSE: FILE SAVED");
-        if (!online)
+        if (!online && !game.Finished)
         {
             if (pause)
             {

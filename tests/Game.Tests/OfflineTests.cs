@@ -301,6 +301,9 @@ public class OfflineTests
 		Assert.True (cpu.Lost);
 		Assert.Equal (human, game.winner);
 		Assert.Equal (cpu, game.lastPlayerThatLost);
+		// The phone pausing the app now leaves no save of the finished match to resume.
+		EngineLoop.ApplicationPause (true);
+		Assert.False (File.Exists (Path.Combine (Application.persistentDataPath, "tegsavegame.teg")));
 		var alert = Play.Find<AlertViewController> ();
 		Assert.Equal (Localization.Instance.Localize ("EnemiesDefeated"), alert.label.text);
 		Play.Run ("call AlertViewController.Close");
