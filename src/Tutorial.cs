@@ -41,6 +41,8 @@ public class Tutorial : MonoBehaviour, IFocusable {
 
     void OnEnable()
     {
+        // Reset shows the first panel again, so a reopened tutorial starts from it.
+        CurrentTutorialIndex = 0;
     }
     public void Reset()
     {

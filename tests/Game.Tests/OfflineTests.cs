@@ -397,6 +397,26 @@ public class OfflineTests
 	}
 
 	[Fact]
+	public void TheTutorialOpensAgainOnItsFirstPageWhosePreviousClosesIt ()
+	{
+		NewGame ();
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		var tutorial = Play.Find<Tutorial> ();
+		// Closed after turning a page.
+		Play.Run ("press TutorialPage1/Next", "press CloseTutorial", "key Escape", "press BackToMenu", "press Tutorial", "press TutorialPage1/Previous");
+		Assert.False (tutorial.gameObject.activeSelf);
+		// Read to the end.
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		for (int page = 1; page <= tutorial.TutorialsPanels.Length; page++)
+			Play.Run ("press TutorialPage" + page + "/Next");
+		Assert.False (tutorial.gameObject.activeSelf);
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		Assert.True (GameObject.Find ("TutorialPage1").activeInHierarchy);
+		Play.Run ("press TutorialPage1/Previous");
+		Assert.False (tutorial.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void InGameMenuOpensClosesAndItsSettingsChangeDiceLayoutNamesRulesAndVolumes ()
 	{
 		Game game = NewGame ();
