@@ -314,7 +314,7 @@ public class Player : MonoBehaviour {
 			bool america = false;
 			bool amenorte = false;
 			//Check if the player has attacked everyone in the game, if he has achivement unlocked.
-			if (game.Players.Count == attackedByInTurn.Count - 1)
+			if (game.Players.Count - 1 == attackedByInTurn.Count)
 			{
 				ach.setAchievement(5, this);
 			}

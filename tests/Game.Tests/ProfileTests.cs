@@ -70,4 +70,19 @@ public class ProfileTests : IDisposable
 		AchievementIcon[] icons = OpenProfile ();
 		Assert.Equal (new[] { "Achiv5" }, icons.Where (icon => icon.GetComponent<Image> ().color.Equals (Color.white)).Select (icon => icon.achievementTag));
 	}
+
+	[Fact]
+	public void AttackingEveryOtherPlayerInATurnEarnsAchievementFive ()
+	{
+		AccountTests.Menu ();
+		AccountTests.LogIn (AccountTests.Register ());
+		Play.Run ("call MainMenuViewController.Play", "call MainMenuViewController.PlayOffline", "call OfflineGameOptionsViewController.StartGame");
+		Game game = Game.Instance;
+		Player human = OfflineTests.PlayUntil (game, PlayerPhase.ATTACK);
+		(Nation from, Nation to) = OfflineTests.Front (human, 20);
+		Play.Run ("tap " + from.nationId, "tap " + to.nationId, "call GameViewController.doAction", "wait 2");
+		while (game.GetActivePlayer () == human)
+			Play.Run (OfflineTests.Gvc.ataquePopUp.activeSelf ? "press EndAttackAnyway" : "call GameViewController.EndPhase");
+		Assert.True (ServerFixture.Until (() => human.achievementsThisGame.Contains (5)));
+	}
 }
