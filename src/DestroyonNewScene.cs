@@ -8,10 +8,10 @@ public class DestroyonNewScene : MonoBehaviour
 
 	void Awake ()
 	{
-		DestroyonNewScene ob = FindObjectOfType<DestroyonNewScene> ();
+		DestroyonNewScene ob = Instace;
 
 		if (ob == null) {
-			Instace = ob;
+			Instace = this;
 			DontDestroyOnLoad (this.gameObject);
 		} else {
 			Destroy (this.gameObject);
