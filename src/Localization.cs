@@ -58,6 +58,9 @@ public class Localization : MonoBehaviour
 		case "Portuguese":
 			languagePrefix = "PT";
 			break;
+		case "Chinese":
+			languagePrefix = "CH";
+			break;
 		}
 	}
 
