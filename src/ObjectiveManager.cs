@@ -432,7 +432,6 @@ public class ObjectiveManager : MonoBehaviour
 			else if(cont.contName == contName.ASIA)
 				return 2;
 			break;
-		// Asia is not listed here even though this objective needs nations there, so it gets 0.
 		case ObjectiveId.OBJECTIVE6:
 			//Conquer 2 from Oceania, 2 from Africa, 2 from South America, 3 from Europe
 			//4 from north america and 3 from Asia
@@ -446,13 +445,15 @@ public class ObjectiveManager : MonoBehaviour
 				return 2;
 			else if(cont.contName == contName.AMENORTE)
 				return 2;
+			else if(cont.contName == contName.ASIA)
+				return 2;
 			break;
 		case ObjectiveId.OBJECTIVE7:
 			//Conquer all countries from Oceania, from North America and 2 from Europe
 			if(cont.contName == contName.OCEANIA)
 				return 1;
 			else if(cont.contName == contName.AMENORTE)
-				return 2;
+				return 1;
 			else if(cont.contName == contName.EUROPA)
 				return 2;
 			break;
