@@ -298,6 +298,7 @@ public class HardCPUPlayerController : CPUPlayerController {
 			// borders used to break ties.
 			if (connectionsWeight > nationTargetConnections) {
 				nationTargetConnections = connectionsWeight;
+				nationTargetIntercontinentalConnections = intercontinentalConnectionsWeight;
 				troopsToPlace = troopsNeededToAttack;
 				nationTarget = nation;
 			} else if(connectionsWeight == nationTargetConnections && intercontinentalConnectionsWeight > nationTargetIntercontinentalConnections){
