@@ -180,9 +180,9 @@ public class OfflineGameOptionsViewController : MonoBehaviour
 			LoadMenu(PlacementsEnum.OFFLINE);
 		}
 		else{
-			// The handler is added on every Back call that reaches this branch and is never
-			// removed here, so repeated presses can stack subscriptions; LoadMenu ignores
-			// placements other than OFFLINE.
+			// The handler is added once however often Back is pressed, and LoadMenu removes it;
+			// LoadMenu ignores placements other than OFFLINE.
+			NativeAdManager.instance.onNativeAdDidCloseAction-=LoadMenu;
 			NativeAdManager.instance.onNativeAdDidCloseAction+=LoadMenu;
 			NativeAdManager.instance.HoldPlayerShow(PlacementsEnum.OFFLINE,"Offline Match Config");
 		}
@@ -191,6 +191,7 @@ public class OfflineGameOptionsViewController : MonoBehaviour
 
     private void LoadMenu(PlacementsEnum placementEnum) {
         if (placementEnum.Equals(PlacementsEnum.OFFLINE)) {
+            NativeAdManager.instance.onNativeAdDidCloseAction -= LoadMenu;
             SceneManager.LoadScene("Menu");
         }
     }
@@ -218,9 +219,12 @@ public class OfflineGameOptionsViewController : MonoBehaviour
     }
 
     private void LoadMap(PlacementsEnum placementEnum) {
-        // Disabling the button blocks a second start, which would otherwise append every player to
-        // the lists again.
+        // Update enables the button again, so a second start refills the lists instead of
+        // appending every player to them again.
         StartButton.interactable = false;
+        playerNames.Clear();
+        playerTypes.Clear();
+        playerColors.Clear();
 
         // For each possible player, get his name, type and color
         foreach (OptionsPlayerCell player in players)
