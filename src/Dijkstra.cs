@@ -57,9 +57,13 @@ public class Dijkstra {
         toExploreList.Add(node);
         
         while (toExploreList.Count > 0) {
-            // Takes the first queued node, not the lowest cost one, so the result is the earliest
-            // reached owned nation and may not be the cheapest path.
+            // Takes the lowest cost queued node, so the first owned nation reached is the cheapest.
             DijkstraNode currentNode = toExploreList[0];
+            foreach (DijkstraNode o in toExploreList) {
+                if (o.g < currentNode.g) {
+                    currentNode = o;
+                }
+            }
             // If the destination itself is owned, the path is just that one nation.
             if (currentNode.n.Owner == player) {
                 // We found the destination node
