@@ -37,6 +37,7 @@ public class AlertViewController : MonoBehaviour {
         updatePopUp.SetActive(true);
         updatePopUpText.text = message;
         closeButton.SetActive(showClose);
+        this.alertClosed = alertClosed;
     }
 
 	private void ShowDialog(string message, AlertClosed alertClosed, int sprite){
@@ -45,6 +46,9 @@ public class AlertViewController : MonoBehaviour {
 		}
 		alertObject.SetActive (true);
 		label.text = message;
+		icon.gameObject.SetActive(true);
+		if (victory)
+			victory.gameObject.SetActive(false);
 
 		switch (sprite) {
 		case 1:
