@@ -301,6 +301,9 @@ public class OfflineTests
 		Assert.True (cpu.Lost);
 		Assert.Equal (human, game.winner);
 		Assert.Equal (cpu, game.lastPlayerThatLost);
+		// The phone pausing the app now leaves no save of the finished match to resume.
+		EngineLoop.ApplicationPause (true);
+		Assert.False (File.Exists (Path.Combine (Application.persistentDataPath, "tegsavegame.teg")));
 		var alert = Play.Find<AlertViewController> ();
 		Assert.Equal (Localization.Instance.Localize ("EnemiesDefeated"), alert.label.text);
 		Play.Run ("call AlertViewController.Close");
@@ -323,6 +326,38 @@ public class OfflineTests
 		// Continue goes back to the menu.
 		Play.Run ("call GameOverViewController.Close false");
 		Assert.NotNull (Object.FindObjectOfType<MainMenuViewController> ());
+	}
+
+	[Fact]
+	public void PlayersWithEqualTroopTotalsShareTheirGameOverPosition ()
+	{
+		Game game = NewGame ("call Player3/OptionsPlayerCell.click");
+		Player human = PlayUntil (game, PlayerPhase.ATTACK);
+		// Each CPU keeps one nation, apart from the other's; the human takes both.
+		Player[] cpus = game.Players.Where (p => p != human).ToArray ();
+		Nation first = cpus [0].NationsOwned [0];
+		Nation second = cpus [1].NationsOwned.First (n => !n.connections.Contains (first));
+		foreach (Nation n in game.map.nations.Where (n => n.Owner != human && n != first && n != second)) {
+			n.Owner.NationsOwned.Remove (n);
+			n.Owner = human;
+			human.NationsOwned.Add (n);
+		}
+		PlayerPrefs.SetInt ("showDice", 0);
+		foreach (Nation to in new[] { first, second }) {
+			Nation from = to.connections.First (n => n.Owner == human);
+			from.Troops = 30;
+			to.Troops = 1;
+			Play.Run ("tap " + from.nationId, "tap " + to.nationId);
+			for (int i = 0; i < 10 && to.Owner != human; i++)
+				Play.Run ("call GameViewController.doAction");
+			Play.Run ("call GameViewController.Ok");
+		}
+		Assert.True (game.Finished);
+
+		// Both CPUs end with no troops: they share the second place.
+		Play.Run ("call AlertViewController.Close");
+		GameOverCell[] cells = Play.Find<GameOverViewController> ().Content.GetComponentsInChildren<GameOverCell> ();
+		Assert.Equal (new[] { "1", "2", "2" }, cells.Select (c => c.position.text));
 	}
 
 	[Fact]
@@ -359,6 +394,26 @@ public class OfflineTests
 		Play.Run ("key Escape", "press BackToMenu", "press Rules", "press Cards", "press RulesPanel/Back", "press RulesPanel/Accept");
 		Assert.True (menu.menuPanel.activeSelf);
 		Assert.False (Play.Find<Rules> ().gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheTutorialOpensAgainOnItsFirstPageWhosePreviousClosesIt ()
+	{
+		NewGame ();
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		var tutorial = Play.Find<Tutorial> ();
+		// Closed after turning a page.
+		Play.Run ("press TutorialPage1/Next", "press CloseTutorial", "key Escape", "press BackToMenu", "press Tutorial", "press TutorialPage1/Previous");
+		Assert.False (tutorial.gameObject.activeSelf);
+		// Read to the end.
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		for (int page = 1; page <= tutorial.TutorialsPanels.Length; page++)
+			Play.Run ("press TutorialPage" + page + "/Next");
+		Assert.False (tutorial.gameObject.activeSelf);
+		Play.Run ("key Escape", "press BackToMenu", "press Tutorial");
+		Assert.True (GameObject.Find ("TutorialPage1").activeInHierarchy);
+		Play.Run ("press TutorialPage1/Previous");
+		Assert.False (tutorial.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -450,5 +505,32 @@ public class OfflineTests
 		Assert.Equal (TurnType.DIGITAL_TURN_TYPE, game.TurnType);
 		Assert.Equal (PlayerPhase.ATTACK, human.phase);
 		Assert.All (owned, c => Assert.True (c.nations [0].Troops > c.value));
+	}
+
+	[Fact]
+	public void ContinentBonusPlacedQuicklyLightsTheNextContinentAndDimsTheRest ()
+	{
+		Game game = NewGame ();
+		Player human = PlayUntil (game, PlayerPhase.ATTACK);
+		while (game.GetActivePlayer () == human)
+			Play.Run ("call GameViewController.EndPhase");
+		human = PlayUntil (game, PlayerPhase.REINFORCEMENTS);
+		foreach (Nation n in game.map.continents.OrderBy (c => c.nations.Count).Take (2).SelectMany (c => c.nations).Where (n => n.Owner != human)) {
+			n.Owner.NationsOwned.Remove (n);
+			n.Owner = human;
+			human.NationsOwned.Add (n);
+		}
+		System.Collections.Generic.List<Continent> owned = human.GetOwnedContinents ();
+		// The first continent's bonus placed and Ok pressed within a second, while the map still dims.
+		var quick = new[] { "call GameViewController.EndPhase", "tap " + owned [0].nations [0].nationId }
+			.Concat (Enumerable.Repeat ("call GameViewController.AddTroop", owned [0].value)).Append ("call GameViewController.Ok");
+		foreach (string command in quick) {
+			Commands.Run (command);
+			EngineLoop.RunFor (0.1f);
+		}
+		Play.Run ("wait 4");
+		Assert.Equal (PlayerPhase.CONTINENT_REINFORCEMENTS, human.phase);
+		Assert.All (game.map.nations, n => Assert.Equal (n.continent == owned [1] ? ColorManager.getColor (human.colorId) : ColorManager.GetDarkenColor (n.Owner.colorId),
+			n.GetComponent<SpriteRenderer> ().color));
 	}
 }
