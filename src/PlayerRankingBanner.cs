@@ -60,6 +60,7 @@ public class PlayerRankingBanner : MonoBehaviour
         {
             AddPlayerInRanking(players[i]);
         }
+        ElvitroManager.tournamentServices.onGetTournamentRankingSuccessfull -= GetHistoricRanking;
     }
 
     //llega el callback de los puntajes y se llenan los banners

@@ -54,6 +54,20 @@ public class RankingTests : IDisposable
 		Play.Run ("call Rankings.ShowPreviousMonthRanking");
 		var previous = menu.rankings.RankingPanels [5].GetComponentInChildren<TopThreeRanking> ();
 		Assert.Contains (PlayerPrefs.GetString ("PreviousMonth").ToUpper (), previous.rankingTitle.text);
+
+		// A visitor not logged in opens the all-time list, then the month's list, which falls back to
+		// the month's top players: the all-time list keeps its own rows.
+		MainMenuViewController guest = AccountTests.Menu ();
+		Play.Run ("call MainMenuViewController.ShowRankingPanel");
+		top = guest.rankings.RankingPanels [1].GetComponentInChildren<TopThreeRanking> ();
+		Assert.True (ServerFixture.Until (() => top.TopPlayersName.All (name => name.text != "")));
+		Play.Run ("call Rankings.ShowAllTimeRanking", "call MainMenuViewController.ShowAllTimeFullRanking");
+		PlayerRankingBanner allTime = guest.rankings.RankingPanels [4].GetComponent<PlayerRankingBanner> ();
+		AssertList (allTime, leaders);
+		int rows = allTime.playersList.Count;
+		Play.Run ("call MainMenuViewController.ShowMonthlyFullRank");
+		AssertList (guest.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> (), leaders);
+		Assert.Equal (rows, allTime.playersList.Count);
 	}
 
 	static void AssertList (PlayerRankingBanner list, string[] leaders)
