@@ -84,6 +84,7 @@ public class PlayerRankingBanner : MonoBehaviour
         }
 
         ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayersCallBack;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayersCallBackFail;
 
     }
 
@@ -95,6 +96,7 @@ public class PlayerRankingBanner : MonoBehaviour
         ElvitroManager.tournamentServices.onGetTournamentRankingSuccessfull += GetTopRankersCallBack;
         ElvitroManager.tournamentServices.GetTournamentRanking(PlayerPrefs.GetString("MonthlyTournament"), 1, amountOfPlayers);
         ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayersCallBackFail;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayersCallBack;
     }
 
     //resetar posicion
