@@ -28,10 +28,13 @@ public class PlayerRank : MonoBehaviour {
 
     public void GetData()
     {
-        // Both handlers are added on each call, including ResetData. Each one removes only itself
-        // once it has run.
-        ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
-        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
+        // Both handlers are added on each call that makes a request, including ResetData. Whichever
+        // runs removes both.
+        if (!IsAnualTournament)
+        {
+            ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
+        }
         // The annual view makes no request; it shows only the stored name and avatar.
         if (IsAnualTournament)
         {
@@ -75,6 +78,7 @@ public class PlayerRank : MonoBehaviour {
         }
         
         ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayerDataCallBack;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayerDataCallBackFail;
     }
 
     void GetPlayerDataCallBackFail(string error)
@@ -89,6 +93,7 @@ public class PlayerRank : MonoBehaviour {
 		PlayerRanking.text = "-";
 		PlayerPoints.text = "#-";
 		ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayerDataCallBackFail;
+		ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayerDataCallBack;
 
 
 	}

@@ -56,10 +56,10 @@ public class RankingTests : IDisposable
 		Play.Run ("call Rankings.ShowPreviousMonthRanking");
 		var previous = menu.rankings.RankingPanels [5].GetComponentInChildren<TopThreeRanking> ();
 		Assert.Contains (PlayerPrefs.GetString ("PreviousMonth").ToUpper (), previous.rankingTitle.text);
-		// Nobody has points in the previous month, so the player's rank there fails; the month's list
-		// keeps its rows.
+		// Nobody has points in the previous month, so the player's rank there fails; the month's own
+		// rank and list keep what they show.
 		Assert.True (ServerFixture.Until (() => menu.PlayerRankPrefabs [2].PlayerRanking.text == "-"));
-		Assert.False (ServerFixture.Until (() => month.playersList.Count != monthRows));
+		Assert.False (ServerFixture.Until (() => own.PlayerRanking.text != "# 2" || month.playersList.Count != monthRows));
 
 		// A visitor not logged in opens the all-time list, then the month's list, which falls back to
 		// the month's top players: the all-time list keeps its own rows.
