@@ -65,10 +65,12 @@ public class PlayerRank : MonoBehaviour {
         try
         {
             PlayerName.text = PlayerPrefs.GetString("PlayerName");
-            // Only the first entry is read. An empty list throws and lands in the catch, which
-            // shows placeholders.
-            PlayerPoints.text = users[0].accumulatedPoints;
-            PlayerRanking.text = "# " + users[0].position;
+            // The answer may be another request's, such as the list's players around this one, so
+            // the local player's own entry is read. A list without it throws and lands in the catch,
+            // which shows placeholders.
+            PlayerInRanking own = users.Find(u => u.user.id == PlayerPrefs.GetString("PlayerID"));
+            PlayerPoints.text = own.accumulatedPoints;
+            PlayerRanking.text = "# " + own.position;
             ImageDownloader.GetImageByUrl(UserData.instance.GetUser().thumbnailPicturePath, PlayerAvatar);
         }catch(System.Exception ex)
         {

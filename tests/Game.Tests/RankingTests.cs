@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -60,6 +61,25 @@ public class RankingTests : IDisposable
 		// rank and list keep what they show.
 		Assert.True (ServerFixture.Until (() => menu.PlayerRankPrefabs [2].PlayerRanking.text == "-"));
 		Assert.False (ServerFixture.Until (() => own.PlayerRanking.text != "# 2" || month.playersList.Count != monthRows));
+
+		// Back from the profile, the player opens the rankings and the month's list and steps back, a
+		// frame apart: the list and the own rank both ask the player's place, and the list's answer,
+		// read first, reaches both.
+		Play.Run ("call MainMenuViewController.Profile");
+		Assert.True (ServerFixture.Until (() => ProfileViewController.Instance?.points.text == "200000"));
+		Play.Run ("call ProfileViewController.Back");
+		menu = AccountTests.Reloaded (menu);
+		Commands.Run ("call MainMenuViewController.ShowRankingPanel");
+		foreach (string command in new[] { "call MainMenuViewController.ShowMonthlyFullRank", "call MainMenuViewController.Close" }) {
+			Commands.Run (command);
+			EngineLoop.RunFrames (1);
+		}
+		Thread.Sleep (2000);
+		own = menu.PlayerRankPrefabs [0];
+		Assert.True (ServerFixture.Until (() => own.PlayerRanking.text != ""));
+		Assert.Equal ("# 2", own.PlayerRanking.text);
+		Assert.Equal ("200000", own.PlayerPoints.text);
+		AssertList (menu.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> (), leaders);
 
 		// A visitor not logged in opens the all-time list, then the month's list, which falls back to
 		// the month's top players: the all-time list keeps its own rows.
