@@ -155,6 +155,7 @@ public class ProfileViewController : MonoBehaviour {
 	            pointsSpinner.SetActive(false);
             }
             ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= PointsFailCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= PointsCallBack;
         }
 
 

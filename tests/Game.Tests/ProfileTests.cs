@@ -31,6 +31,11 @@ public class ProfileTests : IDisposable
 		AccountTests.Menu ();
 		string email = AccountTests.Register ();
 		AccountTests.LogIn (email);
+		// Without points yet the profile shows none; once it is left, none of its handlers stays.
+		OpenProfile ();
+		Assert.True (ServerFixture.Until (() => ProfileViewController.Instance.position.text == "-"));
+		Play.Run ("call ProfileViewController.Back");
+		Assert.True (ServerFixture.Until (() => !RankingTests.Listeners ().Any (l => l is ProfileViewController && l == null)));
 		AccountTests.SavePoints (9);
 		AchievementIcon[] icons = OpenProfile ();
 		ProfileViewController profile = ProfileViewController.Instance;

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using DorvaVia;
 using UnityEngine;
 using Xunit;
 
@@ -94,6 +96,16 @@ public class RankingTests : IDisposable
 		Play.Run ("call MainMenuViewController.ShowMonthlyFullRank");
 		AssertList (guest.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> (), leaders);
 		Assert.Equal (rows, allTime.playersList.Count);
+	}
+
+	/// <summary>The objects whose methods the ranking and user services' events call.</summary>
+	internal static UnityEngine.Object[] Listeners ()
+	{
+		return new object[] { ElvitroManager.tournamentServices, ElvitroManager.userServices }
+			.SelectMany (service => service.GetType ().GetFields (BindingFlags.Instance | BindingFlags.NonPublic)
+				.Select (field => field.GetValue (service) as Delegate).Where (handlers => handlers != null)
+				.SelectMany (handlers => handlers.GetInvocationList ()))
+			.Select (handler => handler.Target as UnityEngine.Object).Where (target => !ReferenceEquals (target, null)).ToArray ();
 	}
 
 	static void AssertList (PlayerRankingBanner list, string[] leaders)
