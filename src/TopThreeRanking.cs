@@ -19,6 +19,7 @@ public class TopThreeRanking : MonoBehaviour
     public MainMenuViewController mmvc;
     public Text rankingTitle;
     List<string> playersInOrder = new List<string>();
+    HashSet<string> usersAnswered = new HashSet<string>();
     string[] UsersIDs = new string[3] { string.Empty, string.Empty, string.Empty };
     // Use this for initialization
     void Start()
@@ -65,8 +66,8 @@ public class TopThreeRanking : MonoBehaviour
                     // playersInOrder keeps the result order, which maps each later user reply to
                     // its slot.
                     playersInOrder.Add(players[i].user.id);
-                    // Subscribed once per player. The handler detaches only on a reply for an id
-                    // not in the list.
+                    // Subscribed once per player. The handler detaches on a reply for an id not in
+                    // the list, or once every player in it has answered.
                     ElvitroManager.userServices.onFindSuccessfull += GetUserCallBack;
                     ElvitroManager.userServices.FindUser(players[i].user.id);
                     if (!IsPreviousTournament)
@@ -100,6 +101,11 @@ public class TopThreeRanking : MonoBehaviour
             TopPlayersName[index].text = user.nickName;
             ImageDownloader.GetImageByUrl(user.thumbnailPicturePath, TopPlayersImage[index]);
             PlayerPrefs.SetString("TopPlayerName" + index, user.nickName);
+            // Each player added a copy of this handler and every copy runs on each reply, so once
+            // all of them have answered, each copy removes itself.
+            usersAnswered.Add(user.id);
+            if (usersAnswered.Count == playersInOrder.Count)
+                ElvitroManager.userServices.onFindSuccessfull -= GetUserCallBack;
         
         
     }

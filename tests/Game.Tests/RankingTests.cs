@@ -45,6 +45,7 @@ public class RankingTests : IDisposable
 		Assert.True (ServerFixture.Until (() => top.TopPlayersName.All (name => name.text != "")));
 		Assert.Equal (leaders, top.TopPlayersName.Select (name => name.text));
 		Assert.Equal (new[] { "300000", "200000", "100000" }, top.TopPlayersPoints.Select (text => text.text));
+		Assert.DoesNotContain (top, Listeners ());
 		PlayerRank own = menu.PlayerRankPrefabs [0];
 		Assert.True (ServerFixture.Until (() => own.PlayerRanking.text == "# 2"));
 		Assert.Equal ("200000", own.PlayerPoints.text);
