@@ -65,12 +65,17 @@ public class PlayerInBannerRanking : MonoBehaviour {
             // The row is highlighted when the nickname it shows matches the local user's nickname.
             if (UserData.instance.GetUser() != null && Name.text == UserData.instance.GetUser().nickName && PlayerHighLight != null)
                 PlayerHighLight.SetActive(true);
+            // Its own reply is the last this row waits for.
+            ElvitroManager.userServices.onFindSuccessfull -= GetUserCallBack;
+            ElvitroManager.userServices.onFindFail -= GetUserErrorCallback;
         }
 	}
 
 	void GetUserErrorCallback(string error, string id){
 
 		if(userId == id){
+			ElvitroManager.userServices.onFindSuccessfull -= GetUserCallBack;
+			ElvitroManager.userServices.onFindFail -= GetUserErrorCallback;
 			PRB.playersList.Remove(this);
 			Destroy(gameObject);
 			PRB.SetContainerSize(PRB.playersList.Count);

@@ -54,6 +54,8 @@ public class RankingTests : IDisposable
 		AssertList (menu.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> (), leaders);
 		Play.Run ("call Rankings.ShowAllTimeRanking", "call MainMenuViewController.ShowAllTimeFullRanking");
 		AssertList (menu.rankings.RankingPanels [4].GetComponent<PlayerRankingBanner> (), leaders);
+		// Each row stops listening once its player has answered.
+		Assert.True (ServerFixture.Until (() => !Listeners ().Any (l => l is PlayerInBannerRanking)));
 
 		PlayerRankingBanner month = menu.rankings.RankingPanels [2].GetComponent<PlayerRankingBanner> ();
 		int monthRows = month.playersList.Count;
