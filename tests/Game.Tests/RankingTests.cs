@@ -63,9 +63,10 @@ public class RankingTests : IDisposable
 		var previous = menu.rankings.RankingPanels [5].GetComponentInChildren<TopThreeRanking> ();
 		Assert.Contains (PlayerPrefs.GetString ("PreviousMonth").ToUpper (), previous.rankingTitle.text);
 		// Nobody has points in the previous month, so the player's rank there fails; the month's own
-		// rank and list keep what they show.
+		// rank and list keep what they show, and the all-time view, which shows no rank, shows none.
 		Assert.True (ServerFixture.Until (() => menu.PlayerRankPrefabs [2].PlayerRanking.text == "-"));
-		Assert.False (ServerFixture.Until (() => own.PlayerRanking.text != "# 2" || month.playersList.Count != monthRows));
+		Assert.False (ServerFixture.Until (() => own.PlayerRanking.text != "# 2" || month.playersList.Count != monthRows
+			|| menu.PlayerRankPrefabs [1].PlayerRanking.text != ""));
 
 		// Back from the profile, the player opens the rankings and the month's list and steps back, a
 		// frame apart: the list and the own rank both ask the player's place, and the list's answer,
