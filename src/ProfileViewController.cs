@@ -177,6 +177,7 @@ public class ProfileViewController : MonoBehaviour {
             }
 
             ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= PointsCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= PointsFailCallBack;
 
             if (pointsSpinner != null) {
 	            pointsSpinner.SetActive(false);
