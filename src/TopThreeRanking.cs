@@ -50,7 +50,7 @@ public class TopThreeRanking : MonoBehaviour
 
     private void GetTopRankersCallBack(List<PlayerInRanking> players)
     {
-        if (players.ToString() == "[]")
+        if (players.Count == 0)
         {
             Debug.LogError("No hay ranking disponible");
         }
