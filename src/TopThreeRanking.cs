@@ -73,8 +73,9 @@ public class TopThreeRanking : MonoBehaviour
                     if (!IsPreviousTournament)
                     {
                         // Points are cached per slot for the offline view; names are cached when
-                        // the user reply arrives.
+                        // the user reply arrives, and the slot's older name is dropped until then.
                         PlayerPrefs.SetString("TopPlayerPoints" + i, players[i].accumulatedPoints);
+                        PlayerPrefs.DeleteKey("TopPlayerName" + i);
                     }
                 }
                 catch (System.Exception ex)
