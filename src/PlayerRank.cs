@@ -28,10 +28,13 @@ public class PlayerRank : MonoBehaviour {
 
     public void GetData()
     {
-        // Both handlers are added on each call, including ResetData. Each one removes only itself
-        // once it has run.
-        ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
-        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
+        // Both handlers are added on each call that makes a request, including ResetData. Whichever
+        // runs removes both.
+        if (!IsAnualTournament)
+        {
+            ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
+        }
         // The annual view makes no request; it shows only the stored name and avatar.
         if (IsAnualTournament)
         {
@@ -62,10 +65,12 @@ public class PlayerRank : MonoBehaviour {
         try
         {
             PlayerName.text = PlayerPrefs.GetString("PlayerName");
-            // Only the first entry is read. An empty list throws and lands in the catch, which
-            // shows placeholders.
-            PlayerPoints.text = users[0].accumulatedPoints;
-            PlayerRanking.text = "# " + users[0].position;
+            // The answer may be another request's, such as the list's players around this one, so
+            // the local player's own entry is read. A list without it throws and lands in the catch,
+            // which shows placeholders.
+            PlayerInRanking own = users.Find(u => u.user.id == PlayerPrefs.GetString("PlayerID"));
+            PlayerPoints.text = own.accumulatedPoints;
+            PlayerRanking.text = "# " + own.position;
             ImageDownloader.GetImageByUrl(UserData.instance.GetUser().thumbnailPicturePath, PlayerAvatar);
         }catch(System.Exception ex)
         {
@@ -75,6 +80,7 @@ public class PlayerRank : MonoBehaviour {
         }
         
         ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayerDataCallBack;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayerDataCallBackFail;
     }
 
     void GetPlayerDataCallBackFail(string error)
@@ -89,6 +95,7 @@ public class PlayerRank : MonoBehaviour {
 		PlayerRanking.text = "-";
 		PlayerPoints.text = "#-";
 		ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayerDataCallBackFail;
+		ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayerDataCallBack;
 
 
 	}

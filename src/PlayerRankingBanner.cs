@@ -60,6 +60,7 @@ public class PlayerRankingBanner : MonoBehaviour
         {
             AddPlayerInRanking(players[i]);
         }
+        ElvitroManager.tournamentServices.onGetTournamentRankingSuccessfull -= GetHistoricRanking;
     }
 
     //llega el callback de los puntajes y se llenan los banners
@@ -83,6 +84,7 @@ public class PlayerRankingBanner : MonoBehaviour
         }
 
         ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayersCallBack;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayersCallBackFail;
 
     }
 
@@ -94,6 +96,7 @@ public class PlayerRankingBanner : MonoBehaviour
         ElvitroManager.tournamentServices.onGetTournamentRankingSuccessfull += GetTopRankersCallBack;
         ElvitroManager.tournamentServices.GetTournamentRanking(PlayerPrefs.GetString("MonthlyTournament"), 1, amountOfPlayers);
         ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= GetPlayersCallBackFail;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= GetPlayersCallBack;
     }
 
     //resetar posicion

@@ -155,6 +155,7 @@ public class ProfileViewController : MonoBehaviour {
 	            pointsSpinner.SetActive(false);
             }
             ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= PointsFailCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= PointsCallBack;
         }
 
 
@@ -176,6 +177,7 @@ public class ProfileViewController : MonoBehaviour {
             }
 
             ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull -= PointsCallBack;
+            ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail -= PointsFailCallBack;
 
             if (pointsSpinner != null) {
 	            pointsSpinner.SetActive(false);
