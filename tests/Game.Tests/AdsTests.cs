@@ -203,8 +203,8 @@ public class AdsTests
 		Assert.DoesNotContain ("LocalNotification:", again);
 
 		// A batch in the push server's answer is scheduled with its own text.
-		var answer = new JSONObject ("{\"version\":2,\"pushNotifications\":[{\"title\":\"T.E.G. Movil\",\"content\":\"Nuevo torneo\",\"secondsToPush\":3600}]}");
+		var answer = new JSONObject ("{\"version\":2,\"pushNotifications\":[{\"title\":\"Torneo\",\"content\":\"Nuevo torneo\",\"secondsToPush\":3600}]}");
 		PushNotificationManager.instance.ScheduleNotifications (PushNotification.CreatePushListFromJson (answer ["pushNotifications"]));
-		Assert.Equal ("T.E.G. Movil - Nuevo torneo", LocalNotification.Scheduled.Last ().Title + " - " + LocalNotification.Scheduled.Last ().Message);
+		Assert.Equal ("Torneo - Nuevo torneo", LocalNotification.Scheduled.Last ().Title + " - " + LocalNotification.Scheduled.Last ().Message);
 	}
 }
