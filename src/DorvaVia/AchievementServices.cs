@@ -91,9 +91,7 @@ namespace DorvaVia
             }
             else
             {
-                // Without any answer (no connection) there is no STATUS line, and the WWW error
-                // stands in for it.
-                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                string status = ElvitroManager.GetStatus(request);
                 // An expired token is replaced by the fresh one in the body and the same call is
                 // reissued; only the retry's outcome raises an event.
                 if (ElvitroManager.CheckExpiredToken(status))

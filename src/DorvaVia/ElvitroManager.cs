@@ -102,6 +102,15 @@ namespace DorvaVia
         }
 
         /// <summary>
+        /// The STATUS line of a failed request; without any answer (no connection, DNS failure)
+        /// there is none, and the WWW error stands in for it.
+        /// </summary>
+        public static string GetStatus(WWW request)
+        {
+            return request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+        }
+
+        /// <summary>
         /// True when the STATUS line (for example "HTTP/1.1 498 Token Expired") carries the
         /// expired-token code.
         /// </summary>

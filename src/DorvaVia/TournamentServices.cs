@@ -231,9 +231,7 @@ namespace DorvaVia
         {
             if (!string.IsNullOrEmpty(request.error))
             {
-                // A request that got no response (offline, DNS failure) has no STATUS header;
-                // request.error stands in for it.
-                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                string status = ElvitroManager.GetStatus(request);
 
                 // On an expired token the new token from the response body replaces the stored one
                 // and the same call is reissued with the same URL and body, so the caller sees no

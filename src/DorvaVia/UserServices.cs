@@ -203,9 +203,7 @@ namespace DorvaVia
             }
             else
             {
-                // A request that got no response (offline, DNS failure) has no STATUS header;
-                // request.error stands in for it.
-                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                string status = ElvitroManager.GetStatus(request);
                 // An expired-token response still carries a fresh token in its body. The token is
                 // stored first, then the same call is reissued with the original url and postData,
                 // so the retry sends the new token through GetHeaders. No fail event fires in this
@@ -318,7 +316,7 @@ namespace DorvaVia
             // report which user lookup failed.
             if (!string.IsNullOrEmpty(request.error))
             {
-                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                string status = ElvitroManager.GetStatus(request);
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
@@ -349,7 +347,7 @@ namespace DorvaVia
             JSONObject json = new JSONObject(request.text);
             if (!string.IsNullOrEmpty(request.error))
             {
-                string status = request.responseHeaders.ContainsKey("STATUS") ? request.responseHeaders["STATUS"] : request.error;
+                string status = ElvitroManager.GetStatus(request);
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
