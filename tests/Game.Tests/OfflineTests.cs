@@ -467,20 +467,26 @@ public class OfflineTests
 		Assert.True (Gvc.countryNames.activeSelf);
 	}
 
-	[Fact]
-	public void ContinentBonusIsPlacedOnEachOwnedContinentInTurn ()
+	/// <summary>Plays to the human's second reinforcement phase and hands him the two smallest continents whole.</summary>
+	static Player HoldingTwoContinents (Game game)
 	{
-		Game game = NewGame ();
 		Player human = PlayUntil (game, PlayerPhase.ATTACK);
 		while (game.GetActivePlayer () == human)
 			Play.Run ("call GameViewController.EndPhase");
 		human = PlayUntil (game, PlayerPhase.REINFORCEMENTS);
-		Continent[] two = game.map.continents.OrderBy (c => c.nations.Count).Take (2).ToArray ();
-		foreach (Nation n in two.SelectMany (c => c.nations).Where (n => n.Owner != human)) {
+		foreach (Nation n in game.map.continents.OrderBy (c => c.nations.Count).Take (2).SelectMany (c => c.nations).Where (n => n.Owner != human)) {
 			n.Owner.NationsOwned.Remove (n);
 			n.Owner = human;
 			human.NationsOwned.Add (n);
 		}
+		return human;
+	}
+
+	[Fact]
+	public void ContinentBonusIsPlacedOnEachOwnedContinentInTurn ()
+	{
+		Game game = NewGame ();
+		Player human = HoldingTwoContinents (game);
 		System.Collections.Generic.List<Continent> owned = human.GetOwnedContinents ();
 		Play.Run ("call GameViewController.EndPhase");
 		Assert.Equal (PlayerPhase.CONTINENT_REINFORCEMENTS, human.phase);
@@ -511,15 +517,7 @@ public class OfflineTests
 	public void ContinentBonusPlacedQuicklyLightsTheNextContinentAndDimsTheRest ()
 	{
 		Game game = NewGame ();
-		Player human = PlayUntil (game, PlayerPhase.ATTACK);
-		while (game.GetActivePlayer () == human)
-			Play.Run ("call GameViewController.EndPhase");
-		human = PlayUntil (game, PlayerPhase.REINFORCEMENTS);
-		foreach (Nation n in game.map.continents.OrderBy (c => c.nations.Count).Take (2).SelectMany (c => c.nations).Where (n => n.Owner != human)) {
-			n.Owner.NationsOwned.Remove (n);
-			n.Owner = human;
-			human.NationsOwned.Add (n);
-		}
+		Player human = HoldingTwoContinents (game);
 		System.Collections.Generic.List<Continent> owned = human.GetOwnedContinents ();
 		// The first continent's bonus placed and Ok pressed within a second, while the map still dims.
 		var quick = new[] { "call GameViewController.EndPhase", "tap " + owned [0].nations [0].nationId }
