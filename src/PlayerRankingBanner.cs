@@ -135,7 +135,7 @@ public class PlayerRankingBanner : MonoBehaviour
 
     public void NotPlayed()
     {
-        GameObject player = Instantiate(playerInBannerPrefab) as GameObject;
+        GameObject player = Instantiate(playerInBannerPrefab);
         player.transform.SetParent(PlayersContainer.transform);
         // SetParent keeps the world scale, so the local scale is reset to 1 after reparenting.
         player.transform.localScale = new Vector3(1, 1, 1);
@@ -147,7 +147,7 @@ public class PlayerRankingBanner : MonoBehaviour
     //llama a cada banner para que active los datos
     public void AddPlayerInRanking(DorvaVia.PlayerInRanking player)
     {
-        GameObject player_go = Instantiate(playerInBannerPrefab) as GameObject;
+        GameObject player_go = Instantiate(playerInBannerPrefab);
         player_go.transform.SetParent(PlayersContainer.transform);
         player_go.transform.localScale = new Vector3(1, 1, 1);
         PlayerInBannerRanking player_ins = player_go.GetComponent<PlayerInBannerRanking>();

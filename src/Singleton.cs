@@ -11,9 +11,9 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
 	public static T instance {
 		get {
-			if ((Object)_instance == null) {
+			if (_instance == null) {
 				_instance = FindObjectOfType(typeof(T)) as T;
-				if ((Object)_instance == null) {
+				if (_instance == null) {
 					GameObject singleton = new GameObject("(singleton) " + typeof(T).Name);
 					_instance = singleton.AddComponent<T>();
 					Debug.Log("An instance of " + typeof(T).Name + " was created with DontDestroyOnLoad.");
