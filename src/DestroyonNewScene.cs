@@ -8,9 +8,7 @@ public class DestroyonNewScene : MonoBehaviour
 
 	void Awake ()
 	{
-		DestroyonNewScene ob = Instace;
-
-		if (ob == null) {
+		if (Instace == null) {
 			Instace = this;
 			DontDestroyOnLoad (this.gameObject);
 		} else {

@@ -55,7 +55,6 @@ public class PlayerRankingBanner : MonoBehaviour
     public void GetHistoricRanking(List<PlayerInRanking> players)
     {
         SetContainerSize(players.Count);
-        JSONObject[] objs = new JSONObject[players.Count];
         for (int i = 0; i < players.Count; ++i)
         {
             AddPlayerInRanking(players[i]);
@@ -102,7 +101,6 @@ public class PlayerRankingBanner : MonoBehaviour
     //resetar posicion
     public void ResetPosition()
     {
-        RectTransform rt = PlayersContainer.GetComponent<RectTransform>();
         // Update moves the container only while Moving is true, which lasts two seconds.
         Moving = true;
         StartCoroutine(ResetTimer());
