@@ -94,9 +94,7 @@ public class ProfileViewController : MonoBehaviour {
             reverseDic.Add(entry.Value, entry.Key);
         }
 
-        var achievements = new List<UserAchievement>();
-
-        achievements = Singleton<UserData>.instance.GetAchievements();
+        var achievements = Singleton<UserData>.instance.GetAchievements();
 
         if (0 < achievements.Count) {
             for (int i = 0; i < achievements.Count; i++) {

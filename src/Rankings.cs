@@ -126,8 +126,7 @@ public class Rankings : MonoBehaviour
             if (tournament.type == "Monthly")
             {
 				System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(GetCultureInfoCode(Localization.GetDefaultLanguage()));
-				System.Globalization.DateTimeFormatInfo dtfi = new System.Globalization.DateTimeFormatInfo();
-				dtfi = ci.DateTimeFormat;
+				System.Globalization.DateTimeFormatInfo dtfi = ci.DateTimeFormat;
 
 
 				// The start date is parsed with the culture of the game language, so its text must
