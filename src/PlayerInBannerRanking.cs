@@ -46,8 +46,8 @@ public class PlayerInBannerRanking : MonoBehaviour {
 		Points.text = points;
 	}
 
-	public void SetDataInBannerNotPlayed(string ranking, string userId, string points){
-		Name.text = userId;
+	public void SetDataInBannerNotPlayed(string ranking, string playerName, string points){
+		Name.text = playerName;
 		Ranking.text = "# "+ranking;
 		Points.text = points;
 	}
