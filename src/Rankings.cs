@@ -150,10 +150,10 @@ public class Rankings : MonoBehaviour
 	/// <summary>
 	/// Maps the game language name to a culture code; any other language uses en-US.
 	/// </summary>
-	private string GetCultureInfoCode(string s){
+	private string GetCultureInfoCode(string language){
 		var cultureCode = string.Empty;
 
-		switch (s) {
+		switch (language) {
 		case "Portuguese":
 			cultureCode = "pt-BR";
 			break;
@@ -185,8 +185,8 @@ public class Rankings : MonoBehaviour
 			return string.Empty;
 		}
 		// Return char and concat substring.
-		char[] a = s.ToCharArray ();
-		a [0] = char.ToUpper (a [0]);
-		return new string (a);
+		char[] letters = s.ToCharArray ();
+		letters [0] = char.ToUpper (letters [0]);
+		return new string (letters);
 	}
 }
