@@ -67,9 +67,9 @@ public class AchievementManager : MonoBehaviour
         // on a repeated name.
         achievements = new Dictionary<string, string>();
 
-        foreach(Achievement a in achivementsParam)
+        foreach(Achievement achievement in achivementsParam)
         {
-            achievements.Add(a.name, a.id);
+            achievements.Add(achievement.name, achievement.id);
         }
     }
 
