@@ -32,7 +32,7 @@ public class InGameUpsellingController : MonoBehaviour
     {
         // The product id is fixed, so the shown price is always that of this product whatever id
         // purchase later gets.
-        Price.text = "(" + StoreController.Instance.getLocalizedPriceString("com.bradavio.tegmovil.tegpremium_new") + ")";
+        Price.text = "(" + StoreController.Instance.getLocalizedPriceString(StoreController.PREMIUM_ID) + ")";
     }
 
     public void ShowUpselling()

@@ -24,7 +24,7 @@ public class OnlineUpsellingController : MonoBehaviour
 	{
         // Every price label shows the same product price in parentheses.
         for (int i = 0; i < PriceFields.Length; i++)
-            PriceFields[i].text = "(" + StoreController.Instance.getLocalizedPriceString("com.bradavio.tegmovil.tegpremium_new") + ")";
+            PriceFields[i].text = "(" + StoreController.Instance.getLocalizedPriceString(StoreController.PREMIUM_ID) + ")";
 	}
 
 	public void ShowUpselling()

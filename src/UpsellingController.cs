@@ -21,7 +21,7 @@ public class UpsellingController : MonoBehaviour
     /// </summary>
     void Start(){
         for (int i = 0; i < Prices.Length; i++) {
-            Prices[i].text = "(" + StoreController.Instance.getLocalizedPriceString("com.bradavio.tegmovil.tegpremium_new") + ")";
+            Prices[i].text = "(" + StoreController.Instance.getLocalizedPriceString(StoreController.PREMIUM_ID) + ")";
         }
     }
 
