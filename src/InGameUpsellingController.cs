@@ -49,10 +49,10 @@ public class InGameUpsellingController : MonoBehaviour
 		upselling.SetActive(false);
 	}
 	
-	public void purchase(string s)
+	public void purchase(string item)
 	{
 		Debug.Log ("Buy - Call Store Controller");
-		StoreController.Instance.Show(s, SuccessCallback, FailCallback);
+		StoreController.Instance.Show(item, SuccessCallback, FailCallback);
 	}
 
 	private void CloseUpsellings()

@@ -26,9 +26,9 @@ public class MainMenuUpsellingController : MonoBehaviour
 		this.subscriptionUpselling.SetActive(true); 
 	}
 
-	public void purchase(string s){
+	public void purchase(string item){
 		AudioManager.instance.PlaySfx("snd_button");
-		StoreController.Instance.Show(s, SuccessCallback, FailCallback);
+		StoreController.Instance.Show(item, SuccessCallback, FailCallback);
 	}
 
 	private void CloseUpsellings(){
