@@ -30,9 +30,6 @@ public class UpsellingController : MonoBehaviour
 		upselling.SetActive(true);
 		AudioManager.instance.PlaySfx("snd_button");
 		subscriptionPanel.SetActive(false);
-
-		string[] tips = { "Shopping", "Impresiones", "Premium" };
-		string upsellingTitle = "TEG";
 	}
 	
 	public void ShowSubscriptionUpselling()
@@ -40,8 +37,6 @@ public class UpsellingController : MonoBehaviour
 		AudioManager.instance.PlaySfx("snd_button");
 		upselling.SetActive(false);
 		subscriptionUpselling.SetActive(true);
-
-		string[] tips = { "Shopping", "Impresiones", "Subscripciones" };
 	}
 
 
