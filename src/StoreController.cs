@@ -84,9 +84,9 @@ public class StoreController : MonoBehaviour
         Unibiller.onTransactionsRestored -= onTransactionsRestored;
     }
 
-    private void onTransactionsRestored(bool obj)
+    private void onTransactionsRestored(bool success)
     {
-        Debug.Log("BILLY RESTORED TRANSACTIONS " + obj);
+        Debug.Log("BILLY RESTORED TRANSACTIONS " + success);
         if (MainMenuViewController.Instance != null)
         {
             MainMenuViewController.Instance.RefreshPremiumUI();
