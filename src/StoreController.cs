@@ -125,15 +125,15 @@ public class StoreController : MonoBehaviour
         GoogleAnalytics.Client.SetEventLabel(GetSimplifiedId(itemSelected));
         GoogleAnalytics.Client.SetUserId("");
         GoogleAnalytics.Client.Send();
-        PurchasableItem p = Unibiller.GetPurchasableItemById(itemSelected);
+        PurchasableItem item = Unibiller.GetPurchasableItemById(itemSelected);
         Widow.Analytics.Analytics.PurchaseStart(
                 new Widow.Analytics.AnalyticsBuilder()
-                .Add(Widow.Analytics.DataType.ItemName, p.name)
-                .Add(Widow.Analytics.DataType.ItemID, p.Id)
-                .Add(Widow.Analytics.DataType.Currency, p.isoCurrencySymbol)
-                .Add(Widow.Analytics.DataType.ItemAmount, (float)p.priceInLocalCurrency)
+                .Add(Widow.Analytics.DataType.ItemName, item.name)
+                .Add(Widow.Analytics.DataType.ItemID, item.Id)
+                .Add(Widow.Analytics.DataType.Currency, item.isoCurrencySymbol)
+                .Add(Widow.Analytics.DataType.ItemAmount, (float)item.priceInLocalCurrency)
         );
-        Unibiller.initiatePurchase(p, "");
+        Unibiller.initiatePurchase(item, "");
     }
 
 Hashtable GetActiveItemWithMostRecentExpirationDate(Hashtable json) // returns most recent active item
