@@ -80,7 +80,7 @@ public class NativeAdManager : MonoBehaviour
     // FB native ads placements setup.
     protected const string placementPrefix = "YOUR_FACEBOOK_APP_ID";
     protected const string defaultPlacementId = "YOUR_DEFAULT_PLACEMENT_ID";
-    protected const string offinePlacementsId = "YOUR_OFFLINE_PLACEMENT_ID";
+    protected const string offlinePlacementId = "YOUR_OFFLINE_PLACEMENT_ID";
     protected const string playPopUpPlacementId = "YOUR_PLAY_POPUP_PLACEMENT_ID";
     protected const string endGamePlacementId = "YOUR_END_GAME_PLACEMENT_ID";
     protected const string onlinePlacementId = "YOUR_ONLINE_PLACEMENT_ID";
@@ -467,7 +467,7 @@ public class NativeAdManager : MonoBehaviour
 
         // Each id is the prefix and the placement part joined by an underscore.
         placementsIds.Add(PlacementsEnum.DEFAULT, placementPrefix + "_" + defaultPlacementId);
-        placementsIds.Add(PlacementsEnum.OFFLINE, placementPrefix + "_" + offinePlacementsId);
+        placementsIds.Add(PlacementsEnum.OFFLINE, placementPrefix + "_" + offlinePlacementId);
         placementsIds.Add(PlacementsEnum.PLAY_POPUP, placementPrefix + "_" + playPopUpPlacementId);
         placementsIds.Add(PlacementsEnum.END_GAME, placementPrefix + "_" + endGamePlacementId);
         placementsIds.Add(PlacementsEnum.ONLINE, placementPrefix + "_" + onlinePlacementId);
