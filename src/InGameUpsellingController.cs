@@ -32,7 +32,7 @@ public class InGameUpsellingController : MonoBehaviour
     {
         // The product id is fixed, so the shown price is always that of this product whatever id
         // purchase later gets.
-        Price.text = "(" + StoreController.Instance.getLocalizedPriceString("com.bradavio.tegmovil.tegpremium_new") + ")";
+        Price.text = "(" + StoreController.Instance.getLocalizedPriceString(StoreController.PREMIUM_ID) + ")";
     }
 
     public void ShowUpselling()
@@ -49,10 +49,10 @@ public class InGameUpsellingController : MonoBehaviour
 		upselling.SetActive(false);
 	}
 	
-	public void purchase(string s)
+	public void purchase(string item)
 	{
 		Debug.Log ("Buy - Call Store Controller");
-		StoreController.Instance.Show(s, SuccessCallback, FailCallback);
+		StoreController.Instance.Show(item, SuccessCallback, FailCallback);
 	}
 
 	private void CloseUpsellings()

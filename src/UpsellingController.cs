@@ -21,7 +21,7 @@ public class UpsellingController : MonoBehaviour
     /// </summary>
     void Start(){
         for (int i = 0; i < Prices.Length; i++) {
-            Prices[i].text = "(" + StoreController.Instance.getLocalizedPriceString("com.bradavio.tegmovil.tegpremium_new") + ")";
+            Prices[i].text = "(" + StoreController.Instance.getLocalizedPriceString(StoreController.PREMIUM_ID) + ")";
         }
     }
 
@@ -30,9 +30,6 @@ public class UpsellingController : MonoBehaviour
 		upselling.SetActive(true);
 		AudioManager.instance.PlaySfx("snd_button");
 		subscriptionPanel.SetActive(false);
-
-		string[] tips = { "Shopping", "Impresiones", "Premium" };
-		string upsellingTitle = "TEG";
 	}
 	
 	public void ShowSubscriptionUpselling()
@@ -40,8 +37,6 @@ public class UpsellingController : MonoBehaviour
 		AudioManager.instance.PlaySfx("snd_button");
 		upselling.SetActive(false);
 		subscriptionUpselling.SetActive(true);
-
-		string[] tips = { "Shopping", "Impresiones", "Subscripciones" };
 	}
 
 
