@@ -97,7 +97,7 @@ namespace DorvaVia
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
-                    PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
+                    PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     autoCalls[achievementServicesCall](url, postData);
                 }
                 else {

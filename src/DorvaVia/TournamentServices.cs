@@ -238,7 +238,7 @@ namespace DorvaVia
                 // event for this attempt. Only the retry's outcome fires an event.
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
-                    PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(new JSONObject(request.text)["token"].ToString()));
+                    PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(new JSONObject(request.text)["token"].ToString()));
 
                     // The retry starts a fresh coroutine through autoCalls, so every
                     // TournamentServicesCalls value used by a call must have an entry in

@@ -211,7 +211,7 @@ namespace DorvaVia
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
-                    PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
+                    PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     // The retry goes back through autoCalls rather than recursing, so it starts a
                     // new coroutine. There is no retry limit, which means a server that keeps
                     // answering with an expired token will loop forever.
@@ -259,7 +259,7 @@ namespace DorvaVia
                 }
                 // The token is saved before listeners are notified, so any request they start from
                 // the event already sends the new token.
-                PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(json["token"].ToString()));
+                PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(json["token"].ToString()));
                 if (onAuthSuccessfull != null) onAuthSuccessfull(user, ElvitroManager.FixJsonString(json["code"].ToString()));
             }
         }
@@ -320,7 +320,7 @@ namespace DorvaVia
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
-                    PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
+                    PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     StartCoroutine(FindCall(id, url, postData));
                 }
                 else {
@@ -351,7 +351,7 @@ namespace DorvaVia
                 if (ElvitroManager.CheckExpiredToken(status))
                 {
                     JSONObject jsonCheck = new JSONObject(request.text);
-                    PlayerPrefs.SetString("ElvitroToken", ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
+                    PlayerPrefs.SetString(ElvitroManager.TOKEN_PREFS_KEY, ElvitroManager.FixJsonString(jsonCheck["token"].ToString()));
                     StartCoroutine(ResetPasswordCall(url, postData));
                 }
                 else {
