@@ -141,7 +141,7 @@ public class CreateRoomViewController : MonoBehaviour
             htable = new Hashtable();
             {
                 htable.Add("Command", "JoinRoom");
-                htable.Add("RoomId", "nomansland");
+                htable.Add("RoomId", Online.NO_MANS_LAND_ID);
             }
             Online.Send(htable);
         }
@@ -159,7 +159,7 @@ public class CreateRoomViewController : MonoBehaviour
                 htable = new Hashtable();
                 {
                     htable.Add("Command", "JoinRoom");
-                    htable.Add("RoomId", "nomansland");
+                    htable.Add("RoomId", Online.NO_MANS_LAND_ID);
                 }
                 Online.Send(htable);
 

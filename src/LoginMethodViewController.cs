@@ -543,7 +543,7 @@ public class LoginMethodViewController : MonoBehaviour {
 			else{
 				Hashtable ht = new Hashtable ();
 				ht.Add("Command","JoinRoom");
-				ht.Add("RoomId","nomansland");
+				ht.Add("RoomId",Online.NO_MANS_LAND_ID);
 				Online.Send(ht);
 			}
 		}
@@ -579,7 +579,7 @@ public class LoginMethodViewController : MonoBehaviour {
 		AudioManager.instance.PlaySfx("snd_button");
 		Hashtable ht = new Hashtable ();
 		ht.Add("Command","JoinRoom");
-		ht.Add("RoomId","nomansland");
+		ht.Add("RoomId",Online.NO_MANS_LAND_ID);
 		Online.Send (ht);
 	}
 

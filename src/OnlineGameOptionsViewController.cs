@@ -198,7 +198,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 				ht.Add("Command", "JoinRoom");
 				// Joining "nomansland" is how this client leaves any room; the same message is
 				// used by Back, quit and leaving the queue.
-				ht.Add("RoomId", "nomansland");
+				ht.Add("RoomId", Online.NO_MANS_LAND_ID);
 				Online.Send(ht);
 
 				AlertViewController.Instance.Show(Localization.Instance.Localize("MatchClosed"));
@@ -264,7 +264,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
         Hashtable ht = new Hashtable();
 
         ht.Add("Command", "JoinRoom");
-        ht.Add("RoomId", "nomansland");
+        ht.Add("RoomId", Online.NO_MANS_LAND_ID);
 
         Online.Send(ht);
 
@@ -323,7 +323,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 		Hashtable ht = new Hashtable();
 
 		ht.Add("Command", "JoinRoom");
-		ht.Add("RoomId", "nomansland");
+		ht.Add("RoomId", Online.NO_MANS_LAND_ID);
 
 		Online.Send(ht);
 
@@ -573,7 +573,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
         Hashtable ht = new Hashtable();
 
         ht.Add("Command", "JoinRoom");
-        ht.Add("RoomId", "nomansland");
+        ht.Add("RoomId", Online.NO_MANS_LAND_ID);
 
         Online.Send(ht);
     }
