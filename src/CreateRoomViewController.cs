@@ -237,7 +237,7 @@ public class CreateRoomViewController : MonoBehaviour
         {
             // GameType value 1 needs 4 occupied slots to start; any other value needs 2. For
             // example, GameType 1 with 3 occupied leaves Begin disabled.
-            int limit = int.Parse(data["GameType"].ToString()) == 1 ? 4 : 2;
+            int limit = int.Parse(data["GameType"].ToString()) == (int)GameType.OBJECTIVE_GAME_TYPE ? 4 : 2;
             if (occupied >= limit)
             {
                 beginButton.interactable = true;

@@ -23,7 +23,7 @@ public class LobbyRoom : MonoBehaviour {
 
 	public void UpdateMatchState(System.Collections.Hashtable data)
 	{
-		if (int.Parse (data["GameType"].ToString()) == 1) {
+		if (int.Parse (data["GameType"].ToString()) == (int)GameType.OBJECTIVE_GAME_TYPE) {
 			GameTypeDescription.text = Localization.Instance.Localize ("SecObj");
 			blueRotationBackground.SetActive(false);
 			blueTurnBackground.SetActive(false);
@@ -42,10 +42,10 @@ public class LobbyRoom : MonoBehaviour {
 			redTurnBackground.SetActive(false);
 			objetiveDestructionBackground.SetActive(false);
 		}
-		withoutRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == 0);
-		withRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == 1);
-		singleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == 1);
-		doubleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == 0);
+		withoutRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == (int)RotationType.NO_ROTATION_TYPE);
+		withRotationIcon.SetActive(int.Parse (data ["RotationType"].ToString()) == (int)RotationType.CLASSIC_ROTATION_TYPE);
+		singleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == (int)TurnType.DIGITAL_TURN_TYPE);
+		doubleTurnIcon.SetActive(int.Parse (data["TurnType"].ToString()) == (int)TurnType.CLASSIC_TURN_TYPE);
 		RoomNumberText.text = data["RoomId"].ToString().Replace("matchLobby_",string.Empty);
 		ArrayList players = data ["Slots"] as ArrayList;
 		int position = 0;

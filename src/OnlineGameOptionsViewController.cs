@@ -404,7 +404,7 @@ public class OnlineGameOptionsViewController : MonoBehaviour
 		foreach(Hashtable ht in openMatches)
 		{
 			// Among those, tables with TurnType 0 and RotationType 1 are preferred when any exist.
-			if(int.Parse(ht["TurnType"].ToString()) == 0 && int.Parse(ht["RotationType"].ToString()) == 1)
+			if(int.Parse(ht["TurnType"].ToString()) == (int)TurnType.CLASSIC_TURN_TYPE && int.Parse(ht["RotationType"].ToString()) == (int)RotationType.CLASSIC_ROTATION_TYPE)
 			{
 				justOptionalRules.Add(ht);
 			}
