@@ -54,11 +54,11 @@ public class LobbyRoom : MonoBehaviour {
 			int slotState = int.Parse (slot["SlotState"].ToString());
 			switch(slotState)
 			{
-			case 0:
+			case (int)SlotState.OPEN:
 				participants[position].unsetPlayerLocal();
 				participants[position].setOpen(isLocalOwner);
 				break;
-			case 1:
+			case (int)SlotState.HUMAN:
 				string userName = slot["Username"].ToString();
 				participants[position].SetPlayerId(slot["UserId"].ToString());
 				if (userName == PlayerPrefs.GetString("PlayerName"))
@@ -72,12 +72,12 @@ public class LobbyRoom : MonoBehaviour {
 				occupiedSlots = occupiedSlots + 1;
 				participants[position].setHuman(userName);
 				break;
-			case 2:
+			case (int)SlotState.CPU:
 				participants[position].setCPU();
 				participants[position].unsetPlayerLocal();
 				occupiedSlots = occupiedSlots + 1;
 				break;
-			case 3:
+			case (int)SlotState.CLOSED:
 				participants[position].unsetPlayerLocal();
 				participants[position].setClosed();
 				break;
