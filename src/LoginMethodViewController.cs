@@ -185,10 +185,10 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	#region methods
 
-	void FocusInputfield(InputField imp){
-		imp.ActivateInputField ();
-		EventSystem.current.SetSelectedGameObject (imp.gameObject, null);
-		imp.OnPointerClick(new PointerEventData(EventSystem.current));
+	void FocusInputfield(InputField inputField){
+		inputField.ActivateInputField ();
+		EventSystem.current.SetSelectedGameObject (inputField.gameObject, null);
+		inputField.OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	bool IsValidEmail(string strIn){
