@@ -505,9 +505,9 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 				bool isSuccess = (int)resp.StatusCode < 299 && (int)resp.StatusCode >= 200; 
 				if(isSuccess) {
 					using (StreamReader reader = new StreamReader(resp.GetResponseStream())) {
-						char[] cs = new char[80]; 
-						reader.Read(cs, 0, cs.Length);
-						foreach(char ch in cs) { 
+						char[] buffer = new char[80]; 
+						reader.Read(buffer, 0, buffer.Length);
+						foreach(char ch in buffer) { 
 							html += ch; 
 						}
 					}
@@ -602,11 +602,11 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 
 			//GET MONTHLY TOURNAMENT ID
 
-			System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(GetCultureInfoCode(Localization.GetDefaultLanguage()));
+			System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(GetCultureInfoCode(Localization.GetDefaultLanguage()));
 
 			System.Globalization.DateTimeFormatInfo info = new System.Globalization.DateTimeFormatInfo();
 			
-			info = ci.DateTimeFormat;
+			info = culture.DateTimeFormat;
 			
 			// The tournament ids are fetched again when none is stored or the saved month name
 			// differs from the current one in the chosen language.
@@ -627,9 +627,9 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 	/// <summary>
 	/// Any unlisted language falls back to en-US.
 	/// </summary>
-	private string GetCultureInfoCode(string s){
+	private string GetCultureInfoCode(string language){
 		string cultureInfoCode = string.Empty;
-		switch(s){
+		switch(language){
 		case "Portuguese":
 			cultureInfoCode = "pt-BR";
 			break;
@@ -658,9 +658,9 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 		{
 			return string.Empty;
 		}
-		char[] a = s.ToCharArray();
-		a[0] = char.ToUpper(a[0]);
-		return new string(a);
+		char[] chars = s.ToCharArray();
+		chars[0] = char.ToUpper(chars[0]);
+		return new string(chars);
 	}
 
 	private IEnumerator NoClickTimer(){
