@@ -56,8 +56,8 @@ public class OnlineOptionsPlayerCell : MonoBehaviour
         // Seat 0 is the local player, tinted with color 0 and named from the "PlayerID" pref;
         // other seats hide the tint group.
         if(this.position == 0){
-            foreach(Image im in tintImg){
-                im.color = ColorManager.getColor(0);
+            foreach(Image image in tintImg){
+                image.color = ColorManager.getColor(0);
             }
             playerName.text = PlayerPrefs.GetString("PlayerID");
         }else{
