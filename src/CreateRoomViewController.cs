@@ -92,42 +92,42 @@ public class CreateRoomViewController : MonoBehaviour
     {
         // The selected option gets the light tone and the other option the dark tone. The three
         // switch methods below follow the same rule.
-        Color color1 = new Color32(244, 220, 184, 255);
-        Color color2 = new Color32(127, 115, 102, 255);
-        rotativeText.color = color1;
-        rotativeImage.color = color1;
-        fixedText.color = color2;
-        fixedImage.color = color2;
+        Color lightColor = new Color32(244, 220, 184, 255);
+        Color darkColor = new Color32(127, 115, 102, 255);
+        rotativeText.color = lightColor;
+        rotativeImage.color = lightColor;
+        fixedText.color = darkColor;
+        fixedImage.color = darkColor;
     }
 
     public void SwitchToFixed()
     {
-        Color color1 = new Color32(244, 220, 184, 255);
-        Color color2 = new Color32(127, 115, 102, 255);
-        rotativeText.color = color2;
-        rotativeImage.color = color2;
-        fixedText.color = color1;
-        fixedImage.color = color1;
+        Color lightColor = new Color32(244, 220, 184, 255);
+        Color darkColor = new Color32(127, 115, 102, 255);
+        rotativeText.color = darkColor;
+        rotativeImage.color = darkColor;
+        fixedText.color = lightColor;
+        fixedImage.color = lightColor;
     }
 
     public void SwitchToDivided()
     {
-        Color color1 = new Color32(244, 220, 184, 255);
-        Color color2 = new Color32(127, 115, 102, 255);
-        dividedText.color = color1;
-        dividedImage.color = color1;
-        fullText.color = color2;
-        fullImage.color = color2;
+        Color lightColor = new Color32(244, 220, 184, 255);
+        Color darkColor = new Color32(127, 115, 102, 255);
+        dividedText.color = lightColor;
+        dividedImage.color = lightColor;
+        fullText.color = darkColor;
+        fullImage.color = darkColor;
     }
 
     public void SwitchToFull()
     {
-        Color color1 = new Color32(244, 220, 184, 255);
-        Color color2 = new Color32(127, 115, 102, 255);
-        dividedText.color = color2;
-        dividedImage.color = color2;
-        fullText.color = color1;
-        fullImage.color = color1;
+        Color lightColor = new Color32(244, 220, 184, 255);
+        Color darkColor = new Color32(127, 115, 102, 255);
+        dividedText.color = darkColor;
+        dividedImage.color = darkColor;
+        fullText.color = lightColor;
+        fullImage.color = lightColor;
     }
 
     public void Previous(bool isLocalOwner)
@@ -327,18 +327,18 @@ public class CreateRoomViewController : MonoBehaviour
     /// </summary>
     public void SetWorldDomination()
     {
-        Color color2 = new Color32(127, 115, 102, 255);
-        includeDestructionObjetivesToggleText.color = color2;
-        includeDestructionObjetivesToggleMark.color = color2;
+        Color darkColor = new Color32(127, 115, 102, 255);
+        includeDestructionObjetivesToggleText.color = darkColor;
+        includeDestructionObjetivesToggleMark.color = darkColor;
 
         gameType = GameType.STRATEGIC_GAME_TYPE;
     }
 
     public void SetSecretObjetives()
     {
-        Color color1 = new Color32(244, 220, 184, 255);
-        includeDestructionObjetivesToggleText.color = color1;
-        includeDestructionObjetivesToggleMark.color = color1;
+        Color lightColor = new Color32(244, 220, 184, 255);
+        includeDestructionObjetivesToggleText.color = lightColor;
+        includeDestructionObjetivesToggleMark.color = lightColor;
 
         gameType = GameType.OBJECTIVE_GAME_TYPE;
     }
