@@ -488,7 +488,7 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	void OnInitComplete(){
 		List<string> readPermissions = new List<string> ();
-		readPermissions.Add("email".ToString ());
+		readPermissions.Add("email");
 		FB.LogInWithReadPermissions (readPermissions, LoginCallback);	
 	}
 

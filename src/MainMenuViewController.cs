@@ -378,7 +378,7 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 	}
 
 	public void UpdateTalbetixURL( string response ){
-		PlayerPrefs.SetString(TALBETIX_URL_KEY,response.ToString());
+		PlayerPrefs.SetString(TALBETIX_URL_KEY,response);
 	}
 
 	public void RedirectToTALBETIX(){

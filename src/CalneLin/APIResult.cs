@@ -25,7 +25,7 @@ namespace CalneLin {
                 catch {
                     // With no three digits the match is empty, int.Parse throws, and 500 is used.
                     StatusCode = 500;
-                    Debug.LogError(www.error.ToString());
+                    Debug.LogError(www.error);
                 }
             }
             Debug.Log("API Result body: " + Body);
