@@ -369,7 +369,7 @@ public class CreateRoomViewController : MonoBehaviour
         {
 			// This restores only the toggle. The field is copied from it by
 			// ChangeObjectiveDestructionMode, which Show calls afterwards.
-			includeDestructionObjetivesToggle.isOn = PlayerPrefs.GetInt("destructionObjectivesKey") == 1 ? true : false;
+			includeDestructionObjetivesToggle.isOn = PlayerPrefs.GetInt("destructionObjectivesKey") == 1;
         }
     }
 }
