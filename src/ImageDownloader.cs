@@ -52,8 +52,6 @@ public class ImageDownloader : MonoBehaviour {
     }
 
     protected void SaveImage(string path, Image profileImg, Texture2D texture) {
-            string fullPath = Environment.SpecialFolder.Desktop + @"BatallaFan/Ganadores/Sarlanga";
-
         try {
             byte[] bytes = texture.EncodeToPNG();
             File.WriteAllBytes(path, bytes);

@@ -253,8 +253,6 @@ public class LoginMethodViewController : MonoBehaviour {
 	}
 
 	void SendGoogleAnalyticsServerEvent (string message){
-		string[] Analitycks = {"Ingreso al servidor","Error",message};
-		string myCategory = "TEG";
 	}
 	private void WantsToRegister()
 	{
@@ -367,7 +365,6 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	public void LoginCallback(User user, string code)
 	{
-		string[] Analitycks = {"Identificacion","Ingreso",originCallBackAnalytic};
 		if (code == "102") {
 			Analytics.RegistrationCompleted(new AnalyticsBuilder()
 				.Add(DataType.RegisteringTo, user.id)

@@ -604,9 +604,7 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 
 			System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(GetCultureInfoCode(Localization.GetDefaultLanguage()));
 
-			System.Globalization.DateTimeFormatInfo info = new System.Globalization.DateTimeFormatInfo();
-			
-			info = culture.DateTimeFormat;
+			System.Globalization.DateTimeFormatInfo info = culture.DateTimeFormat;
 			
 			// The tournament ids are fetched again when none is stored or the saved month name
 			// differs from the current one in the chosen language.
