@@ -185,10 +185,10 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	#region methods
 
-	void FocusInputfield(InputField imp){
-		imp.ActivateInputField ();
-		EventSystem.current.SetSelectedGameObject (imp.gameObject, null);
-		imp.OnPointerClick(new PointerEventData(EventSystem.current));
+	void FocusInputfield(InputField inputField){
+		inputField.ActivateInputField ();
+		EventSystem.current.SetSelectedGameObject (inputField.gameObject, null);
+		inputField.OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	bool IsValidEmail(string strIn){
@@ -253,8 +253,6 @@ public class LoginMethodViewController : MonoBehaviour {
 	}
 
 	void SendGoogleAnalyticsServerEvent (string message){
-		string[] Analitycks = {"Ingreso al servidor","Error",message};
-		string myCategory = "TEG";
 	}
 	private void WantsToRegister()
 	{
@@ -367,7 +365,6 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	public void LoginCallback(User user, string code)
 	{
-		string[] Analitycks = {"Identificacion","Ingreso",originCallBackAnalytic};
 		if (code == "102") {
 			Analytics.RegistrationCompleted(new AnalyticsBuilder()
 				.Add(DataType.RegisteringTo, user.id)
@@ -488,7 +485,7 @@ public class LoginMethodViewController : MonoBehaviour {
 
 	void OnInitComplete(){
 		List<string> readPermissions = new List<string> ();
-		readPermissions.Add("email".ToString ());
+		readPermissions.Add("email");
 		FB.LogInWithReadPermissions (readPermissions, LoginCallback);	
 	}
 
@@ -543,7 +540,7 @@ public class LoginMethodViewController : MonoBehaviour {
 			else{
 				Hashtable ht = new Hashtable ();
 				ht.Add("Command","JoinRoom");
-				ht.Add("RoomId","nomansland");
+				ht.Add("RoomId",Online.NO_MANS_LAND_ID);
 				Online.Send(ht);
 			}
 		}
@@ -579,7 +576,7 @@ public class LoginMethodViewController : MonoBehaviour {
 		AudioManager.instance.PlaySfx("snd_button");
 		Hashtable ht = new Hashtable ();
 		ht.Add("Command","JoinRoom");
-		ht.Add("RoomId","nomansland");
+		ht.Add("RoomId",Online.NO_MANS_LAND_ID);
 		Online.Send (ht);
 	}
 
