@@ -39,7 +39,7 @@ public class CardsViewController : MonoBehaviour
 			NoCards.SetActive(true);
 		} else {
 			foreach (Card card in player.Cards) {
-				GameObject go = Instantiate(cardPrefab) as GameObject;
+				GameObject go = Instantiate(cardPrefab);
 				var ui_card = go.GetComponent<UI_Card>();
 				ui_card.Init(card);
 				go.transform.SetParent (cardsContainer.transform);
@@ -123,7 +123,7 @@ public class CardsViewController : MonoBehaviour
 						// For two or more earlier exchanges, thirdExchange grows by
 						// exchangesAfter3 per extra exchange. For example, exchangesMade 4 with
 						// thirdExchange 10 and exchangesAfter3 5 gives 10 + 2·5 = 20.
-						exchangeAmount = thirdExchange + ((( int ) player.exchangesMade ) - 2) * exchangesAfter3;
+						exchangeAmount = thirdExchange + (player.exchangesMade - 2) * exchangesAfter3;
 						break;
 					}
 					infoText.SetActive(true);

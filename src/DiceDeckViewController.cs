@@ -55,7 +55,7 @@ public class DiceDeckViewController : MonoBehaviour
 			{
                 // Only values 1 to 6 map to a prefab. Any other value gives null, which
                 // Instantiate rejects.
-                GameObject go = (GameObject)Instantiate (getGO (dice));
+                GameObject go = Instantiate (getGO (dice));
                 go.transform.SetParent (attackingDiceContainer.transform);
 				go.transform.localScale = new Vector3 (1, 1, 1);
 				// Dice start fully transparent and appear only through ShowOutcomeGlow.
@@ -68,7 +68,7 @@ public class DiceDeckViewController : MonoBehaviour
 			///DEF
 			foreach (int dice in action.DefendingDice)
 			{
-				GameObject go = (GameObject)Instantiate (getGO(dice));
+				GameObject go = Instantiate (getGO(dice));
 				go.transform.SetParent (defendingDiceContainer.transform);
 				go.transform.localScale = new Vector3 (1, 1, 1);
 				go.GetComponent<Image> ().color = new Color(0, 0, 0, 0);

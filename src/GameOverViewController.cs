@@ -88,7 +88,7 @@ public class GameOverViewController : MonoBehaviour {
 
 					oldNationCount = currentNationCount;
 
-					GameObject playerCell = Instantiate(this.PlayerCellPrefab) as GameObject;
+					GameObject playerCell = Instantiate(this.PlayerCellPrefab);
 					
 					playerCell.transform.SetParent(this.Content.transform);
 

@@ -709,7 +709,7 @@ public class GameViewController : MonoBehaviour
 
     public void createExplosionForNation(Nation n)
     {
-        var explosion_GO = (GameObject)Instantiate(explosion);
+        var explosion_GO = Instantiate(explosion);
         foreach (Transform t in n.gameObject.transform)
         {
             explosion_GO.transform.position = t.position;
@@ -1732,7 +1732,7 @@ public class GameViewController : MonoBehaviour
             } 
             else
             {
-                var shba = Instantiate(SlideBannerPlayerChangeObj) as GameObject;
+                var shba = Instantiate(SlideBannerPlayerChangeObj);
                 shba.GetComponent<SlideBannerPlayerChange>().Init(player);
                 shba.transform.SetParent(SlideBannerContainer.transform);
                 shba.transform.localScale = new Vector3(1, 1, 1);
