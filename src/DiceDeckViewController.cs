@@ -50,7 +50,6 @@ public class DiceDeckViewController : MonoBehaviour
 
 		/* ATTACK*/
 		{
-			int i = 0;
 			foreach (int dice in action.AttackingDice)
 			{
                 // Only values 1 to 6 map to a prefab. Any other value gives null, which
@@ -61,10 +60,7 @@ public class DiceDeckViewController : MonoBehaviour
 				// Dice start fully transparent and appear only through ShowOutcomeGlow.
 				go.GetComponent<Image> ().color = new Color(0, 0, 0, 0);
                 attDiceObjects.Add(go);
-
-                i++;
 			}
-			i = 0;
 			///DEF
 			foreach (int dice in action.DefendingDice)
 			{
@@ -73,8 +69,6 @@ public class DiceDeckViewController : MonoBehaviour
 				go.transform.localScale = new Vector3 (1, 1, 1);
 				go.GetComponent<Image> ().color = new Color(0, 0, 0, 0);
                 defDiceObjects.Add(go);
-
-                i++;
 			}
 
 			AudioManager.instance.PlaySfx( "dice_sound" );

@@ -73,13 +73,12 @@ public class Dijkstra {
             shortestPathTree.Add(currentNode);
             
             foreach (Nation connection in currentNode.n.connections) {
-                Nation n = connection;
-                DijkstraNode newNode = FindDijkstraNodeWithNation(n, shortestPathTree);
+                DijkstraNode newNode = FindDijkstraNodeWithNation(connection, shortestPathTree);
                 if (newNode != null) { // has been already explored
                     continue;
                 }
                 
-                newNode = FindDijkstraNodeWithNation(n, toExploreList);
+                newNode = FindDijkstraNodeWithNation(connection, toExploreList);
                 
                 // Cost of a step is the troops of the nation entered; e.g. 0 -> 3 troops -> 5
                 // troops sums to 8.
@@ -87,7 +86,7 @@ public class Dijkstra {
                 
                 if (newNode == null) {
                     // new node is being discovered to be explored
-                    newNode = new DijkstraNode(n);
+                    newNode = new DijkstraNode(connection);
                     newNode.g = tentativeGScore;
                     newNode.nodeUsedToReachThisNode = currentNode;
                     toExploreList.Add(newNode);

@@ -629,8 +629,7 @@ public class Game : MonoBehaviour
 	
 
 	
-	public void SaveState(Hashtable ht) {
-		Hashtable gameHt = ht;
+	public void SaveState(Hashtable gameHt) {
 		
 		// export map
 		Hashtable map = new Hashtable();

@@ -134,9 +134,6 @@ public class GameOverViewController : MonoBehaviour {
 					if(local.achievementsThisGame.Count < 1)
 						foreach(GameObject d in disableIfNoAchievements)
 							d.SetActive(false);
-							
-				Color c = ColorManager.getColor(local.colorId);
-
 			}
 		}
 		
