@@ -55,15 +55,15 @@ public class SingleCardViewController : MonoBehaviour
 		NationName.text = Localization.Instance.Localize(card.Nation.localizationKey).ToUpper();
 		if(card.Nation.Owner == p)
 		{
-			// The 3 is only text for the message; the troops are added by the reinforcement
+			// The count is only text for the message; the troops are added by the reinforcement
 			// actions in checkExchangeAndEndTurn.
-			info.text = String.Format(Localization.Instance.Localize("TroopsWillBeAddedToNation"), 3, Localization.Instance.Localize(card.Nation.localizationKey));
+			info.text = String.Format(Localization.Instance.Localize("TroopsWillBeAddedToNation"), SingleNationReinforcement.TROOPS_PER_CARD, Localization.Instance.Localize(card.Nation.localizationKey));
 			this.nation = card.Nation;
 			this.armiesGiven = true;
 		}
 		else
 		{
-			info.text = String.Format(Localization.Instance.Localize("YouDontHaveThisNation"), 3);
+			info.text = String.Format(Localization.Instance.Localize("YouDontHaveThisNation"), SingleNationReinforcement.TROOPS_PER_CARD);
 		}
 	}	
 
