@@ -46,7 +46,7 @@ public class ObjectiveManager : MonoBehaviour
 			// Adding the destroy objective of an unused color marks it as taken, so PickObjective
 			// never hands out an objective whose target is absent.
 			if(!colorReserved)
-				ObjectiveList.Add(10+i);
+				ObjectiveList.Add(ObjectiveId.DESTROY_RED_PLAYER + i);
 		}
 	}
 
@@ -60,7 +60,7 @@ public class ObjectiveManager : MonoBehaviour
 		int idObjective;
 		if (includeDestructionObjetives) {
 			// A player may never draw the objective of destroying its own color.
-			int thisPlayerObjId = (10 + player.colorId);
+			int thisPlayerObjId = (ObjectiveId.DESTROY_RED_PLAYER + player.colorId);
 			do {
 				// Random.Range with ints excludes the upper bound, so this draws 1..15, covering
 				// objectives 1..9 and destroy ids 10..15.
@@ -104,7 +104,7 @@ public class ObjectiveManager : MonoBehaviour
 		case ObjectiveId.DESTROY_PURPLE_PLAYER:
 			// Destroy ids are 10 + colorId, so subtracting 10 gives the target color, e.g. 13 maps
 			// to color 3.
-			string playerColor = ColorManager.getName (objectiveId - 10);
+			string playerColor = ColorManager.getName (objectiveId - ObjectiveId.DESTROY_RED_PLAYER);
 			return string.Format (Localization.Instance.Localize ("ObjectiveDestroyPlayer"), playerColor);
 		default:
 			// Ids outside both ranges get the global domination text unless this is an objective
@@ -516,7 +516,7 @@ public class ObjectiveManager : MonoBehaviour
 		case ObjectiveId.DESTROY_BLACK_PLAYER:
 		case ObjectiveId.DESTROY_PURPLE_PLAYER:
 			// The enemy is the target when its color equals the objective id minus 10.
-			if (enemy.colorId == objectiveId - 10)
+			if (enemy.colorId == objectiveId - ObjectiveId.DESTROY_RED_PLAYER)
 				return true;
 			break;
 		default:
