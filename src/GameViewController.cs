@@ -1009,16 +1009,16 @@ public class GameViewController : MonoBehaviour
 
             foreach (var player in game.Players)
             {
-                var bh = player.GetComponent<CPUPlayerController>();
-                if (bh != null)
+                var cpuController = player.GetComponent<CPUPlayerController>();
+                if (cpuController != null)
                 {
                     if (Online.userId == ownerId && player.playerId == botId)
                     {
-                        bh.enabled = true;
+                        cpuController.enabled = true;
                     }
                     else
                     {
-                        bh.enabled = false;
+                        cpuController.enabled = false;
                     }
                 }
             }
@@ -1255,9 +1255,9 @@ public class GameViewController : MonoBehaviour
             return;
         }
 
-        var cards = player.Cards.Count;
+        var cardCount = player.Cards.Count;
 
-        switch ( cards )
+        switch ( cardCount )
         {
 
             case 0:
@@ -1567,12 +1567,12 @@ public class GameViewController : MonoBehaviour
                     game.turnNoAds = 0;
                     PublicityController.Instance.ShowPublicity(PlayerPrefs.HasKey("fnaInGame"),PlacementsEnum.IN_GAME,"In-Game Ad", true);
                 }
-                var setPlayerPhaseAction2 = ActionFactory.Instance.CreateSetPlayerPhaseAction ( player, PlayerPhase.CARDS );
-                player.AddActionToQueue( setPlayerPhaseAction2 );
+                var setPlayerPhaseAction = ActionFactory.Instance.CreateSetPlayerPhaseAction ( player, PlayerPhase.CARDS );
+                player.AddActionToQueue( setPlayerPhaseAction );
 
                 if (online)
                 {
-                    SendAction( setPlayerPhaseAction2 );
+                    SendAction( setPlayerPhaseAction );
                 }
             }
             else if ( player.phase == PlayerPhase.CARDS )
@@ -1732,18 +1732,18 @@ public class GameViewController : MonoBehaviour
             } 
             else
             {
-                var shba = Instantiate(SlideBannerPlayerChangeObj);
-                shba.GetComponent<SlideBannerPlayerChange>().Init(player);
-                shba.transform.SetParent(SlideBannerContainer.transform);
-                shba.transform.localScale = new Vector3(1, 1, 1);
-                shba.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+                var slideBanner = Instantiate(SlideBannerPlayerChangeObj);
+                slideBanner.GetComponent<SlideBannerPlayerChange>().Init(player);
+                slideBanner.transform.SetParent(SlideBannerContainer.transform);
+                slideBanner.transform.localScale = new Vector3(1, 1, 1);
+                slideBanner.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
 
                 slideBanners.ForEach(b =>
                 {
                     Destroy(b.gameObject);
                 });
 
-                slideBanners.Add(shba);
+                slideBanners.Add(slideBanner);
             }
         }
     }
