@@ -5,12 +5,12 @@ using System.Collections.Generic;
 /// </summary>
 public class Dijkstra {
     public class DijkstraNode {
-        public Nation n;
+        public Nation nation;
         public DijkstraNode nodeUsedToReachThisNode;
         public float g;
 
-        public DijkstraNode(Nation n) {
-            this.n = n;
+        public DijkstraNode(Nation nation) {
+            this.nation = nation;
         }
 
     }
@@ -28,19 +28,19 @@ public class Dijkstra {
     private List<Nation> ReconstructPath(DijkstraNode endNode) {
 
         var retList = new List<Nation>(10);
-        DijkstraNode n = endNode;
+        DijkstraNode node = endNode;
         do {
-            retList.Add(n.n);
-            n = n.nodeUsedToReachThisNode;
-        } while (n != null);
+            retList.Add(node.nation);
+            node = node.nodeUsedToReachThisNode;
+        } while (node != null);
 
         return retList;
     }
 
     private DijkstraNode FindDijkstraNodeWithNation(Nation nation, List<DijkstraNode> list) {
-        foreach (DijkstraNode o in list) {
-            if (o.n == nation) {
-                return o;
+        foreach (DijkstraNode node in list) {
+            if (node.nation == nation) {
+                return node;
             }
         }
         return null;
@@ -59,20 +59,20 @@ public class Dijkstra {
         while (toExploreList.Count > 0) {
             // Takes the lowest cost queued node, so the first owned nation reached is the cheapest.
             DijkstraNode currentNode = toExploreList[0];
-            foreach (DijkstraNode o in toExploreList) {
-                if (o.g < currentNode.g) {
-                    currentNode = o;
+            foreach (DijkstraNode queued in toExploreList) {
+                if (queued.g < currentNode.g) {
+                    currentNode = queued;
                 }
             }
             // If the destination itself is owned, the path is just that one nation.
-            if (currentNode.n.Owner == player) {
+            if (currentNode.nation.Owner == player) {
                 // We found the destination node
                 return ReconstructPath(currentNode);
             }
             toExploreList.Remove(currentNode);
             shortestPathTree.Add(currentNode);
             
-            foreach (Nation connection in currentNode.n.connections) {
+            foreach (Nation connection in currentNode.nation.connections) {
                 DijkstraNode newNode = FindDijkstraNodeWithNation(connection, shortestPathTree);
                 if (newNode != null) { // has been already explored
                     continue;
