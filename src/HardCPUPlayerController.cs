@@ -113,38 +113,38 @@ public class HardCPUPlayerController : CPUPlayerController {
     /// </summary>
     protected override void ThinkAboutFortifications () {
         var continents = game.map.GetContinentsOwnedByPlayer (player);
-		foreach (var revealNation in player.NationsOwned) {
+		foreach (var fromNation in player.NationsOwned) {
 			// Troops received this round are excluded, so they are not moved twice.
-			var availableTroops = revealNation.NumberOfTroopsAvailableForMovement;
+			var availableTroops = fromNation.NumberOfTroopsAvailableForMovement;
 			if (availableTroops <= 0)
 				continue;
-			var neededToDefend = CalculateTroopsNeededToDefend (revealNation);
-			if (IsNationInContinents (continents, revealNation) && revealNation.HasIntercontinentalConnection ())
+			var neededToDefend = CalculateTroopsNeededToDefend (fromNation);
+			if (IsNationInContinents (continents, fromNation) && fromNation.HasIntercontinentalConnection ())
 				neededToDefend += 2;
 			if (availableTroops > neededToDefend) {
 				var availableToMove = availableTroops - neededToDefend;
-				foreach (var neighbour in revealNation.connections) {
+				foreach (var neighbour in fromNation.connections) {
 					if (neighbour.Owner != player)
 						continue;
 					// This is the neighbour's shortfall; 0 or less means it is already covered.
 					var needToDefend = CalculateTroopsNeededToDefend (neighbour) - neighbour.Troops;
 					if (needToDefend > 0) {
-						var _action = ActionFactory.Instance.CreateMoveTroopAction (player, revealNation, neighbour, Mathf.Min (needToDefend, availableToMove));
+						var _action = ActionFactory.Instance.CreateMoveTroopAction (player, fromNation, neighbour, Mathf.Min (needToDefend, availableToMove));
 						player.AddActionToQueue (_action);
 						if (gameViewController.OnlineGame)
 							gameViewController.SendAction (_action);
 						return;
 					}
 				}
-				var neededToAttack = CalculateTroopsNeededToAttack (revealNation);
+				var neededToAttack = CalculateTroopsNeededToAttack (fromNation);
 				if (availableTroops > neededToAttack) {
 					availableToMove = availableTroops - neededToAttack;
-					foreach (var neighbour in revealNation.connections) {
+					foreach (var neighbour in fromNation.connections) {
 						if (neighbour.Owner != player)
 							continue;
 						var needToDefend = CalculateTroopsNeededToAttack (neighbour);
 						if (needToDefend > 0) {
-							var _action = ActionFactory.Instance.CreateMoveTroopAction (player, revealNation, neighbour, Mathf.Min (needToDefend, availableToMove));
+							var _action = ActionFactory.Instance.CreateMoveTroopAction (player, fromNation, neighbour, Mathf.Min (needToDefend, availableToMove));
 							player.AddActionToQueue (_action);
 							if (gameViewController.OnlineGame)
 								gameViewController.SendAction (_action);
@@ -156,25 +156,25 @@ public class HardCPUPlayerController : CPUPlayerController {
 					Nation nationTo = null;
 					// The target must have more connections than this nation has enemy neighbours,
 					// so troops flow toward busier nations.
-					int maxAvailable = revealNation.GetEnemyControlledNationConnectionsCount (player);
-					foreach (var firstNeighbour in revealNation.connections) {
+					int maxAvailable = fromNation.GetEnemyControlledNationConnectionsCount (player);
+					foreach (var firstNeighbour in fromNation.connections) {
 						if (firstNeighbour.Owner == player && firstNeighbour.connections.Count > maxAvailable){
 							nationTo = firstNeighbour;
 							maxAvailable = firstNeighbour.connections.Count;
 						}
 					}
 					if (nationTo != null) {
-						var moveTroopsCommand = ActionFactory.Instance.CreateMoveTroopAction (player, revealNation, nationTo, availableToMove);
+						var moveTroopsCommand = ActionFactory.Instance.CreateMoveTroopAction (player, fromNation, nationTo, availableToMove);
 						player.AddActionToQueue (moveTroopsCommand);
 						if (gameViewController.OnlineGame)
 							gameViewController.SendAction (moveTroopsCommand);
 						return;
 					}
-					if (!revealNation.HasIntercontinentalConnection ()) {
-						foreach (var neighbour in revealNation.connections) {
+					if (!fromNation.HasIntercontinentalConnection ()) {
+						foreach (var neighbour in fromNation.connections) {
 							if (neighbour.Owner != player) continue;
 							if (neighbour.HasIntercontinentalConnection ()) {
-								var moveTroopsCommand = ActionFactory.Instance.CreateMoveTroopAction (player, revealNation, neighbour, availableToMove);
+								var moveTroopsCommand = ActionFactory.Instance.CreateMoveTroopAction (player, fromNation, neighbour, availableToMove);
 								player.AddActionToQueue (moveTroopsCommand);
 								if (gameViewController.OnlineGame)
 									gameViewController.SendAction (moveTroopsCommand);
