@@ -106,18 +106,18 @@ public class SingleCardViewController : MonoBehaviour
         // so other devices replay them.
         if (GameViewController.Instance.IsPlayerLocal(p))
         {
-            foreach (Card c in p.Cards)
+            foreach (Card card in p.Cards)
             {
-                if (c.Nation.Owner == p)
+                if (card.Nation.Owner == p)
                 {
-                    if (!c.AlreadyUsed)
+                    if (!card.AlreadyUsed)
                     {
                         hasMadeReinforcement = true;
-                        SingleNationReinforcement a = ActionFactory.Instance.CreateSingleNationReinforcementAction(p, c);
-                        p.AddActionToQueue(a);
+                        SingleNationReinforcement reinforcement = ActionFactory.Instance.CreateSingleNationReinforcementAction(p, card);
+                        p.AddActionToQueue(reinforcement);
                         if (GameViewController.Instance.OnlineGame)
                         {
-                            GameViewController.Instance.SendAction(a);
+                            GameViewController.Instance.SendAction(reinforcement);
                         }
                     }
                 }
