@@ -80,8 +80,8 @@ public class AttackNationTool : LocalPlayerTool {
 		}
 	}
 	private void DeleteSelectedNationGlow() {
-		foreach (GameObject v in this.targetNationsGlows) {
-			Destroy(v);
+		foreach (GameObject glow in this.targetNationsGlows) {
+			Destroy(glow);
 		}
 		this.targetNationsGlows.Clear();
 	}
