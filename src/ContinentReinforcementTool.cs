@@ -38,8 +38,8 @@ public class ContinentReinforcementTool : LocalPlayerTool {
 
 	private void GlowForContinent(Continent continent) {
 		foreach (Nation nation in continent.nations) {
-			ChangeColorEffect chain = new ChangeColorEffect(1f, ColorManager.getColor(localPlayer.colorId), nation.gameObject, null);
-			EffectManager.instance.AddEffect(chain);
+			ChangeColorEffect colorEffect = new ChangeColorEffect(1f, ColorManager.getColor(localPlayer.colorId), nation.gameObject, null);
+			EffectManager.instance.AddEffect(colorEffect);
 			Glow.CreateGlowFor(nation, true);
 		}
 		GameViewController.Instance.AddHighlightReinforcementContinentNation(localPlayer, continents[0]);
