@@ -348,9 +348,9 @@ public class Game : MonoBehaviour
 	}
 
 	public Player GetPlayerWithId(string playerId) {
-		foreach (Player o in players) {
-			if (o.playerId == playerId) {
-				return o;
+		foreach (Player player in players) {
+			if (player.playerId == playerId) {
+				return player;
 			}
 		}
 		return null;
@@ -424,20 +424,20 @@ public class Game : MonoBehaviour
 	}
 
 	public void GiveOutNationsToPlayers() { 
-		List<Nation> l = new List<Nation>();
+		List<Nation> nationsToDeal = new List<Nation>();
 		foreach(Nation n in map.nations) {
-			l.Add(n);
+			nationsToDeal.Add(n);
 		}
 		// Deals from the last player backwards, so with 10 nations and 3 players, players at index
 		// 2 and 1 may get one more than index 0 (4, 3, 3).
 		int selectedPlayerIndex = players.Count - 1;
-		while (l.Count > 0) {
+		while (nationsToDeal.Count > 0) {
 			Player player = players[selectedPlayerIndex];
-			int selectedNationIndex = UnityEngine.Random.Range(0, l.Count);
-			Nation nation = l[selectedNationIndex];
+			int selectedNationIndex = UnityEngine.Random.Range(0, nationsToDeal.Count);
+			Nation nation = nationsToDeal[selectedNationIndex];
 			nation.Owner = player;
 			player.NationsOwned.Add(nation);
-			l.RemoveAt(selectedNationIndex);
+			nationsToDeal.RemoveAt(selectedNationIndex);
 			selectedPlayerIndex--;
 			if (selectedPlayerIndex < 0) {
 				selectedPlayerIndex = players.Count - 1;
@@ -517,23 +517,23 @@ public class Game : MonoBehaviour
 	}
 
 	public int GetAlivePlayersCount() { // used to determine if round finish should be fired
-		int c = 0;
+		int count = 0;
 		foreach (Player player in players) {
 			if (!player.Lost) {
-				c++;
+				count++;
 			}
 		}
-		return c;
+		return count;
 	}
 	
 	public int GetAlivePlayersHumanCount() {
-		int c = 0;
+		int count = 0;
 		foreach (Player player in players) {
 			if (!player.Lost && (player.playerType == PlayerType.HUMAN_PLAYER_TYPE)) {
-				c++;
+				count++;
 			}
 		}
-		return c;
+		return count;
 	}
 
 
@@ -548,13 +548,13 @@ public class Game : MonoBehaviour
 		map.UpdateState((Hashtable)(gameHt["map"]));// Import the map state + nation states
 		
 		// import cards only at load time
-		ArrayList l = (ArrayList)(gameHt["cards"]);
+		ArrayList cardHts = (ArrayList)(gameHt["cards"]);
 		if (cardsList == null) {
 			cardsList = new List<Card>();
-			foreach (Hashtable o in l) {
+			foreach (Hashtable cardHt in cardHts) {
 				Card card = new Card();
 				card.game = this;
-				card.UpdateState(o);
+				card.UpdateState(cardHt);
 				cardsList.Add(card);
 			}
 		}
@@ -566,8 +566,8 @@ public class Game : MonoBehaviour
 			foreach (Hashtable pHt in playersList) {
 				int colorId = int.Parse(pHt["colorId"].ToString());
 				int type = int.Parse(pHt["type"].ToString());
-				GameObject o = new GameObject("Player " + colorId);
-				Player player = o.AddComponent<Player>();
+				GameObject playerObject = new GameObject("Player " + colorId);
+				Player player = playerObject.AddComponent<Player>();
 				player.colorId = colorId;
 				// Type 0 counts as human; the counter is never reset here, so it assumes a fresh
 				// Game.
