@@ -533,13 +533,13 @@ public class ObjectiveManager : MonoBehaviour
 	/// <param name="continent">Continent.</param> The continent to know how many countries of the continent has conquered.
 	private static int countriesInContinent(Player player, Continent continent)
 	{
-		int n = 0;
-		foreach(Nation nat in continent.nations)
+		int count = 0;
+		foreach(Nation nation in continent.nations)
 		{
 			// Ownership is compared by reference with the player object.
-			if(nat.Owner == player)
-				n++;
+			if(nation.Owner == player)
+				count++;
 		}
-		return n;
+		return count;
 	}
 }
