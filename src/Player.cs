@@ -447,11 +447,11 @@ public class Player : MonoBehaviour {
 	}
 
 	public int GetTotalNumberOfTroops() {
-		int n = 0;
+		int total = 0;
 		foreach(Nation nat in nationsOwned) {
-			n += nat.Troops;
+			total += nat.Troops;
 		}
-		return n;
+		return total;
 	}
 
 	public List<Continent> GetOwnedContinents() {
