@@ -73,7 +73,7 @@ public class GameOverViewController : MonoBehaviour {
 			List<Player> players = OrderByPosition(Game.Instance.Players);
 			
 			int position = 0;
-			int oldNationCount = -1;
+			int previousTroopCount = -1;
 
 			foreach (Player player in players) {
 				
@@ -81,12 +81,12 @@ public class GameOverViewController : MonoBehaviour {
 
 					// Position rises only when the troop total differs from the previous player's,
 					// before this cell gets its number. Totals 10, 10, 5 give positions 1, 1, 2.
-					int currentNationCount = player.GetTotalNumberOfTroops();
+					int troopCount = player.GetTotalNumberOfTroops();
 
-					if(oldNationCount != currentNationCount)
+					if(previousTroopCount != troopCount)
 						position += 1;
 
-					oldNationCount = currentNationCount;
+					previousTroopCount = troopCount;
 
 					GameObject playerCell = Instantiate(this.PlayerCellPrefab);
 					
