@@ -57,9 +57,9 @@ public class PlaceTroopTool : LocalPlayerTool
 	{
 		// Restores every touched label to the nation's real troop count, since placed troops were
 		// only shown, never applied.
-		foreach (Nation n in placedTroops.Keys)
+		foreach (Nation nation in placedTroops.Keys)
 		{
-			n.gameObject.GetComponentInChildren<TextMesh>().text = n.troops.ToString();
+			nation.gameObject.GetComponentInChildren<TextMesh>().text = nation.troops.ToString();
 		}
 
 		base.OnDisable();
