@@ -5,12 +5,12 @@ using System.Collections.Generic;
 /// </summary>
 public class Dijkstra {
     public class DijkstraNode {
-        public Nation n;
+        public Nation nation;
         public DijkstraNode nodeUsedToReachThisNode;
         public float g;
 
-        public DijkstraNode(Nation n) {
-            this.n = n;
+        public DijkstraNode(Nation nation) {
+            this.nation = nation;
         }
 
     }
@@ -28,19 +28,19 @@ public class Dijkstra {
     private List<Nation> ReconstructPath(DijkstraNode endNode) {
 
         var retList = new List<Nation>(10);
-        DijkstraNode n = endNode;
+        DijkstraNode node = endNode;
         do {
-            retList.Add(n.n);
-            n = n.nodeUsedToReachThisNode;
-        } while (n != null);
+            retList.Add(node.nation);
+            node = node.nodeUsedToReachThisNode;
+        } while (node != null);
 
         return retList;
     }
 
     private DijkstraNode FindDijkstraNodeWithNation(Nation nation, List<DijkstraNode> list) {
-        foreach (DijkstraNode o in list) {
-            if (o.n == nation) {
-                return o;
+        foreach (DijkstraNode node in list) {
+            if (node.nation == nation) {
+                return node;
             }
         }
         return null;
@@ -59,27 +59,26 @@ public class Dijkstra {
         while (toExploreList.Count > 0) {
             // Takes the lowest cost queued node, so the first owned nation reached is the cheapest.
             DijkstraNode currentNode = toExploreList[0];
-            foreach (DijkstraNode o in toExploreList) {
-                if (o.g < currentNode.g) {
-                    currentNode = o;
+            foreach (DijkstraNode queued in toExploreList) {
+                if (queued.g < currentNode.g) {
+                    currentNode = queued;
                 }
             }
             // If the destination itself is owned, the path is just that one nation.
-            if (currentNode.n.Owner == player) {
+            if (currentNode.nation.Owner == player) {
                 // We found the destination node
                 return ReconstructPath(currentNode);
             }
             toExploreList.Remove(currentNode);
             shortestPathTree.Add(currentNode);
             
-            foreach (Nation connection in currentNode.n.connections) {
-                Nation n = connection;
-                DijkstraNode newNode = FindDijkstraNodeWithNation(n, shortestPathTree);
+            foreach (Nation connection in currentNode.nation.connections) {
+                DijkstraNode newNode = FindDijkstraNodeWithNation(connection, shortestPathTree);
                 if (newNode != null) { // has been already explored
                     continue;
                 }
                 
-                newNode = FindDijkstraNodeWithNation(n, toExploreList);
+                newNode = FindDijkstraNodeWithNation(connection, toExploreList);
                 
                 // Cost of a step is the troops of the nation entered; e.g. 0 -> 3 troops -> 5
                 // troops sums to 8.
@@ -87,7 +86,7 @@ public class Dijkstra {
                 
                 if (newNode == null) {
                     // new node is being discovered to be explored
-                    newNode = new DijkstraNode(n);
+                    newNode = new DijkstraNode(connection);
                     newNode.g = tentativeGScore;
                     newNode.nodeUsedToReachThisNode = currentNode;
                     toExploreList.Add(newNode);
