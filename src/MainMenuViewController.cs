@@ -656,9 +656,9 @@ public class MainMenuViewController : MonoBehaviour , IFocusable
 		{
 			return string.Empty;
 		}
-		char[] chars = s.ToCharArray();
-		chars[0] = char.ToUpper(chars[0]);
-		return new string(chars);
+		char[] letters = s.ToCharArray();
+		letters[0] = char.ToUpper(letters[0]);
+		return new string(letters);
 	}
 
 	private IEnumerator NoClickTimer(){
