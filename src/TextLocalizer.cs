@@ -10,7 +10,7 @@ public class TextLocalizer : MonoBehaviour
 	void Start ()
 	{
 		if (localize == "BuyNow") {
-			this.gameObject.GetComponent<Text> ().text = Localization.Instance.Localize (localize) + " " + StoreController.Instance.getLocalizedPriceString ("com.bradavio.tegmovil.tegpremium_new");
+			this.gameObject.GetComponent<Text> ().text = Localization.Instance.Localize (localize) + " " + StoreController.Instance.getLocalizedPriceString (StoreController.PREMIUM_ID);
 		} else {
 			this.gameObject.GetComponent<Text> ().text = Localization.Instance.Localize (localize);
 		}
