@@ -28,18 +28,17 @@ public class PlayerRank : MonoBehaviour {
 
     public void GetData()
     {
-        // Both handlers are added on each call that makes a request, including ResetData. Whichever
-        // runs removes both.
-        if (!IsAnualTournament)
-        {
-            ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
-            ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
-        }
         // The annual view makes no request; it shows only the stored name and avatar.
         if (IsAnualTournament)
         {
             SetPlayerDataAPP42();
-        }else if(IsPreviousTournament)
+            return;
+        }
+        // Both handlers are added on each call that makes a request, including ResetData. Whichever
+        // runs removes both.
+        ElvitroManager.tournamentServices.onRetrieveUserTournamenRankingSuccessfull += GetPlayerDataCallBack;
+        ElvitroManager.tournamentServices.onRetrieveUserTournamentRankingFail += GetPlayerDataCallBackFail;
+        if(IsPreviousTournament)
             ElvitroManager.tournamentServices.RetrievePlayerRankingInTournament(PlayerPrefs.GetString("PreviousMonthlyTournament"), PlayerPrefs.GetString("PlayerID"), 0);
         else
             ElvitroManager.tournamentServices.RetrievePlayerRankingInTournament(PlayerPrefs.GetString("MonthlyTournament"), PlayerPrefs.GetString("PlayerID"), 0);
